@@ -6,8 +6,8 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace DORLERO {
-	public partial class AGP { // Class: AGP
+namespace ProjectGeneration {
+	public partial class ProjectGenerator { // Class: AGP
 		//  ----------------------------------------------------------
 		//  Sub: DESCRIPTION
 		//  Check and synchronize tables, fields, link tables and reports with the database schema
@@ -23,7 +23,7 @@ namespace DORLERO {
 				return 0;
 			}
 			var DBItem = Project.LinkDBItem(Dbid);
-			Project.LinkDBSchema = new DORLERO.AGPDatabase();
+			Project.LinkDBSchema = new AGPDatabase();
 			Project.LinkDBSchema.DBLoadSchema = true;
 			Project.LinkDBSchema.DBLinkTableList = LinkTables;
 			// LoadDb returns 0 on success; the same variable then counts differences across all
@@ -97,7 +97,7 @@ namespace DORLERO {
 	
 		private int ChkAllReports() {
 			string Msg1 = "Checking Report";
-			AGPVars.STATUS.ShowStatus2(lhWnd, Msg1);
+			AGPVars.STATUS.ShowStatus2(WindowHandle, Msg1);
 			AGPVars.STATUS.DispStatus("Please wait...");
 			int cnt = 0;
 			foreach (var Tbl in Project.DB._Tables) {
@@ -538,7 +538,7 @@ namespace DORLERO {
 				Project.DB.DBDBMSVer = Project.DBSchema.DBDBMSVer;
 				Project.DB.DBProviderName = Project.DBSchema.DBProviderName;
 				string Msg2 = "Synchronizing Tables and Views";
-				AGPVars.STATUS.ShowStatus2(lhWnd, Msg2);
+				AGPVars.STATUS.ShowStatus2(WindowHandle, Msg2);
 				AGPVars.STATUS.DispStatus("Please wait...");
 			}
 			foreach (var Tbl in Project.DB._Tables)

@@ -11,9 +11,9 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using LibGit2Sharp;
 
-namespace DORLERO
+namespace ProjectGeneration
 {
-    public partial class AGP
+    public partial class ProjectGenerator
     {
         public bool LoadMenuFromProj(string projFile)
         {

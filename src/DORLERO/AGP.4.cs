@@ -10,24 +10,10 @@ using System.Linq;
 using LibGit2Sharp;
 using Esprima;
 
-namespace DORLERO
+namespace ProjectGeneration
 {
-    [ClassInterface(ClassInterfaceType.AutoDual)]
-    public class AGP
+    public partial class ProjectGenerator
     {
-        public AGPProject Project { get; set; }
-        public AGPExtensions Extensions
-        {
-            get
-            {
-                return Project.Extensions;
-            }
-        }
-        public string ProjErr { get; set; }
-        public bool Cancelled { get; set; }
-        private List<string> objNodeJsScript;
-        private List<string> ExceptionFileList;
-        private int gen_file_count;
 
         /// <summary>
         /// Validates the database, template, extensions and version, then saves the project JSON

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-namespace DORLERO
+namespace ProjectGeneration
 {
-    public partial class AGP
+    public partial class ProjectGenerator
     {
         public void Load(string projFile, bool Sync)
         {
@@ -74,7 +74,7 @@ namespace DORLERO
                 }
 
                 string msg = "Loading " + common.GetFileName(sProjFile);
-                AGPVars.STATUS.ShowStatus2(lhWnd, msg);
+                AGPVars.STATUS.ShowStatus2(WindowHandle, msg);
                 AGPVars.STATUS.DispStatus("Please wait...");
                 bool pload = LoadProject(sProjFile);
                 AGPVars.STATUS.CloseStatus();
@@ -138,7 +138,7 @@ namespace DORLERO
                     xdAGP.Save(sProjFile);
 
                     msg = "Converting project to " + AGPVars.ProductDispName + " project";
-                    AGPVars.STATUS.ShowStatus2(lhWnd, msg);
+                    AGPVars.STATUS.ShowStatus2(WindowHandle, msg);
                     AGPVars.STATUS.DispStatus("Please wait...");
                     ewconvert.EWConverter.Converter cvt = new ewconvert.EWConverter.Converter();
                     string nf = cvt.ConvertProject(sProjFile, AGPVars.ProductCode, AGPVars.ProductFullVersion);
@@ -202,7 +202,7 @@ namespace DORLERO
 
                     // 2. Convert AGP/EWP to current model version
                     msg = "Converting project to new version (" + AGPVars.ProductFullMetaVersion + ")";
-                    AGPVars.STATUS.ShowStatus2(lhWnd, msg);
+                    AGPVars.STATUS.ShowStatus2(WindowHandle, msg);
                     AGPVars.STATUS.DispStatus("Please wait...");
                     ewconvert.EWConverter.Converter cvt = new ewconvert.EWConverter.Converter();
                     string nf = cvt.ConvertProject(sProjFile, AGPVars.ProductCode, AGPVars.ProductFullVersion);
@@ -683,7 +683,7 @@ namespace DORLERO
 
             // Convert AGP/EWP and properties to current model version
             string msg = "Importing report project file to " + AGPVars.ProductDispName;
-            AGPVars.STATUS.ShowStatus2(lhWnd, msg);
+            AGPVars.STATUS.ShowStatus2(WindowHandle, msg);
             AGPVars.STATUS.DispStatus("Please wait...");
             ewconvert.EWConverter.Converter cvt = new ewconvert.EWConverter.Converter();
             string nf = cvt.ConvertProject(vProjFN, AGPVars.ProductCode, AGPVars.ProductFullVersion);
@@ -731,9 +731,9 @@ namespace DORLERO
                     else if (Tbl.TblType == "LINKTABLE")
                     {
                         string ldbid = Tbl.LinkDBID;
-                        if (Project.LINKDBS.DBExist(ldbid))
+                        if (Project.LinkDBExist(ldbid))
                         {
-                            AGPLinkDatabase dB = Project.LINKDBS.Item(ldbid);
+                            AGPLinkDatabase dB = Project.LinkDBItem(ldbid);
                             isMSSQL = dB.DBType.ToUpperInvariant().Contains("MICROSOFT SQL SERVER");
                             DBDataTypeCompat = dB.DBDataTypeCompat;
                             if (isMSSQL && !DBDataTypeCompat)

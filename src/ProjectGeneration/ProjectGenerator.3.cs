@@ -557,7 +557,7 @@ namespace ProjectGeneration
 			Project.ProjErr = string.Empty;
 
 			// Check git remote URL
-			int res = CheckGitRemoteUrl();
+			int res = CheckGitRemoteUrl(false);
 			// An invalid remote URL aborts before any backup or write happens.
 			if (res != 0) {
 				Project.ProjErr = "Invalid Git Remote URL. Project is not saved.";

@@ -312,7 +312,7 @@ namespace ProjectGeneration {
 									unzipper.ZipName = TemplateFile;
 									unzipper.RetainAttributes = true;
 									unzipper.RecreateDirs = true;
-									unzipper.OverwriteMode = ewUtils.Unzip.OverwriteMode.overwriteAlways;
+									unzipper.OverwriteMode = ewUtils.OverwriteMode.overwriteAlways;
 									unzipper.DestDir = GetTemplateFolderRet;
 									unzipper.Unzip();
 									// The archive may hold a subfolder, so the real template root

@@ -32,9 +32,9 @@ namespace ProjectGeneration {
 
 		int gen_file_count = 0;
 		/// <summary>
-		/// Created through COM by class ID. Construction throws if that class is not registered.
+		/// Constructed directly: the COM class registered by ID is not available on Mono.
 		/// </summary>
-		ewUtils.Encrypt encryptor = (ewUtils.Encrypt)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("0E6B2498-F84E-45C3-8E62-4189120A2B94")));
+		ewUtils.Encrypt encryptor = new ewUtils.EncryptClass();
 		XmlDocument m_extXml = new XmlDocument();
 		public int WindowHandle = 0;
 		ewUtils.Unzip unzipper = null;
@@ -69,7 +69,7 @@ namespace ProjectGeneration {
 			AGPVars.ProjectFileVersion = AGPVars.ProductVersion;
 			AGPVars.TemplateVersion = AGPVars.ProductVersion;
 
-			unzipper = (ewUtils.Unzip)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("32BB3BA8-94F1-45E0-8952-1B99960EB5CA")));
+			unzipper = new ewUtils.UnzipClass();
 
 			AGPVars.ProjectType = "ASP.NET";
 			AGPVars.ProjectExt = "agx";

@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using ProjectGeneration;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ProjectGeneration.Tests {
+	// Installs once (as the host does), then gives each test a new generator on a new project
+	public static class TestEnv {
+		static bool installed;
+
+		public static ProjectGenerator NewGenerator() {
+			if (!installed) {
+				Host.Program.Install();
+				installed = true;
+			}
+			ProjectGenerator gen = new ProjectGenerator();
+			return gen;
+		}
+
+		// Answers the next console questions of the status window and prompts with these lines
+		public static void Answer(params string[] lines) {
+			Console.SetIn(new StringReader(String.Join("\n", lines) + "\n"));
+		}
+
+		public static string TempFolder() {
+			string dir = Path.Combine(Path.GetTempPath(), "pgtest-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		// Runs a host script line (Member arg arg ...) as the host does
+		public static object Call(ProjectGenerator gen, string line) {
+			return Host.Program.Call(gen, Host.Program.Words(line));
+		}
+	}
+}
