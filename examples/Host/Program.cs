@@ -38,7 +38,14 @@ namespace Host {
 					ZipFile.CreateFromDirectory(dir, zip);
 				}
 			}
-			new ProjectGenerator();
+			// Its finalizer would clear the shared project of the generator that the host goes on with
+			GC.SuppressFinalize(new ProjectGenerator());
+			// The product's Node.js module, node/node_modules/<product>/<product>.js, from node/runner.js
+			string app = AGPVars.ProductName.ToLowerInvariant(), runner = Path.Combine(install, "node", "runner.js");
+			if (File.Exists(runner)) {
+				Directory.CreateDirectory(Path.Combine(install, "node", "node_modules", app));
+				File.Copy(runner, Path.Combine(install, "node", "node_modules", app, app + ".js"), true);
+			}
 			string root = "Software\\" + AGPVars.ProductName + "\\" + AGPVars.ProductVersion + "\\";
 			foreach (string line in File.ReadAllLines(Path.Combine(install, "registry.txt"))) {
 				int eq = line.IndexOf('=');

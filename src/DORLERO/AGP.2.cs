@@ -133,7 +133,7 @@ namespace ProjectGeneration {
 			}
 			AGPTable SrcTbl = Project.DB.TableItem(RptSrc);
 			int FldCount = 0;
-			foreach (var Fld in SrcTbl._Fields) {
+			foreach (var Fld in Tbl._Fields) {
 				if (!Fld.FldIsCustom)
 					FldCount += 1;
 			}

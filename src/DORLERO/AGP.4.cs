@@ -436,9 +436,17 @@ namespace ProjectGeneration
                 "." + sExt;
         }
 
+        /// <summary>
+        /// Runs a global function of the cached script set (for example a syscode function) and
+        /// returns its text, which the Node.js module writes to the cache folder as
+        /// ScriptFileName(sName, "txt").
+        /// </summary>
         public string RunScriptFunction(string sName)
         {
-            return string.Empty;
+            var outFile = Path.Combine(AGPVars.AppDataFolder, common.GetFileNameWithoutExtension(Project.Template), "cache", ScriptFileName(sName, "txt"));
+            if (File.Exists(outFile)) File.Delete(outFile);
+            RunTempScript(sName);
+            return File.Exists(outFile) ? File.ReadAllText(outFile) : string.Empty;
         }
 
         public void RunCacheScript()
@@ -463,9 +471,9 @@ namespace ProjectGeneration
                 appScriptFile = Path.Combine(new string[] { common.GetInstallPath(), "node", "node_modules", AppName, appScriptFile });
             }
 
-            var ProjScriptFile = Path.Combine(AGPVars.AppDataFolder, ProjName, "cache", Project.ProjVar + ".json");
+            var ProjScriptFile = Path.Combine(AGPVars.AppDataFolder, ProjName, "cache", ScriptFileName(string.Empty, "json"));
             var wdir = (common.UseGitSource() ? common.GetGitPath() : common.GetInstallPath()) + "\\node";
-            var cmd = "node " + "\"" + appScriptFile + "\"" + " \"" + ProjScriptFile + "\"";
+            var cmd = "node " + "\"" + appScriptFile + "\"" + " \"" + ProjScriptFile + "\"" + (string.IsNullOrEmpty(id) ? string.Empty : " \"" + id + "\"");
             AGPVars.STATUS.ExecuteSend(cmd, wdir);
         }
 
@@ -707,7 +715,7 @@ namespace ProjectGeneration
                                     sNewSrcFunc += ewOut + " += " + ss + ";\r\n";
                             }
                             else
-                                sNewSrcFunc = sLine;
+                                sNewSrcFunc += sLine;
                         }
                         break;
                     case AGPParser.AGBlockType.Script:

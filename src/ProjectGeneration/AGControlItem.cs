@@ -1,17 +1,14 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
-using System.Collections.Generic;
-using System.Xml;
 
 namespace ProjectGeneration {
+	// One entry of a generation list: a control item id, its output file and its flags
 	public class AGControlItem {
-		public string ItemId { get; set; }
-		public string ItemFn { get; set; }
+		public string ItemId { get; set; } = string.Empty;
+		public string ItemFn { get; set; } = string.Empty;
 		public bool ItemGen { get; set; }
-		public string ItemRemark { get; set; }
-		public string ItemDest { get; set; }
+		public string ItemRemark { get; set; } = string.Empty;
+		public string ItemDest { get; set; } = string.Empty;
 		public bool ItemHasHeaderFooter { get; set; }
 		public bool ItemSkipHeaderFooter { get; set; }
-
 	}
 }

@@ -1,17 +1,20 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
-using System.Collections.Generic;
-using System.Xml;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
 
 namespace ProjectGeneration {
+	/// <summary>
+	/// A chart of a project table, written as a "Chart" element under its "Table".
+	/// </summary>
 	public class AGPChart {
-		public string ChartName { get; set; }
-		public string ChartVar { get; set; }
-		public int ChartSeq { get; set; }
-		public string ChartGenList { get; set; }
-		public string _ChartGenList2 { get; set; }
-		public bool ShowChart { get; set; }
-		public AGControlItems ControlList { get; set; }
-
+		[XmlAttribute] public string ChartName { get; set; } = "";
+		[XmlAttribute] public string ChartVar { get; set; } = "";
+		[XmlAttribute] public string ChartCaption { get; set; } = "";
+		[XmlAttribute] public int ChartSeq { get; set; }
+		[XmlAttribute] public string ChartGenList { get; set; } = "";
+		[XmlIgnore] public bool ShowChart { get; set; } = true;
+		[XmlAttribute("ShowChart"), JsonIgnore] public string ShowChart_Serialized { get { return AGPProject.Bit(ShowChart); } set { ShowChart = AGPProject.Bit(value); } }
+		[XmlIgnore, JsonIgnore] public string _ChartGenList2 { get; set; } = "";
+		[XmlIgnore] public AGControlItems ControlList { get; } = new AGControlItems();
 	}
 }

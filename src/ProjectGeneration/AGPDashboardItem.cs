@@ -1,13 +1,14 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
-using System.Collections.Generic;
-using System.Xml;
+using System.Xml.Serialization;
 
 namespace ProjectGeneration {
+	/// <summary>
+	/// An item of a dashboard report: a table or a chart ("table"/"chart") of a source table.
+	/// Written as a "DashboardItem" element under its "Table".
+	/// </summary>
 	public class AGPDashboardItem {
-		public string SourceTable { get; set; }
-		public string SourceChart { get; set; }
-		public string Type { get; set; }
-
+		[XmlAttribute] public string Type { get; set; } = "";
+		[XmlAttribute] public string SourceTable { get; set; } = "";
+		[XmlAttribute] public string SourceChart { get; set; } = "";
 	}
 }

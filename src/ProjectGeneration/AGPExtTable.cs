@@ -1,19 +1,61 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
 
 namespace ProjectGeneration {
+	// An extension's attribute values for one table, with its charts and fields
 	public class AGPExtTable {
-		public AGPExtProperties ExtProperties { get; set; }
-		public List<AGPExtension.AGExtProperty> Properties = new List<AGPExtension.AGExtProperty>();
-		public List<AGPExtField> _Fields { get; set; } = new List<AGPExtField>();
-		public bool AddChart(string p0) { throw new NotImplementedException(); }
-		public bool AddField(string p0) { throw new NotImplementedException(); }
-		public bool ChartExist(string p0) { throw new NotImplementedException(); }
-		public AGPExtChart ChartItem(string p0) { throw new NotImplementedException(); }
-		public bool FieldExist(string p0) { throw new NotImplementedException(); }
-		public AGPExtField FieldItem(string p0) { throw new NotImplementedException(); }
+		[XmlAttribute] public string TblName { get; set; } = string.Empty;
+		[XmlIgnore, JsonIgnore] public AGPExtProperties ExtProperties { get; } = new AGPExtProperties();
+		[XmlIgnore] public List<AGPExtension.AGExtProperty> Properties = new List<AGPExtension.AGExtProperty>();
+		[XmlElement("Properties"), JsonIgnore]
+		public XmlCDataSection Properties_Serialized {
+			get { return AGPExtProperties.Serialize(Properties); }
+			set { AGPExtProperties.Deserialize(Properties, value); }
+		}
+		[XmlElement("Chart")] public List<AGPExtChart> _Charts { get; set; } = new List<AGPExtChart>();
+		[XmlElement("Field")] public List<AGPExtField> _Fields { get; set; } = new List<AGPExtField>();
 
+		// True when the chart is there afterwards (added or already present)
+		public bool AddChart(string name) {
+			if (String.IsNullOrEmpty(name))
+				return false;
+			if (!ChartExist(name)) {
+				AGPExtChart c = new AGPExtChart();
+				c.ChartName = name;
+				_Charts.Add(c);
+			}
+			return true;
+		}
+
+		public bool ChartExist(string name) {
+			return ChartItem(name) != null;
+		}
+
+		public AGPExtChart ChartItem(string name) {
+			return _Charts.Find(x => x.ChartName == name);
+		}
+
+		// True when the field is there afterwards (added or already present)
+		public bool AddField(string name) {
+			if (String.IsNullOrEmpty(name))
+				return false;
+			if (!FieldExist(name)) {
+				AGPExtField f = new AGPExtField();
+				f.FldName = name;
+				_Fields.Add(f);
+			}
+			return true;
+		}
+
+		public bool FieldExist(string name) {
+			return FieldItem(name) != null;
+		}
+
+		public AGPExtField FieldItem(string name) {
+			return _Fields.Find(x => x.FldName == name);
+		}
 	}
 }

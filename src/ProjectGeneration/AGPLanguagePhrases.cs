@@ -1,14 +1,17 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
 using System.Collections.Generic;
-using System.Xml;
+using System.Xml.Serialization;
 
 namespace ProjectGeneration {
+	/// <summary>
+	/// The phrase file written by SaveLanguagePhrasesToFile: root "LanguagePhrases" with
+	/// ProjectPhrase, MenuPhrase, TablePhrase and FieldPhrase elements (as in the project file).
+	/// </summary>
+	[XmlRoot("LanguagePhrases")]
 	public class AGPLanguagePhrases {
-		public List<AGPLanguage.AGProjectPhrase> ProjectPhrases { get; set; } = new List<AGPLanguage.AGProjectPhrase>();
-		public List<AGPLanguage.AGMenuPhrase> MenuPhrases { get; set; } = new List<AGPLanguage.AGMenuPhrase>();
-		public List<AGPLanguage.AGTablePhrase> TablePhrases { get; set; } = new List<AGPLanguage.AGTablePhrase>();
-		public List<AGPLanguage.AGFieldPhrase> FieldPhrases { get; set; } = new List<AGPLanguage.AGFieldPhrase>();
-
+		[XmlElement("ProjectPhrase")] public List<AGPLanguage.AGProjectPhrase> ProjectPhrases { get; set; } = new List<AGPLanguage.AGProjectPhrase>();
+		[XmlElement("MenuPhrase")] public List<AGPLanguage.AGMenuPhrase> MenuPhrases { get; set; } = new List<AGPLanguage.AGMenuPhrase>();
+		[XmlElement("TablePhrase")] public List<AGPLanguage.AGTablePhrase> TablePhrases { get; set; } = new List<AGPLanguage.AGTablePhrase>();
+		[XmlElement("FieldPhrase")] public List<AGPLanguage.AGFieldPhrase> FieldPhrases { get; set; } = new List<AGPLanguage.AGFieldPhrase>();
 	}
 }

@@ -1,36 +1,41 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
-using System.Collections.Generic;
-using System.Xml;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
 
 namespace ProjectGeneration {
+	/// <summary>
+	/// A link database: the connection of another database whose tables are loaded into the
+	/// project as link tables (TblType "LINKTABLE", LinkDBID = DBID). Filled from a loaded
+	/// AGPDatabase by property name; written as a "LinkDatabase" element.
+	/// </summary>
 	public class AGPLinkDatabase {
-		public string DBID { get; set; }
-		public string DBVar { get; set; }
-		public int DBSeq { get; set; }
-		public string DBName { get; set; }
-		public string DBType { get; set; }
-		public string DBPath { get; set; }
-		public string DBPhyPath { get; set; }
-		public bool DBUseServerMapPath { get; set; }
-		public string DBConnstr { get; set; }
-		public string DBSchema { get; set; }
-		public string DBHost { get; set; }
-		public string DBPort { get; set; }
-		public string DBUID { get; set; }
-		public string DBPwd { get; set; }
-		public string DBSID { get; set; }
-		public string DBConnectionMethod { get; set; }
-		public string DBURL { get; set; }
-		public string DBEncoding { get; set; }
-		public string DBSslCaCert { get; set; }
-		public string DBSslCert { get; set; }
-		public string DBSslCipherList { get; set; }
-		public string DBSslKey { get; set; }
-		public string DBSslMode { get; set; }
-		public bool DBDataTypeCompat { get; set; }
-		public string DBQuoteS { get; set; }
-		public string DBQuoteE { get; set; }
-
+		[XmlAttribute] public string DBID { get; set; } = "";
+		[XmlAttribute] public string DBVar { get; set; } = "";
+		[XmlAttribute] public int DBSeq { get; set; }
+		[XmlAttribute] public string DBName { get; set; } = "";
+		[XmlAttribute] public string DBType { get; set; } = "";
+		[XmlAttribute] public string DBPath { get; set; } = "";
+		[XmlAttribute] public string DBPhyPath { get; set; } = "";
+		[XmlIgnore] public bool DBUseServerMapPath { get; set; }
+		[XmlAttribute] public string DBConnstr { get; set; } = "";
+		[XmlAttribute] public string DBSchema { get; set; } = "";
+		[XmlAttribute] public string DBHost { get; set; } = "";
+		[XmlAttribute] public string DBPort { get; set; } = "";
+		[XmlAttribute] public string DBUID { get; set; } = "";
+		[XmlAttribute] public string DBPwd { get; set; } = "";
+		[XmlAttribute] public string DBSID { get; set; } = "";
+		[XmlAttribute] public string DBConnectionMethod { get; set; } = "";
+		[XmlAttribute] public string DBURL { get; set; } = "";
+		[XmlAttribute] public string DBEncoding { get; set; } = "";
+		[XmlAttribute] public string DBSslCaCert { get; set; } = "";
+		[XmlAttribute] public string DBSslCert { get; set; } = "";
+		[XmlAttribute] public string DBSslCipherList { get; set; } = "";
+		[XmlAttribute] public string DBSslKey { get; set; } = "";
+		[XmlAttribute] public string DBSslMode { get; set; } = "";
+		[XmlAttribute] public string DBQuoteS { get; set; } = "";
+		[XmlAttribute] public string DBQuoteE { get; set; } = "";
+		[XmlIgnore] public bool DBDataTypeCompat { get; set; }
+		[XmlAttribute("DBUseServerMapPath"), JsonIgnore] public string DBUseServerMapPath_Serialized { get { return AGPProject.Bit(DBUseServerMapPath); } set { DBUseServerMapPath = AGPProject.Bit(value); } }
+		[XmlAttribute("DBDataTypeCompat"), JsonIgnore] public string DBDataTypeCompat_Serialized { get { return AGPProject.Bit(DBDataTypeCompat); } set { DBDataTypeCompat = AGPProject.Bit(value); } }
 	}
 }

@@ -1,12 +1,11 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
-using System.Collections.Generic;
-using System.Xml;
 
 namespace ProjectGeneration {
+	/// <summary>
+	/// A table of a link database (TableName) and the name it carries in the project.
+	/// </summary>
 	public class AGPLinkTable {
-		public string TableName { get; set; }
-		public string ProjectTableName { get; set; }
-
+		public string TableName { get; set; } = "";
+		public string ProjectTableName { get; set; } = "";
 	}
 }

@@ -1,12 +1,10 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
-using System.Collections.Generic;
-using System.Xml;
+using System.Xml.Serialization;
 
 namespace ProjectGeneration {
+	// One pair of linked fields of a master/detail relationship
 	public class AGPRelation {
-		public string MasterField { get; set; }
-		public string DetailField { get; set; }
-
+		[XmlAttribute] public string MasterField { get; set; } = string.Empty;
+		[XmlAttribute] public string DetailField { get; set; } = string.Empty;
 	}
 }

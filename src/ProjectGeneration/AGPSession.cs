@@ -1,18 +1,19 @@
-// SCAFFOLD: generated placeholder, to be replaced by the real implementation.
 using System;
-using System.Collections.Generic;
-using System.Xml;
 
 namespace ProjectGeneration {
+	/// <summary>
+	/// A session of a control: SessType "key" takes the part named SessValue from the control's (or
+	/// SessIFile's) template file, "include" includes another template part. Extensions merge
+	/// sessions with SessAction add/change/delete at SessLocation (before/after by SessLocType).
+	/// </summary>
 	public class AGPSession {
-		public string SessAction { get; set; }
-		public string SessCond { get; set; }
-		public string SessExt { get; set; }
-		public string SessIFile { get; set; }
-		public string SessLocType { get; set; }
-		public string SessLocation { get; set; }
-		public string SessType { get; set; }
-		public string SessValue { get; set; }
-
+		public string SessType { get; set; } = string.Empty;
+		public string SessValue { get; set; } = string.Empty;
+		public string SessCond { get; set; } = string.Empty;
+		public string SessIFile { get; set; } = string.Empty;
+		public string SessAction { get; set; } = string.Empty;
+		public string SessExt { get; set; } = string.Empty;
+		public string SessLocation { get; set; } = string.Empty;
+		public string SessLocType { get; set; } = string.Empty;
 	}
 }

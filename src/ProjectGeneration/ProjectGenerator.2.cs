@@ -79,10 +79,10 @@ namespace ProjectGeneration
             sourceTable.TblType = viewTable.TblType;
             sourceTable.TblCustomSQL = string.Empty;
             Project.CustomViewSchema = null;
-            // TblRptSrc is set before the rename so it points at the new name.
+            // Reports on the custom view are pointed at the new name before the rename.
             if (TargetName != SourceName)
             {
-                sourceTable.TblRptSrc = TargetName;
+                Project.DB._Tables.FindAll(t => t.TblRptSrc == SourceName).ForEach(t => t.TblRptSrc = TargetName);
                 Project.DB.ChangeTable(SourceName, TargetName);
             }
             return true;
@@ -692,9 +692,9 @@ namespace ProjectGeneration
                 AGPVars.STATUS.CloseStatus();
 
             int differences = newTables + changedTables + deletedTables + keyChanges + newFields + changedFields + deletedFields;
-            // The loaded schema is kept only when something differs. With zero differences it is
-            // discarded.
-            if (differences == 0)
+            // The loaded schema is kept only when the whole database was checked and something
+            // differs, so SynchronizeDB never takes a one-table schema for the whole database.
+            if (differences == 0 || !allTables)
                 Project.DBSchema = null;
             return differences;
         }

@@ -151,8 +151,9 @@ namespace ProjectGeneration
 								AppFld.FldSyncMessage = "Change type from " + AppFld.FldType + " to " + SchemaFld.FldType;
 								AddSyncItem("C", "Field", Tbl.TblName, AppFld.FldName, AppFld.FldSyncMessage);
 								AppFld.FldSync = true;
+								int oldFldType = AppFld.FldType; // Kept before CopyFieldSchema copies the new type
 								CopyFieldSchema(SchemaFld, ref AppFld, false);
-								if (AGPVars.GetFieldType(SchemaFld.FldType) != AGPVars.GetFieldType(AppFld.FldType))
+								if (AGPVars.GetFieldType(SchemaFld.FldType) != AGPVars.GetFieldType(oldFldType))
 									AppFld.LoadFldDataTypeDefault(); // Update data type if type is different
 							}
 						} else { // Add
@@ -171,12 +172,12 @@ namespace ProjectGeneration
 				} // End foreach
 			} // End if
 
-			// Remove deleted columns
+			// Remove deleted columns (only after a successful load; the flags are stale otherwise)
 			List<string> DelFlds = new List<string>();
 			// Names are collected first and deleted afterwards, because deleting from _Fields
 			// while enumerating it would throw.
 			foreach (AGPField fld in Tbl._Fields) {
-				if (!fld.FldSync) { // Delete
+				if (res == 0 && !fld.FldSync) { // Delete
 					AddSyncItem("D", "Field", Tbl.TblName, fld.FldName, "Delete field");
 					DelFlds.Add(fld.FldName);
 				}
@@ -302,8 +303,9 @@ namespace ProjectGeneration
 							AppFld.FldSyncMessage = "Change type from " + AppFld.FldType + " to " + FldSchema.FldType;
 							AddSyncItem("C", "Field", Tbl.TblName, AppFld.FldName, AppFld.FldSyncMessage);
 							AppFld.FldSync = true;
+							int oldFldType = AppFld.FldType; // Kept before CopyFieldSchema copies the new type
 							CopyFieldSchema(FldSchema, ref AppFld, false);
-							if (AGPVars.GetFieldType(FldSchema.FldType) != AGPVars.GetFieldType(AppFld.FldType))
+							if (AGPVars.GetFieldType(FldSchema.FldType) != AGPVars.GetFieldType(oldFldType))
 								AppFld.LoadFldDataTypeDefault(); // Update data type if type is different
 						}
 					} else { // Add
@@ -480,7 +482,7 @@ namespace ProjectGeneration
 			// Entries are collected first because DeleteMasterDetail changes
 			// Project.MasterDetails. An entry is invalid if either table is missing or any
 			// relation field is missing.
-			Dictionary<string,string> dict = new Dictionary<string,string>();
+			List<KeyValuePair<string,string>> dict = new List<KeyValuePair<string,string>>();
 			foreach (AGPMasterDetail MasterDetail in Project.MasterDetails) {
 				bool valid = Project.DB.TableExist(MasterDetail.MasterTable)
 					&& Project.DB.TableExist(MasterDetail.DetailTable);
@@ -494,8 +496,8 @@ namespace ProjectGeneration
 						}
 					}
 				}
-				if (!valid && !dict.ContainsKey(MasterDetail.MasterTable))
-					dict.Add(MasterDetail.MasterTable, MasterDetail.DetailTable); // Table not exist, add to delete list
+				if (!valid)
+					dict.Add(new KeyValuePair<string,string>(MasterDetail.MasterTable, MasterDetail.DetailTable)); // Table not exist, add to delete list
 			}
 			foreach (var kvp in dict)
 				Project.DeleteMasterDetail(kvp.Key, kvp.Value);

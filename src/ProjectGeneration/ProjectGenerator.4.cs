@@ -724,13 +724,14 @@ namespace ProjectGeneration
                 return false;
             }
 
-            // Every "*" placeholder becomes "cs". This must happen before the merge loop, because
-            // "change" matches controls on CtrlTagExt.
+            // Every "*" placeholder outside copy controls becomes "cs". This must happen before the
+            // merge loop, because "change" matches controls on CtrlTagExt.
             var sOldLng = "cs";
 
             // replace the language placeholder in the file names and tag extension
             foreach (AGPControl oExtCtrl in Project.ExtControls)
             {
+                if (oExtCtrl.CtrlType == "copy") continue;
                 oExtCtrl.CtrlOExt = oExtCtrl.CtrlOExt.Replace("*", sOldLng);
                 oExtCtrl.CtrlIFiles = oExtCtrl.CtrlIFiles.Replace("*", sOldLng);
                 oExtCtrl.CtrlTagExt = oExtCtrl.CtrlTagExt.Replace("*", sOldLng);

@@ -356,7 +356,7 @@ namespace ProjectGeneration
                                                     if (TagValues.Length < 2)
                                                         continue;
                                                     if (UseJson) { // use JSON
-                                                        string attname2 = "FldTagValue" + Convert.ToString(i + 1);
+                                                        string attname2 = "FldTagCaption" + Convert.ToString(i + 1);
                                                         if (!string.IsNullOrEmpty(attvalueTagValues))
                                                             attvalueTagValues += ",";
                                                         string attvalue0 = AGPVars.doublequote(TagValues[0]);
@@ -786,8 +786,7 @@ namespace ProjectGeneration
                     // table's own setting is read.
                     ctrl.CtrlSkipHeaderFooter = false;
                     string ItemId = CtrlItemId(ctrl);
-                    // The item id may differ from CtrlID for multi-page items, but the
-                    // skip-header-footer flag below is read from the CtrlID entry.
+                    // The item id may differ from CtrlID for multi-page items.
                     if (Tbl.ControlList.ItemExist(ItemId)) { // support multi-pages item Id (e.g. view_tab, grid_tab)
                         success = Tbl.ControlList.Item(ItemId).ItemGen;
                         bool auditTrail = this.GetVBoolean("AuditTrailToDB");
@@ -795,7 +794,7 @@ namespace ProjectGeneration
                         // and the table itself is not marked for generation.
                         if (auditTrail && Tbl.TblName == System.Convert.ToString(this.GetV("AuditTrailTable")) && !Tbl.TblGen) // for audit trail
                             success = true;
-                        ctrl.CtrlSkipHeaderFooter = Tbl.ControlList.Item(ctrl.CtrlID).ItemSkipHeaderFooter;
+                        ctrl.CtrlSkipHeaderFooter = Tbl.ControlList.Item(ItemId).ItemSkipHeaderFooter;
                     } else if (ctrl.CtrlID == "info") { // export info page for export all
                         success = exp_all;
                     } else if (ctrl.CtrlID == "gridcls") { // export grid closed only works for export grid with close button

@@ -480,8 +480,10 @@ namespace ProjectGeneration {
 					string dest = GetFolder(Ctrl.CtrlOFolderID, Ctrl.CtrlOFolder);
 					if (Ctrl.CtrlIFiles == "*.*") { // Copy all files and folders
 						if (AGPVars.STATUS.StatusIsCancelled()) return 0; // Check for cancelled status
+						CopyAllFilesAndFolders(src, OutDSN(dest, string.Empty, testrun));
 					} else if (Ctrl.CtrlIFiles == "*") { // Copy all files in the directory
 						if (AGPVars.STATUS.StatusIsCancelled()) return 0; // Check for cancelled status
+						CopyAllFilesAndFolders(src, OutDSN(dest, string.Empty, testrun), false);
 					} else {
 						string[] cp = Ctrl.CtrlIFiles.Split(',');
 						foreach (string fi in cp) {
@@ -517,6 +519,7 @@ namespace ProjectGeneration {
 									} catch (Exception e) {
 										AGPVars.STATUS.SendMessage("Delete file " + fi + " failed:" + e.Message + "\r\n", true);
 									}
+									File.Copy(ifnam, ofnam, true);
 								}
 							}
 						}
@@ -543,6 +546,7 @@ namespace ProjectGeneration {
 						var overwrite = Ctrl.CtrlOverwrite;
 						if (OutputFolder(outfoldername, overwrite, false, testrun)) {
 							if (AGPVars.STATUS.StatusIsCancelled()) return 0; // Check for cancelled status
+							CopyAllFilesAndFolders(infoldername, outfoldername);
 						}
 					}
 				}

@@ -16,6 +16,7 @@ namespace ProjectGeneration.Tests {
 				installed = true;
 			}
 			ProjectGenerator gen = new ProjectGenerator();
+			GC.SuppressFinalize(gen); // a dropped generator's finalizer would clear the next one's shared project
 			return gen;
 		}
 

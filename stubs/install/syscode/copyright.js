@@ -1,0 +1,1 @@
+Generated from template <!--##=PROJ.Template##-->

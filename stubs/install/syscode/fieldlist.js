@@ -1,0 +1,1 @@
+<!--## for (let i = 0; i < tbl._Fields.length; i++) { if (i > 0) ewOut += "\r\n"; ##--><li><!--##=tbl._Fields[i].FldName##--></li><!--## } ##-->

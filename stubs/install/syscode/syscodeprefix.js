@@ -1,0 +1,1 @@
+let ewOut = ""; // output of <name>(<parm>)

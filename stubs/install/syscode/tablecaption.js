@@ -1,0 +1,1 @@
+<!--##=tbl.TblCaption || tbl.TblName##-->

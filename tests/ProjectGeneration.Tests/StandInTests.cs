@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using MySqlConnector;
+using Xunit;
+
+namespace ProjectGeneration.Tests {
+	// The jobs that go through the stand-ins of the outside components (converter, prompt,
+	// mapping dialog, status window)
+	public class StandInTests {
+		const string LoadDb = "LoadDB pgtest MySQL \"\" \"\" false \"\" \"\" localhost 3306 pgtest pgtest \"\" \"\" \"\" utf8 \"\" \"\" \"\" \"\" \"\"";
+
+		// A project on the MariaDB test database, saved in a new folder, with these root attributes
+		static string SavedProject(params string[] attributes) {
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Call(gen, LoadDb);
+			Assert.Equal("", gen.ProjErr);
+			string file = Path.Combine(TestEnv.TempFolder(), "shop.agx");
+			TestEnv.Call(gen, "Save " + file);
+			Assert.Equal("", gen.ProjErr);
+			XmlDocument xd = new XmlDocument();
+			xd.Load(file);
+			for (int i = 0; i < attributes.Length; i += 2) xd.DocumentElement.SetAttribute(attributes[i], attributes[i + 1]);
+			xd.Save(file);
+			return file;
+		}
+
+		// Runs the action with the console output captured
+		static string Output(Action action) {
+			TextWriter saved = Console.Out;
+			StringWriter sw = new StringWriter();
+			Console.SetOut(sw);
+			try {
+				action();
+			} finally {
+				Console.SetOut(saved);
+			}
+			return sw.ToString();
+		}
+
+		// The team-key cipher of Common.DecryptField: base64(IV + AES-256-CBC), key = SHA-256(team key)
+		static string Encrypt(string text, string key) {
+			using (Aes aes = Aes.Create())
+			using (SHA256 sha = SHA256.Create()) {
+				aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(key));
+				aes.GenerateIV();
+				byte[] plain = Encoding.UTF8.GetBytes(text);
+				using (ICryptoTransform enc = aes.CreateEncryptor()) {
+					return Convert.ToBase64String(aes.IV.Concat(enc.TransformFinalBlock(plain, 0, plain.Length)).ToArray());
+				}
+			}
+		}
+
+		static void MariaDb(string sql) {
+			using (MySqlConnection conn = new MySqlConnection("Server=localhost;Port=3306;Database=pgtest;User ID=pgtest;Password=pgtest")) {
+				conn.Open();
+				using (MySqlCommand cmd = new MySqlCommand(sql, conn)) cmd.ExecuteNonQuery();
+			}
+		}
+
+		[Fact]
+		public void LoadOfOlderFileLoadsTheConvertedFile() {
+			string file = SavedProject("Version", "16.0.0");
+			string old = Path.ChangeExtension(file, "agp");
+			File.Move(file, old);
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Answer();
+			TestEnv.Call(gen, "Load " + old + " false");
+			Assert.Equal("", gen.ProjErr);
+			Assert.True(gen.ProjInit);
+			Assert.True(File.Exists(file));
+			Assert.Equal(AGPVars.ProductFullVersion, gen.Project.Version);
+			Assert.Equal(file, AGPVars.ProjectFileName);
+			Assert.True(gen.IsDirty());
+		}
+
+		[Fact]
+		public void ImportReportProjReloadsTheSavedProject() {
+			string file = SavedProject();
+			string report = Path.Combine(Path.GetDirectoryName(file), "report.agp");
+			File.Copy(file, report);
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Answer();
+			TestEnv.Call(gen, "Load " + file + " false");
+			Assert.Equal("", gen.ProjErr);
+			Assert.Equal(true, TestEnv.Call(gen, "ImportReportProj " + report));
+			Assert.Equal("", gen.ProjErr);
+			Assert.True(gen.ProjInit);
+			XmlDocument xd = new XmlDocument();
+			xd.Load(file);
+			Assert.Equal(AGPVars.ProductFullVersion, xd.DocumentElement.GetAttribute("Version"));
+			Assert.Equal(true, gen.GetV("ImportReportProject"));
+		}
+
+		[Fact]
+		public void EncryptedGitRemoteUrlAsksTheTeamKey() {
+			string key = "team-" + Guid.NewGuid().ToString("N");
+			string file = SavedProject("GitRemoteUrl", Encrypt("https://git.example.org/shop.git", key));
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Answer(key);
+			string shown = Output(() => TestEnv.Call(gen, "Load " + file + " false"));
+			Assert.Contains("Team Encryption Key", shown);
+			Assert.Equal("", gen.ProjErr);
+			Assert.True(gen.ProjInit);
+		}
+
+		[Fact]
+		public void WrongTeamKeyLeavesNoProject() {
+			string file = SavedProject("GitRemoteUrl", Encrypt("https://git.example.org/shop.git", "right key"));
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Answer("wrong key");
+			TestEnv.Call(gen, "Load " + file + " false");
+			Assert.Contains("Invalid Team Encryption Key", gen.ProjErr);
+			Assert.False(gen.ProjInit);
+		}
+
+		[Fact]
+		public void SyncTableMapsRenamedColumnsToOldFields() {
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Call(gen, LoadDb);
+			gen.Project.DB.TableItem("customers").FieldItem("name").FldCaption = "Customer name";
+			MariaDb("ALTER TABLE customers RENAME COLUMN name TO full_name");
+			try {
+				TestEnv.Answer("name");
+				string shown = Output(() => TestEnv.Call(gen, "SyncTable customers"));
+				Assert.Contains("full_name", shown);
+			} finally {
+				MariaDb("ALTER TABLE customers RENAME COLUMN full_name TO name");
+			}
+			Assert.Equal("", gen.ProjErr);
+			AGPTable tbl = gen.Project.DB.TableItem("customers");
+			Assert.False(tbl.FieldExist("name"));
+			Assert.Equal("Customer name", tbl.FieldItem("full_name").FldCaption);
+		}
+
+		[Fact]
+		public void UnregisteredGenerationWritesTheProductHeaderAndFooter() {
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Call(gen, LoadDb);
+			string dest = TestEnv.TempFolder();
+			TestEnv.Call(gen, "SetV Destination " + dest);
+			TestEnv.Call(gen, "SetV HeaderLogo \"My Shop\"");
+			TestEnv.Call(gen, "SetV FooterText \"Shop footer\"");
+			TestEnv.Answer();
+			TestEnv.Call(gen, "GenScript");
+			Assert.Equal("", gen.ProjErr);
+			string header = AGPVars.ProductDispName + " " + AGPVars.ProductMetaVersion;
+			string footer = "&copy;" + DateTime.Now.Year + " Sample Works Inc. All rights reserved.";
+			string index = File.ReadAllText(Path.Combine(dest, "index.html"));
+			Assert.Contains("<header>" + header + "</header>", index);
+			Assert.Contains("<footer>" + footer, index);
+			Assert.DoesNotContain("My Shop", index);
+		}
+
+		[Fact]
+		public void BringToFrontShowsTheStatusOverTheHostWindow() {
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			TestEnv.Call(gen, "hwnd 4711");
+			Assert.Equal(4711, TestEnv.Call(gen, "hwnd"));
+			TestEnv.Call(gen, LoadDb);
+			TestEnv.Call(gen, "Save " + Path.Combine(TestEnv.TempFolder(), "shop.agx"));
+			Assert.StartsWith("[4711] ", Output(() => TestEnv.Call(gen, "BringToFront")));
+		}
+	}
+}
