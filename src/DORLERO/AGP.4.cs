@@ -461,7 +461,7 @@ namespace ProjectGeneration
             var appScriptFile = AppName + ".js";
             // A git source runs syscode\functions.js from the git path. Otherwise the product's
             // module under the install path's node\node_modules is run. Both are given the project
-            // JSON from the cache folder as the argument.
+            // JSON from the cache folder as the argument, then the id of a function to run, if any.
             if(common.UseGitSource())
             {
                 appScriptFile = Path.Combine(common.GetGitPath(), "syscode", "functions.js");
@@ -471,7 +471,7 @@ namespace ProjectGeneration
                 appScriptFile = Path.Combine(new string[] { common.GetInstallPath(), "node", "node_modules", AppName, appScriptFile });
             }
 
-            var ProjScriptFile = Path.Combine(AGPVars.AppDataFolder, ProjName, "cache", ScriptFileName(string.Empty, "json"));
+            var ProjScriptFile = Path.Combine(AGPVars.AppDataFolder, ProjName, "cache", Project.ProjVar + ".json");
             var wdir = (common.UseGitSource() ? common.GetGitPath() : common.GetInstallPath()) + "\\node";
             var cmd = "node " + "\"" + appScriptFile + "\"" + " \"" + ProjScriptFile + "\"" + (string.IsNullOrEmpty(id) ? string.Empty : " \"" + id + "\"");
             AGPVars.STATUS.ExecuteSend(cmd, wdir);

@@ -119,12 +119,12 @@ namespace ProjectGeneration {
 		}
 
 		/// <summary>
-		/// Reads the schema. tableName "" reads every table and view and takes the connection
-		/// settings (a project with DynamicLoadDB gets its tables unloaded, without fields, unless
-		/// this is a schema copy); "@" takes only the connection settings; "#" reads the tables of
-		/// DBLinkTableList as link tables under their project names; any other name reads that
-		/// table, under projTableName as a link table when one is given, replacing an entry of
-		/// that name. Returns 0 on success.
+		/// Reads the schema and takes the connection settings. tableName "" reads every table and
+		/// view (a project with DynamicLoadDB gets its tables unloaded, without fields, unless this
+		/// is a schema copy); "@" reads no table; "#" reads the tables of DBLinkTableList as link
+		/// tables under their project names; any other name reads that table, replacing an entry
+		/// of that name, or, with a projTableName, reads it as a link table under that name and
+		/// leaves the connection settings alone. Returns 0 on success.
 		/// </summary>
 		public int LoadDb(string dbName, string dbType, string path, string phyPath, bool useServerMapPath, string connStr, string schema, string host, string port, string uid, string pwd, string sid, string method, string url, string encoding, string tableName, string projTableName, string sslCaCert, string sslCert, string sslCipherList, string sslKey, string sslMode) {
 			ewsqlx2.ewSQL sql = Connect(dbName, dbType, schema, host, port, uid, pwd, method, url, encoding, sslCaCert, sslCert, sslCipherList, sslKey, sslMode);
@@ -150,7 +150,8 @@ namespace ProjectGeneration {
 						read.Add(ReadTable(sql, row, link ? projTableName : tableName, link ? "LINKTABLE" : (string)row["Type"], true, q, pg));
 					}
 				}
-				if (tableName == "" || tableName == "@") {
+				// A table loaded under a project name goes into a database of another connection
+				if (tableName == "" || tableName == "@" || tableName == "#" || String.IsNullOrEmpty(projTableName)) {
 					DBName = dbName; DBType = dbType; DBPath = path; DBPhyPath = phyPath; DBUseServerMapPath = useServerMapPath; DBConnstr = connStr;
 					DBSchema = schema; DBHost = host; DBPort = port; DBUID = uid; DBPwd = pwd; DBSID = sid; DBConnectionMethod = method; DBURL = url;
 					DBEncoding = encoding; DBSslCaCert = sslCaCert; DBSslCert = sslCert; DBSslCipherList = sslCipherList; DBSslKey = sslKey; DBSslMode = sslMode;

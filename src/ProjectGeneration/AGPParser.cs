@@ -9,10 +9,10 @@ namespace ProjectGeneration {
 	// Syntax of a template file (all markers are case-sensitive):
 	//   <!--## code ##-->         script block: JavaScript copied into the generated script.
 	//   <!--##=expression##-->    function block: the value of the JavaScript expression is output.
-	//                             BlockName is the expression, trimmed. When only white space stands
-	//                             before it on its line, the block is FunctionIndent and BlockIndent
-	//                             holds that white space (the white space itself stays in the
-	//                             content before it).
+	//                             BlockName is the expression, trimmed. When only white space (at
+	//                             least one space or tab) stands before it on its line, the block is
+	//                             FunctionIndent and BlockIndent holds that white space (the white
+	//                             space itself stays in the content before it).
 	//   <!--##@phraseId##-->      language block: outputs the phrase; BlockName is the phrase id.
 	//   <!--##session NAME##-->   start and end of a named session (a part of a file that a control
 	//   <!--##/session##-->       session takes with GetSession); Parse drops these markers.
@@ -86,7 +86,7 @@ namespace ProjectGeneration {
 					content += before;
 					AddContent(ref content);
 					string expr = code.Substring(1).Trim();
-					blocks.Add(new Block { Type = indent == null ? AGBlockType.Function : AGBlockType.FunctionIndent, Value = expr, Name = expr, Indent = indent ?? "" });
+					blocks.Add(new Block { Type = String.IsNullOrEmpty(indent) ? AGBlockType.Function : AGBlockType.FunctionIndent, Value = expr, Name = expr, Indent = indent ?? "" });
 				} else if (code.StartsWith("@")) {
 					content += before;
 					AddContent(ref content);
@@ -183,8 +183,7 @@ namespace ProjectGeneration {
 			}
 			string indent = LineIndent(src, close);
 			if (indent != null && close - indent.Length >= textStart && SkipLineEnd(src, closeEnd + BlockEnd.Length) >= 0) close -= indent.Length;
-			string text = src.Substring(textStart, Math.Max(0, close - textStart));
-			return text;
+			return src.Substring(textStart, Math.Max(0, close - textStart));
 		}
 	}
 }

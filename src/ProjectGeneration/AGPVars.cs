@@ -17,7 +17,7 @@ namespace ProjectGeneration {
 		// Property names the copy and sync code never copies: identity, schema-owned and structural
 		// members, so that copying settings never renames, retypes or re-links an object
 		public static List<string> TableSyncExceptionList { get; } = new List<string> { "TblName", "TblVar", "TblType", "TblSchema", "TblKey", "TblSQL", "TblCustomSQL", "TblLoaded", "TblSeq", "TblSync", "TblSyncMessage", "TblCustomError", "LinkDBID", "LinkTableName", "_Fields", "_Charts", "_DashboardItems", "ControlList", "_ControlList", "FieldCount", "ChartCount", "CurrentFieldItem", "CurrentChartItem" };
-		public static List<string> FieldSyncExceptionList { get; } = new List<string> { "FldName", "FldVar", "FldType", "FldTypeName", "NativeDataType", "FldSize", "FldIsPrimaryKey", "FldAutoIncrement", "FldIsCustom", "FldSeq", "FldSync", "FldSyncMessage", "FldQuoteS", "FldQuoteE", "FldSourceName", "FldSourceTable", "FldSourceField", "FldDbDefault" };
+		public static List<string> FieldSyncExceptionList { get; } = new List<string> { "FldName", "FldVar", "FldType", "FldTypeName", "NativeDataType", "FldSize", "FldIsPrimaryKey", "FldAutoIncrement", "FldSupport", "FldAttribute", "FldReq", "FldZeroLen", "FldUniqueIdx", "FldAlias", "FldIsCustom", "FldSeq", "FldSync", "FldSyncMessage", "FldQuoteS", "FldQuoteE", "FldSourceName", "FldSourceTable", "FldSourceField", "FldDbDefault" };
 		public static List<string> ChartSyncExceptionList { get; } = new List<string> { "ChartName", "ChartVar", "ChartSeq", "ControlList" };
 		public static List<string> LinkDbCopyExceptionList { get; } = new List<string> { "DBID", "DBVar", "DBSeq", "_Tables", "CurrentTableItem", "TableCount", "DBLinkTableList" };
 

@@ -78,7 +78,7 @@ namespace ProjectGeneration {
 			CopySource(false, copycnt);
 			foreach (AGPControl Ctrl in Project.Controls) {
 				string id = CtrlItemId(Ctrl), folder = GetFolder(Ctrl.CtrlOFolderID, Ctrl.CtrlOFolder);
-				if (!CheckCond(Ctrl.CtrlCond) || (Project.ControlList.ItemExist(id) && !Project.ControlList.Item(id).ItemGen)) continue;
+				if (!new[] { "config", "language", "locale", "external" }.Contains(Ctrl.CtrlType) || !CheckCond(Ctrl.CtrlCond) || (Project.ControlList.ItemExist(id) && !Project.ControlList.Item(id).ItemGen)) continue;
 				if (Ctrl.CtrlType == "config")
 					CreateConfigFile(OutDSN(folder, GetFileNameByCtrl(Ctrl), false));
 				else if (Ctrl.CtrlType == "language")

@@ -147,6 +147,8 @@ namespace ProjectGeneration.Tests {
 			link.DeleteField("credit");
 			Assert.True((bool)Call(gen, "SyncLinkDB pgtest " + PgArgs));
 			Assert.True(link.FieldExist("credit"));
+			Assert.Equal(0, (int)Call(gen, "CheckTable pg_customers"));
+			Assert.Equal("", gen.ProjErr);
 			Assert.True((bool)Call(gen, "UnloadLinkDB pgtest"));
 			Assert.False(gen.Project.LinkDBExist("pgtest"));
 			Assert.Null(Table(gen, "pg_customers"));
@@ -175,20 +177,22 @@ namespace ProjectGeneration.Tests {
 		[Fact]
 		public void CustomView_LoadCustomViewLoadViewAndChangeToView() {
 			ProjectGenerator gen = LoadMy();
-			Call(gen, "LoadCustomView cv \"SELECT c.name AS cname, o.amount FROM customers c JOIN orders o ON o.customer_id = c.id\" false");
+			Table(gen, "customers").FieldItem("name").FldCaption = "Customer";
+			Call(gen, "LoadCustomView cv \"SELECT c.name AS cname, o.amount FROM customers c JOIN orders o ON o.customer_id = c.id\" true");
 			Assert.Equal("", gen.ProjErr);
 			AGPField cname = Table(gen, "cv").FieldItem("cname");
+			Assert.Equal("Customer", cname.FldCaption);
 			Assert.Equal("CUSTOMVIEW", Table(gen, "cv").TblType);
 			Assert.Equal("customers", cname.FldSourceTable);
 			Assert.Equal("name", cname.FldSourceField);
 			Assert.True(cname.FldAlias);
 			Call(gen, "UnLoadTable customer_orders");
-			Table(gen, "customers").FieldItem("name").FldCaption = "Customer";
 			Call(gen, "LoadView customer_orders \"SELECT c.id AS customer_id, c.name, o.id AS order_id, o.amount, o.ordered FROM customers c JOIN orders o ON o.customer_id = c.id\" true");
 			AGPTable view = Table(gen, "customer_orders");
 			Assert.Equal("VIEW", view.TblType);
 			Assert.Equal("Customer", view.FieldItem("name").FldCaption);
 			Assert.Equal("", view.TblCustomSQL);
+			Assert.Equal(0, (int)Call(gen, "CheckTable customer_orders"));
 			// The view's columns under a custom view, converted to the view (loaded under its name)
 			gen.Project.DB.DeleteTable("customer_orders");
 			Call(gen, "LoadCustomView cv2 \"SELECT c.id AS customer_id, c.name, o.id AS order_id, o.amount, o.ordered FROM customers c JOIN orders o ON o.customer_id = c.id\" false");
@@ -247,6 +251,8 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal("Client name", amount.FldCaption);
 			Assert.Equal("amount", amount.FldName);
 			Assert.Equal(GlobalData.EWFieldType.decimal_, amount.FldType);
+			Assert.False(amount.FldReq);
+			Assert.Equal(0x74, amount.FldAttribute);
 		}
 
 		[Fact]

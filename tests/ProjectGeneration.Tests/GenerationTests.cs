@@ -90,6 +90,7 @@ namespace ProjectGeneration.Tests {
 		public void RunCacheScriptWritesPagesAgain() {
 			string dest;
 			ProjectGenerator gen = Loaded(out dest);
+			TestEnv.Call(gen, "SetV ProjVar Shop"); // the cache's project JSON is shop.json
 			Generate(gen);
 			string page = Page(gen, "customers", "list"), index = Path.Combine(dest, "index.html");
 			File.Delete(page);

@@ -104,11 +104,11 @@ namespace ProjectGeneration.Tests {
 
 		[Fact]
 		public void SaveCommitsTheProjectFileInAGitWorkTree() {
-			string dir = TestEnv.TempFolder();
+			string dir = TestEnv.TempFolder(), name = "git" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			Repository.Init(dir);
 			ProjectGenerator gen = TestEnv.NewGenerator();
 			AGPVars.ProjectFileName = ""; // a new project (saving under another name would drop the URL)
-			string file = Path.Combine(dir, "proj.agx");
+			string file = Path.Combine(dir, name + ".agx");
 			TestEnv.Call(gen, "SetV GitRemoteUrl https://git.example.com/team/proj.git");
 			TestEnv.Call(gen, "SetV GitUserName tester");
 			object oldKey = SetReg("EncryptionKeys", "TeamKey", "k1");
@@ -119,10 +119,11 @@ namespace ProjectGeneration.Tests {
 				using (Repository repo = new Repository(dir)) {
 					Commit c = Assert.Single(repo.Commits);
 					Assert.Equal("tester", c.Author.Name);
-					Assert.Equal(File.ReadAllText(file), ((Blob)c["proj.agx"].Target).GetContentText());
+					Assert.Equal(File.ReadAllText(file), ((Blob)c[name + ".agx"].Target).GetContentText());
 				}
 			} finally {
 				SetReg("EncryptionKeys", "TeamKey", oldKey);
+				foreach (string b in Directory.GetFiles(AGPVars.BackupFolder, name + "_*.agx")) File.Delete(b);
 			}
 		}
 
