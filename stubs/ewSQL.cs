@@ -42,7 +42,7 @@ namespace ewsqlx2 {
 			try {
 				string type = (ServerType ?? "").ToUpperInvariant();
 				if (type == "MYSQL") {
-					var b = new MySqlConnectionStringBuilder { Server = host, UserID = uid, Password = pwd, Database = dbName, AllowUserVariables = true };
+					var b = new MySqlConnectionStringBuilder { Server = host, UserID = uid, Password = pwd, Database = dbName };
 					if (port > 0) b.Port = (uint)port;
 					if (!String.IsNullOrEmpty(SslMode)) b.SslMode = (MySqlSslMode)Enum.Parse(typeof(MySqlSslMode), SslMode, true);
 					if (!String.IsNullOrEmpty(SsLCaCert)) b.SslCa = SsLCaCert;

@@ -115,12 +115,12 @@ namespace ewUtils {
 		string caption = "", status = "";
 		bool cancelled;
 
-		// Ctrl+C requests a cancel of the running job (a second one ends the program)
+		// Ctrl+C on the console requests a cancel of the running job, as the window's Cancel
+		// button does (a second one ends the program)
 		public AGPStatus() {
 			Console.CancelKeyPress += (s, e) => {
 				e.Cancel = !cancelled;
 				cancelled = true;
-				Console.Error.WriteLine("DEBUGCANCEL");
 			};
 		}
 
@@ -141,7 +141,6 @@ namespace ewUtils {
 		// Hides the window (its last caption and status stay for BringStatusToFront); a cancel
 		// requested while it was shown ends with it
 		public void CloseStatus() {
-			if (cancelled) Console.Error.WriteLine("DEBUGRESET" + Environment.StackTrace);
 			cancelled = false;
 		}
 
@@ -174,7 +173,6 @@ namespace ewUtils {
 		}
 
 		public bool StatusIsCancelled() {
-			if (cancelled) Console.Error.WriteLine("DEBUGSEEN");
 			return cancelled;
 		}
 

@@ -471,7 +471,7 @@ namespace ProjectGeneration
                 appScriptFile = Path.Combine(new string[] { common.GetInstallPath(), "node", "node_modules", AppName, appScriptFile });
             }
 
-            var ProjScriptFile = Path.Combine(AGPVars.AppDataFolder, ProjName, "cache", Project.ProjVar + ".json");
+            var ProjScriptFile = Path.Combine(AGPVars.AppDataFolder, ProjName, "cache", ScriptFileName(string.Empty, "json"));
             var wdir = (common.UseGitSource() ? common.GetGitPath() : common.GetInstallPath()) + "\\node";
             var cmd = "node " + "\"" + appScriptFile + "\"" + " \"" + ProjScriptFile + "\"" + (string.IsNullOrEmpty(id) ? string.Empty : " \"" + id + "\"");
             AGPVars.STATUS.ExecuteSend(cmd, wdir);

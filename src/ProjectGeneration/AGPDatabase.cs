@@ -77,6 +77,7 @@ namespace ProjectGeneration {
 			return _Tables.Find(t => t.TblName == name);
 		}
 
+		// Null out of range (a project without tables selects table 1 on load)
 		public AGPTable TableItem(int index) {
 			return index >= 1 && index <= _Tables.Count ? _Tables[index - 1] : null;
 		}
@@ -141,7 +142,7 @@ namespace ProjectGeneration {
 							if (row != null) read.Add(ReadTable(sql, row, lt.ProjectTableName, "LINKTABLE", true, q, pg));
 						}
 					} else if (tableName == "") {
-						bool fields = DBLoadSchema || AGPVars.PROJ == null || !AGPVars.PROJ.DynamicLoadDB;
+						bool fields = DBLoadSchema || !AGPVars.PROJ.DynamicLoadDB;
 						foreach (DataRow row in rows) read.Add(ReadTable(sql, row, (string)row["Name"], (string)row["Type"], fields, q, pg));
 					} else {
 						DataRow row = rows.FirstOrDefault(r => (string)r["Name"] == tableName);
@@ -190,7 +191,6 @@ namespace ProjectGeneration {
 		/// taken from a table gets that table and column as its source. Returns 0 on success.
 		/// </summary>
 		public int LoadCustomView(string dbName, string dbType, string path, string phyPath, bool useServerMapPath, string connStr, string schema, string host, string port, string uid, string pwd, string sid, string method, string url, string encoding, string sslCaCert, string sslCert, string sslCipherList, string sslKey, string sslMode, string tableName, string sql) {
-			if (String.IsNullOrEmpty(tableName) || String.IsNullOrEmpty(sql)) return Fail("Custom view name or SQL is empty.");
 			ewsqlx2.ewSQL ewsql = Connect(dbName, dbType, schema, host, port, uid, pwd, method, url, encoding, sslCaCert, sslCert, sslCipherList, sslKey, sslMode);
 			if (ewsql == null) return 1;
 			try {
@@ -218,7 +218,7 @@ namespace ProjectGeneration {
 		}
 
 		static int Fail(string msg) {
-			if (AGPVars.PROJ != null) AGPVars.PROJ.ProjErr = msg;
+			AGPVars.PROJ.ProjErr = msg;
 			return 1;
 		}
 

@@ -49,6 +49,7 @@ namespace ProjectGeneration.Tests {
 			return Path.Combine(Host.Program.InstallFolder(), name);
 		}
 
+		// Also issue 8 #5: the template's tagged table control (data|json) is counted by its own item
 		[Fact]
 		public void GenScriptWritesTablePagesAndProjectFiles() {
 			string dest;
@@ -90,7 +91,7 @@ namespace ProjectGeneration.Tests {
 		public void RunCacheScriptWritesPagesAgain() {
 			string dest;
 			ProjectGenerator gen = Loaded(out dest);
-			TestEnv.Call(gen, "SetV ProjVar Shop"); // the cache's project JSON is shop.json
+			TestEnv.Call(gen, "SetV ProjVar Shop"); // the cache's project JSON is shop.json, not Shop.json
 			Generate(gen);
 			string page = Page(gen, "customers", "list"), index = Path.Combine(dest, "index.html");
 			File.Delete(page);
@@ -100,6 +101,7 @@ namespace ProjectGeneration.Tests {
 			Assert.True(File.Exists(index));
 		}
 
+		// Also issue 8 #4: every content block of a non-function fragment is kept
 		[Fact]
 		public void CreateSyscodeFileWritesEveryFragment() {
 			ProjectGenerator gen = TestEnv.NewGenerator();
@@ -156,6 +158,21 @@ namespace ProjectGeneration.Tests {
 			TestEnv.Call(gen, "SetV Template " + folder + ".zip");
 			Assert.Equal("", TestEnv.Call(gen, "GenScript"));
 			Assert.Contains("Template version (99.0) newer than software version", gen.ProjErr);
+			Directory.Delete(Path.Combine(AGPVars.AppDataFolder, Path.GetFileName(folder)), true);
+		}
+
+		[Fact]
+		public void TemplateErrorInNodeFailsGeneration() {
+			string dest;
+			ProjectGenerator gen = Loaded(out dest);
+			string folder = Path.Combine(TestEnv.TempFolder(), "broken" + Guid.NewGuid().ToString("N"));
+			ZipFile.ExtractToDirectory(InstallFile("templates/default.zip"), folder);
+			File.WriteAllText(Path.Combine(folder, "table.html"), "<!--##=TABLE.NoSuchProperty.Name##-->");
+			ZipFile.CreateFromDirectory(folder, folder + ".zip");
+			TestEnv.Call(gen, "SetV Template " + folder + ".zip");
+			Assert.Equal("", TestEnv.Call(gen, "GenScript"));
+			Assert.StartsWith("Generation failed: " + Path.Combine(dest, "customers"), gen.ProjErr);
+			Directory.Delete(Path.Combine(AGPVars.AppDataFolder, Path.GetFileName(folder)), true);
 		}
 
 		[Fact]

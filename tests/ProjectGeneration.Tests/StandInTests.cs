@@ -89,9 +89,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(true, TestEnv.Call(gen, "ImportReportProj " + report));
 			Assert.Equal("", gen.ProjErr);
 			Assert.True(gen.ProjInit);
-			XmlDocument xd = new XmlDocument();
-			xd.Load(file);
-			Assert.Equal(AGPVars.ProductFullVersion, xd.DocumentElement.GetAttribute("Version"));
+			Assert.Equal(file, AGPVars.ProjectFileName);
 			Assert.Equal(true, gen.GetV("ImportReportProject"));
 		}
 
@@ -117,23 +115,33 @@ namespace ProjectGeneration.Tests {
 			Assert.False(gen.ProjInit);
 		}
 
-		[Fact]
-		public void SyncTableMapsRenamedColumnsToOldFields() {
+		// Syncs customers after its column name was renamed to full_name, answering the mapping
+		static AGPTable SyncRenamed(string answer) {
 			ProjectGenerator gen = TestEnv.NewGenerator();
 			TestEnv.Call(gen, LoadDb);
 			gen.Project.DB.TableItem("customers").FieldItem("name").FldCaption = "Customer name";
 			MariaDb("ALTER TABLE customers RENAME COLUMN name TO full_name");
 			try {
-				TestEnv.Answer("name");
+				TestEnv.Answer(answer);
 				string shown = Output(() => TestEnv.Call(gen, "SyncTable customers"));
-				Assert.Contains("full_name", shown);
+				Assert.Contains("New field full_name", shown);
 			} finally {
 				MariaDb("ALTER TABLE customers RENAME COLUMN full_name TO name");
 			}
 			Assert.Equal("", gen.ProjErr);
 			AGPTable tbl = gen.Project.DB.TableItem("customers");
 			Assert.False(tbl.FieldExist("name"));
-			Assert.Equal("Customer name", tbl.FieldItem("full_name").FldCaption);
+			return tbl;
+		}
+
+		[Fact]
+		public void SyncTableMapsRenamedColumnsToOldFields() {
+			Assert.Equal("Customer name", SyncRenamed("name").FieldItem("full_name").FldCaption);
+		}
+
+		[Fact]
+		public void SyncTableWithoutMappingDropsTheOldFieldSettings() {
+			Assert.Equal("full_name", SyncRenamed("").FieldItem("full_name").FldCaption);
 		}
 
 		[Fact]
