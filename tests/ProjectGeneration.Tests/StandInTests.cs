@@ -119,6 +119,7 @@ namespace ProjectGeneration.Tests {
 		static AGPTable SyncRenamed(string answer) {
 			ProjectGenerator gen = TestEnv.NewGenerator();
 			TestEnv.Call(gen, LoadDb);
+			gen.Project.ProjVar = "st" + Guid.NewGuid().ToString("N"); // the sync log is named by ProjVar and the second
 			gen.Project.DB.TableItem("customers").FieldItem("name").FldCaption = "Customer name";
 			MariaDb("ALTER TABLE customers RENAME COLUMN name TO full_name");
 			try {
