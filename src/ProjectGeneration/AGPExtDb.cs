@@ -1,19 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Xml;
 using System.Xml.Serialization;
-using Newtonsoft.Json;
 
 namespace ProjectGeneration {
 	// An extension's database-level attribute values, with its tables
-	public class AGPExtDb {
-		[XmlIgnore, JsonIgnore] public AGPExtProperties ExtProperties { get; } = new AGPExtProperties();
-		[XmlIgnore] public List<AGPExtension.AGExtProperty> Properties = new List<AGPExtension.AGExtProperty>();
-		[XmlElement("Properties"), JsonIgnore]
-		public XmlCDataSection Properties_Serialized {
-			get { return AGPExtProperties.Serialize(Properties); }
-			set { AGPExtProperties.Deserialize(Properties, value); }
-		}
+	public class AGPExtDb : AGPExtItem {
 		[XmlElement("Table")] public List<AGPExtTable> _Tables { get; set; } = new List<AGPExtTable>();
 
 		// True when the table is there afterwards (added or already present)

@@ -1,20 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.Xml;
 using System.Xml.Serialization;
-using Newtonsoft.Json;
 
 namespace ProjectGeneration {
 	// An extension's attribute values for one field, saved as a "Field" element
-	public class AGPExtField {
+	public class AGPExtField : AGPExtItem {
 		[XmlAttribute] public string FldName { get; set; } = string.Empty;
-		[XmlIgnore, JsonIgnore] public AGPExtProperties ExtProperties { get; } = new AGPExtProperties();
-		[XmlIgnore] public List<AGPExtension.AGExtProperty> Properties = new List<AGPExtension.AGExtProperty>();
-		[XmlElement("Properties"), JsonIgnore]
-		public XmlCDataSection Properties_Serialized {
-			get { return AGPExtProperties.Serialize(Properties); }
-			set { AGPExtProperties.Deserialize(Properties, value); }
-		}
-
 	}
 }

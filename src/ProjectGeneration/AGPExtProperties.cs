@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Xml.Serialization;
 using Newtonsoft.Json;
 
 namespace ProjectGeneration {
@@ -73,6 +74,17 @@ namespace ProjectGeneration {
 			foreach (AGPExtension.AGExtProperty p in list)
 				p.Value = conv.cData2(p.Value, p.Type);
 			props.AddRange(list);
+		}
+	}
+
+	// What every level of an extension's values holds: its attribute list, saved as CDATA JSON
+	public class AGPExtItem {
+		[XmlIgnore, JsonIgnore] public AGPExtProperties ExtProperties { get; } = new AGPExtProperties();
+		[XmlIgnore] public List<AGPExtension.AGExtProperty> Properties = new List<AGPExtension.AGExtProperty>();
+		[XmlElement("Properties"), JsonIgnore]
+		public XmlCDataSection Properties_Serialized {
+			get { return AGPExtProperties.Serialize(Properties); }
+			set { AGPExtProperties.Deserialize(Properties, value); }
 		}
 	}
 }

@@ -1,20 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Xml;
 using System.Xml.Serialization;
-using Newtonsoft.Json;
 
 namespace ProjectGeneration {
 	// An extension's attribute values for one table, with its charts and fields
-	public class AGPExtTable {
+	public class AGPExtTable : AGPExtItem {
 		[XmlAttribute] public string TblName { get; set; } = string.Empty;
-		[XmlIgnore, JsonIgnore] public AGPExtProperties ExtProperties { get; } = new AGPExtProperties();
-		[XmlIgnore] public List<AGPExtension.AGExtProperty> Properties = new List<AGPExtension.AGExtProperty>();
-		[XmlElement("Properties"), JsonIgnore]
-		public XmlCDataSection Properties_Serialized {
-			get { return AGPExtProperties.Serialize(Properties); }
-			set { AGPExtProperties.Deserialize(Properties, value); }
-		}
 		[XmlElement("Chart")] public List<AGPExtChart> _Charts { get; set; } = new List<AGPExtChart>();
 		[XmlElement("Field")] public List<AGPExtField> _Fields { get; set; } = new List<AGPExtField>();
 
