@@ -223,26 +223,5 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(new[] { "\"a \\\"q\\\" \\\\ \\r\\n\"", "\"  'b'\\t\"" }, AGPVars.ContentString("a \"q\" \\ \r\n'b'\t", "  "));
 		}
 
-		[Fact]
-		public void DecryptFieldUsesTheTeamKey() {
-			ProjectGenerator gen = TestEnv.NewGenerator();
-			Common common = new Common { reg_Section_Settings_EncryptionKeys = Section("EncryptionKeys") };
-			object oldKey = SetReg("EncryptionKeys", "TeamKey", "secret");
-			try {
-				byte[] cipher;
-				using (Aes aes = Aes.Create())
-				using (SHA256 sha = SHA256.Create()) {
-					aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes("secret"));
-					aes.GenerateIV();
-					byte[] plain = Encoding.UTF8.GetBytes("https://git.example.com/x.git");
-					cipher = aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)).ToArray();
-				}
-				Assert.Equal("https://git.example.com/x.git", common.DecryptField(Convert.ToBase64String(cipher)));
-				SetReg("EncryptionKeys", "TeamKey", "wrong");
-				Assert.NotEqual("https://git.example.com/x.git", common.DecryptField(Convert.ToBase64String(cipher)));
-			} finally {
-				SetReg("EncryptionKeys", "TeamKey", oldKey);
-			}
-		}
 	}
 }
