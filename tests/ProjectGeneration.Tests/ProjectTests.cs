@@ -182,7 +182,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(false, TestEnv.Call(gen, "LoadMenuFromXml " + Path.Combine(dir, "none.xml")));
 
 			// a report project file: its menus come in with ids + 10000 and its ProjID as source
-			string prod = AGPVars.ProductName.Replace("Maker", "ReportMaker");
+			string prod = System.Text.RegularExpressions.Regex.Replace(AGPVars.ProductName, "([A-Z][a-z]+)$", "Report$1"); // the report product's name
 			string template = Path.Combine(Host.Program.InstallFolder(), "templates", "default.zip");
 			string rpt = Write(dir, "report.xml", "<Project Product=\"" + prod + "\" Version=\"12.0.3\" Template=\"" + template + "\" ProjID=\"R1\">"
 				+ "<Database SecDefault=\"\"><Table TblName=\"sales\" TblLoaded=\"1\" TblType=\"REPORT\" TblReportType=\"summary\" TblVar=\"sales\" TblAnonymous=\"1\"/></Database>"
