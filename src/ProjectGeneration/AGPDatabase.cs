@@ -14,34 +14,9 @@ namespace ProjectGeneration {
 	/// nonzero and leaves the tables as they were. Written as the "Database" element of the
 	/// project file with its "Table" children. TableItem(int) and TableSeq are 1-based.
 	/// </summary>
-	public class AGPDatabase {
-		[XmlAttribute] public string DBID { get; set; } = "";
-		[XmlAttribute] public string DBVar { get; set; } = "";
-		[XmlAttribute] public string DBName { get; set; } = "";
-		[XmlAttribute] public string DBType { get; set; } = "";
-		[XmlAttribute] public string DBPath { get; set; } = "";
-		[XmlAttribute] public string DBPhyPath { get; set; } = "";
-		[XmlIgnore] public bool DBUseServerMapPath { get; set; }
-		[XmlAttribute] public string DBConnstr { get; set; } = "";
-		[XmlAttribute] public string DBSchema { get; set; } = "";
-		[XmlAttribute] public string DBHost { get; set; } = "";
-		[XmlAttribute] public string DBPort { get; set; } = "";
-		[XmlAttribute] public string DBUID { get; set; } = "";
-		[XmlAttribute] public string DBPwd { get; set; } = "";
-		[XmlAttribute] public string DBSID { get; set; } = "";
-		[XmlAttribute] public string DBConnectionMethod { get; set; } = "";
-		[XmlAttribute] public string DBURL { get; set; } = "";
-		[XmlAttribute] public string DBEncoding { get; set; } = "";
-		[XmlAttribute] public string DBSslCaCert { get; set; } = "";
-		[XmlAttribute] public string DBSslCert { get; set; } = "";
-		[XmlAttribute] public string DBSslCipherList { get; set; } = "";
-		[XmlAttribute] public string DBSslKey { get; set; } = "";
-		[XmlAttribute] public string DBSslMode { get; set; } = "";
+	public class AGPDatabase : AGPConnection {
 		[XmlAttribute] public string DBDBMSVer { get; set; } = "";
 		[XmlAttribute] public string DBProviderName { get; set; } = "";
-		[XmlAttribute] public string DBQuoteS { get; set; } = "";
-		[XmlAttribute] public string DBQuoteE { get; set; } = "";
-		[XmlIgnore] public bool DBDataTypeCompat { get; set; }
 		[XmlAttribute] public string SecDefault { get; set; } = "";
 		[XmlAttribute] public string SecUserLevelFld { get; set; } = "";
 		[XmlAttribute] public string SecUserProfileFld { get; set; } = "";
@@ -55,8 +30,6 @@ namespace ProjectGeneration {
 		[XmlAttribute] public string UserLevelPrivTblNameFld { get; set; } = "";
 		[XmlAttribute] public string UserLevelPrivUserLevelFld { get; set; } = "";
 		[XmlAttribute] public string UserLevelPrivPrivFld { get; set; } = "";
-		[XmlAttribute("DBUseServerMapPath"), JsonIgnore] public string DBUseServerMapPath_Serialized { get { return AGPProject.Bit(DBUseServerMapPath); } set { DBUseServerMapPath = AGPProject.Bit(value); } }
-		[XmlAttribute("DBDataTypeCompat"), JsonIgnore] public string DBDataTypeCompat_Serialized { get { return AGPProject.Bit(DBDataTypeCompat); } set { DBDataTypeCompat = AGPProject.Bit(value); } }
 		[XmlAttribute("UseDynamicUserLevel"), JsonIgnore] public string UseDynamicUserLevel_Serialized { get { return AGPProject.Bit(UseDynamicUserLevel); } set { UseDynamicUserLevel = AGPProject.Bit(value); } }
 
 		[XmlElement("Table")] public List<AGPTable> _Tables { get; set; } = new List<AGPTable>();
