@@ -252,7 +252,7 @@ namespace ProjectGeneration {
 				f.LoadFldDefault();
 				t._Fields.Add(f);
 			}
-			t.TblKey = String.Join("\r\n", t._Fields.Where(f => f.FldIsPrimaryKey).Select(f => f.FldName));
+			t.SetTblKey();
 			return t;
 		}
 
