@@ -37,13 +37,6 @@ namespace ProjectGeneration.Tests {
 			return gen.Project.DB.TableItem(name);
 		}
 
-		static void My(string sql) {
-			using (var c = new MySqlConnection("Server=localhost;User ID=pgtest;Password=pgtest;Database=pgtest")) {
-				c.Open();
-				new MySqlCommand(sql, c).ExecuteNonQuery();
-			}
-		}
-
 		static void Pg(string sql) {
 			using (var c = new NpgsqlConnection("Host=localhost;Username=pgtest;Password=pgtest;Database=pgtest")) {
 				c.Open();
@@ -257,13 +250,13 @@ namespace ProjectGeneration.Tests {
 
 		[Fact]
 		public void CheckAndSynchronize_AfterColumnAddedAndDropped() {
-			My("ALTER TABLE customers ADD extra INT");
+			TestEnv.MariaDb("ALTER TABLE customers ADD extra INT");
 			try {
 				ProjectGenerator gen = LoadMy();
 				Call(gen, "LoadCustomView cv \"SELECT id, extra FROM customers\" false");
 				Call(gen, "LoadReport rpt customers");
 				Assert.Equal(0, (int)Call(gen, "CheckDB"));
-				My("ALTER TABLE customers ADD email VARCHAR(80), DROP COLUMN extra");
+				TestEnv.MariaDb("ALTER TABLE customers ADD email VARCHAR(80), DROP COLUMN extra");
 				// customers: 1 new and 1 removed field, the table changed; cv no longer loads
 				Assert.Equal(3, (int)Call(gen, "CheckTable customers"));
 				Assert.Equal(3, (int)Call(gen, "CheckDB"));
@@ -278,7 +271,7 @@ namespace ProjectGeneration.Tests {
 				Assert.StartsWith(AGPVars.ReportFolder, gen.Project.SyncLog);
 				Assert.Contains("ADDED   : (Field) customers->email", File.ReadAllText(gen.Project.SyncLog));
 				Assert.Equal(0, (int)Call(gen, "CheckTable customers"));
-				My("ALTER TABLE customers DROP COLUMN email");
+				TestEnv.MariaDb("ALTER TABLE customers DROP COLUMN email");
 				TestEnv.Answer("");
 				Sync(gen, "SyncTable customers");
 				Assert.False(customers.FieldExist("email"));
@@ -290,19 +283,19 @@ namespace ProjectGeneration.Tests {
 				Sync(gen, "SyncReport rpt");
 				Assert.True(Table(gen, "rpt").FieldExist("name"));
 			} finally {
-				My("ALTER TABLE customers DROP COLUMN IF EXISTS extra, DROP COLUMN IF EXISTS email");
+				TestEnv.MariaDb("ALTER TABLE customers DROP COLUMN IF EXISTS extra, DROP COLUMN IF EXISTS email");
 			}
 		}
 
 		[Fact]
 		public void Load_WithAutoSync_AsksKeepOrUpdate() {
 			string file = Path.Combine(TestEnv.TempFolder(), "sync.agx");
-			My("ALTER TABLE customers ADD extra INT");
+			TestEnv.MariaDb("ALTER TABLE customers ADD extra INT");
 			try {
 				ProjectGenerator gen = LoadMy();
 				Call(gen, "Save " + file);
 				Assert.Equal("", gen.ProjErr);
-				My("ALTER TABLE customers ADD email VARCHAR(80), DROP COLUMN extra");
+				TestEnv.MariaDb("ALTER TABLE customers ADD email VARCHAR(80), DROP COLUMN extra");
 				gen = TestEnv.NewGenerator();
 				TestEnv.Answer("Keep");
 				Call(gen, "Load " + file + " true");
@@ -313,14 +306,14 @@ namespace ProjectGeneration.Tests {
 				Assert.True(Table(gen, "customers").FieldExist("email"));
 				Assert.False(Table(gen, "customers").FieldExist("extra"));
 			} finally {
-				My("ALTER TABLE customers DROP COLUMN IF EXISTS extra, DROP COLUMN IF EXISTS email");
+				TestEnv.MariaDb("ALTER TABLE customers DROP COLUMN IF EXISTS extra, DROP COLUMN IF EXISTS email");
 			}
 		}
 
 		// Issue 8 item 1: a column whose type changes group gets its data type defaults again
 		[Fact]
 		public void SyncCustomAndLinkTable_TypeGroupChange_ReloadsDataTypeDefaults() {
-			My("ALTER TABLE customers ADD extra INT");
+			TestEnv.MariaDb("ALTER TABLE customers ADD extra INT");
 			Pg("ALTER TABLE customers ADD extra INT");
 			try {
 				ProjectGenerator gen = LoadMy();
@@ -328,14 +321,14 @@ namespace ProjectGeneration.Tests {
 				Call(gen, "LoadLinkDB " + PgArgs);
 				Call(gen, "LoadLinkTable pgtest customers pg_customers");
 				Assert.Equal("=", Table(gen, "cv").FieldItem("extra").FldSrchOpr);
-				My("ALTER TABLE customers MODIFY extra VARCHAR(20)");
+				TestEnv.MariaDb("ALTER TABLE customers MODIFY extra VARCHAR(20)");
 				Pg("ALTER TABLE customers ALTER extra TYPE VARCHAR(20)");
 				Sync(gen, "SyncCustom cv");
 				Assert.Equal("LIKE", Table(gen, "cv").FieldItem("extra").FldSrchOpr);
 				Sync(gen, "SyncLinkTable pg_customers");
 				Assert.Equal("LIKE", Table(gen, "pg_customers").FieldItem("extra").FldSrchOpr);
 			} finally {
-				My("ALTER TABLE customers DROP COLUMN IF EXISTS extra");
+				TestEnv.MariaDb("ALTER TABLE customers DROP COLUMN IF EXISTS extra");
 				Pg("ALTER TABLE customers DROP COLUMN IF EXISTS extra");
 			}
 		}

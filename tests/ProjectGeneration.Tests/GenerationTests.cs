@@ -11,12 +11,11 @@ namespace ProjectGeneration.Tests {
 	// Generation with the stand-in template, syscode and Node.js module: GenScript, RunCacheScript,
 	// CreateSyscodeFile, RunScriptFunction
 	public class GenerationTests {
-		const string LoadDb = "LoadDB pgtest MySQL \"\" \"\" false \"\" \"\" localhost 3306 pgtest pgtest \"\" \"\" \"\" utf8 \"\" \"\" \"\" \"\" \"\"";
 
 		// A project on the MariaDB test database generating into a new folder
 		static ProjectGenerator Loaded(out string dest) {
 			ProjectGenerator gen = TestEnv.NewGenerator();
-			TestEnv.Call(gen, LoadDb);
+			TestEnv.Call(gen, TestEnv.LoadDb);
 			Assert.Equal("", gen.ProjErr);
 			dest = TestEnv.TempFolder();
 			TestEnv.Call(gen, "SetV Destination " + dest);

@@ -10,14 +10,13 @@ using Xunit;
 namespace ProjectGeneration.Tests {
 	// The project model and the project-file jobs (issue 3)
 	public class ProjectTests {
-		const string LoadDB = "LoadDB pgtest MySQL \"\" \"\" False \"\" \"\" localhost 3306 pgtest pgtest \"\" \"\" \"\" utf8 \"\" \"\" \"\" \"\" \"\"";
 
 		// A generator with a new project, with the MariaDB test database loaded when asked
 		static ProjectGenerator Shop(bool withDb) {
 			ProjectGenerator gen = TestEnv.NewGenerator();
 			TestEnv.Call(gen, "AddProj Shop");
 			if (withDb) {
-				TestEnv.Call(gen, LoadDB);
+				TestEnv.Call(gen, TestEnv.LoadDb);
 				Assert.Equal("", gen.ProjErr);
 			}
 			return gen;
@@ -38,7 +37,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(false, TestEnv.Call(gen, "ProjInit"));
 			Assert.Empty((AGPMenus)TestEnv.Call(gen, "MenuList"));
 			Assert.Empty((AGPExtensions)TestEnv.Call(gen, "Extensions"));
-			TestEnv.Call(gen, LoadDB);
+			TestEnv.Call(gen, TestEnv.LoadDb);
 			Assert.Equal(1, TestEnv.Call(gen, "DBCnt"));
 			Assert.Equal(true, TestEnv.Call(gen, "ProjInit"));
 			Assert.Equal(new[] { "customers", "customer_orders", "orders" }, ((AGPMenus)TestEnv.Call(gen, "MenuList")).Select(m => m.MenuUrl));

@@ -11,12 +11,11 @@ namespace ProjectGeneration.Tests {
 	// The jobs that go through the stand-ins of the outside components (converter, prompt,
 	// mapping dialog, status window)
 	public class StandInTests {
-		const string LoadDb = "LoadDB pgtest MySQL \"\" \"\" false \"\" \"\" localhost 3306 pgtest pgtest \"\" \"\" \"\" utf8 \"\" \"\" \"\" \"\" \"\"";
 
 		// A project on the MariaDB test database, saved in a new folder, with these root attributes
 		static string SavedProject(params string[] attributes) {
 			ProjectGenerator gen = TestEnv.NewGenerator();
-			TestEnv.Call(gen, LoadDb);
+			TestEnv.Call(gen, TestEnv.LoadDb);
 			Assert.Equal("", gen.ProjErr);
 			string file = Path.Combine(TestEnv.TempFolder(), "shop.agx");
 			TestEnv.Call(gen, "Save " + file);
@@ -51,13 +50,6 @@ namespace ProjectGeneration.Tests {
 				using (ICryptoTransform enc = aes.CreateEncryptor()) {
 					return Convert.ToBase64String(aes.IV.Concat(enc.TransformFinalBlock(plain, 0, plain.Length)).ToArray());
 				}
-			}
-		}
-
-		static void MariaDb(string sql) {
-			using (MySqlConnection conn = new MySqlConnection("Server=localhost;Port=3306;Database=pgtest;User ID=pgtest;Password=pgtest")) {
-				conn.Open();
-				using (MySqlCommand cmd = new MySqlCommand(sql, conn)) cmd.ExecuteNonQuery();
 			}
 		}
 
@@ -118,16 +110,16 @@ namespace ProjectGeneration.Tests {
 		// Syncs customers after its column name was renamed to full_name, answering the mapping
 		static AGPTable SyncRenamed(string answer) {
 			ProjectGenerator gen = TestEnv.NewGenerator();
-			TestEnv.Call(gen, LoadDb);
+			TestEnv.Call(gen, TestEnv.LoadDb);
 			gen.Project.ProjVar = "st" + Guid.NewGuid().ToString("N"); // the sync log is named by ProjVar and the second
 			gen.Project.DB.TableItem("customers").FieldItem("name").FldCaption = "Customer name";
-			MariaDb("ALTER TABLE customers RENAME COLUMN name TO full_name");
+			TestEnv.MariaDb("ALTER TABLE customers RENAME COLUMN name TO full_name");
 			try {
 				TestEnv.Answer(answer);
 				string shown = Output(() => TestEnv.Call(gen, "SyncTable customers"));
 				Assert.Contains("New field full_name", shown);
 			} finally {
-				MariaDb("ALTER TABLE customers RENAME COLUMN full_name TO name");
+				TestEnv.MariaDb("ALTER TABLE customers RENAME COLUMN full_name TO name");
 			}
 			Assert.Equal("", gen.ProjErr);
 			AGPTable tbl = gen.Project.DB.TableItem("customers");
@@ -148,7 +140,7 @@ namespace ProjectGeneration.Tests {
 		[Fact]
 		public void UnregisteredGenerationWritesTheProductHeaderAndFooter() {
 			ProjectGenerator gen = TestEnv.NewGenerator();
-			TestEnv.Call(gen, LoadDb);
+			TestEnv.Call(gen, TestEnv.LoadDb);
 			string dest = TestEnv.TempFolder();
 			TestEnv.Call(gen, "SetV Destination " + dest);
 			TestEnv.Call(gen, "SetV HeaderLogo \"My Shop\"");
@@ -169,7 +161,7 @@ namespace ProjectGeneration.Tests {
 			ProjectGenerator gen = TestEnv.NewGenerator();
 			TestEnv.Call(gen, "hwnd 4711");
 			Assert.Equal(4711, TestEnv.Call(gen, "hwnd"));
-			TestEnv.Call(gen, LoadDb);
+			TestEnv.Call(gen, TestEnv.LoadDb);
 			TestEnv.Call(gen, "Save " + Path.Combine(TestEnv.TempFolder(), "shop.agx"));
 			Assert.StartsWith("[4711] ", Output(() => TestEnv.Call(gen, "BringToFront")));
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MySqlConnector;
 using ProjectGeneration;
 using Xunit;
 
@@ -9,6 +10,9 @@ namespace ProjectGeneration.Tests {
 	// Installs once (as the host does), then gives each test a new generator on a new project
 	public static class TestEnv {
 		static bool installed;
+
+		// Loads the MariaDB test database (tests/db/setup.sh) as a host script line does
+		public const string LoadDb = "LoadDB pgtest MySQL \"\" \"\" false \"\" \"\" localhost 3306 pgtest pgtest \"\" \"\" \"\" utf8 \"\" \"\" \"\" \"\" \"\"";
 
 		public static ProjectGenerator NewGenerator() {
 			if (!installed) {
@@ -34,6 +38,14 @@ namespace ProjectGeneration.Tests {
 		// Runs a host script line (Member arg arg ...) as the host does
 		public static object Call(ProjectGenerator gen, string line) {
 			return Host.Program.Call(gen, Host.Program.Words(line));
+		}
+
+		// Runs a statement on the MariaDB test database (a test that alters it restores it)
+		public static void MariaDb(string sql) {
+			using (MySqlConnection conn = new MySqlConnection("Server=localhost;Port=3306;Database=pgtest;User ID=pgtest;Password=pgtest")) {
+				conn.Open();
+				using (MySqlCommand cmd = new MySqlCommand(sql, conn)) cmd.ExecuteNonQuery();
+			}
 		}
 	}
 }
