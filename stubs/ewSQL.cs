@@ -140,8 +140,11 @@ namespace ewsqlx2 {
 					// attribute number (0-based here)
 					if (IsPg) pgColumns = ((NpgsqlDataReader)rd).GetColumnSchema().Select(c => new[] { Convert.ToString(c.TableOID), Convert.ToString(c.ColumnAttributeNumber + 1) }).ToList();
 				}
-				for (int i = 0; pgColumns != null && i < pgColumns.Count; i++)
+				// Each column also gets the labels of its enum type (none for other types), as in GetColumns
+				for (int i = 0; pgColumns != null && i < pgColumns.Count; i++) {
 					if (pgColumns[i][0] != "0") t.Rows[i]["BaseColumn"] = Convert.ToString(Query("SELECT attname FROM pg_attribute WHERE attrelid = @o::oid AND attnum = @n::int", "@o", pgColumns[i][0], "@n", pgColumns[i][1]).Rows[0][0]);
+					t.Rows[i]["Values"] = Convert.ToString(Query("SELECT string_agg(enumlabel, ',' ORDER BY enumsortorder) FROM pg_enum WHERE enumtypid = @o::oid", "@o", Convert.ToString(t.Rows[i]["NativeType"])).Rows[0][0]);
+				}
 			} finally {
 				if (!IsPg) Query("SET SESSION sql_select_limit = DEFAULT");
 			}

@@ -141,6 +141,8 @@ namespace ProjectGeneration {
 			foreach (var Fld in SrcTbl._Fields) {
 				if (Tbl.FieldExist(Fld.FldName)) { // field exist
 					var ReportFld = Tbl.FieldItem(Fld.FldName);
+					if (ReportFld.FldIsCustom) // not counted in FldCount
+						continue;
 					if (!ChkField(Fld, ReportFld)) { // field changed
 						cnt1++;
 						CustomError = true;

@@ -587,12 +587,17 @@ namespace ProjectGeneration
                         }
                     }
                 }
-                // Change MenuId in menu phrases
-                foreach (XmlNode node in xMenuPhrase) {
+            }
+
+            // Change MenuId in menu phrases, each once from its original id
+            foreach (XmlNode node in xMenuPhrase) {
+                foreach (KeyValuePair<int, int> kvp in changedMenuID) {
                     // Phrases are compared as strings, so a MenuId must be written exactly as
                     // int.ToString() produces it to be remapped.
-                    if (common.GetNodeAtt(node, "MenuId") == kvp.Key.ToString())
+                    if (common.GetNodeAtt(node, "MenuId") == kvp.Key.ToString()) {
                         ((XmlElement)node).SetAttribute("MenuId", kvp.Value.ToString());
+                        break;
+                    }
                 }
             }
 

@@ -677,8 +677,10 @@ namespace ProjectGeneration
                 SetV(id, common.cData2(val, typ));
             }
                     
-            // This flag lets the converter know the saved file comes from a report project import.
+            // This flag lets the converter know the saved file comes from a report project import,
+            // and the path tells it which report file to import.
             SetV("ImportReportProject", true);
+            SetV("ImportReportProjectFile", reportProjFile);
             Save(vProjFN);
 
             // Convert AGP/EWP and properties to current model version

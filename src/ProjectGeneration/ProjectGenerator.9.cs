@@ -24,6 +24,7 @@ namespace ProjectGeneration {
 				foreach (AGPField Fld in Tbl._Fields) cnt += GenFieldScript(Fld, true);
 			}
 			if (testrun) return cnt + copycnt;
+			if (!String.IsNullOrEmpty(Project.ProjErr)) return 0;
 			AGPVars.STATUS.SendMessage("Generating " + cnt + " files of " + GetGenCount() + " generation items...\r\n");
 			AGPVars.gen_count = 0;
 			string cache = Project.GenCache.CacheFolder;

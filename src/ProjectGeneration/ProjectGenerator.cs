@@ -172,15 +172,15 @@ namespace ProjectGeneration
             {
                 return aGProperty.Value;
             }
-            // Names that begin with "theme", in any case, take their type from the "Theme"
-            // section. Every other name, including an empty or null one, uses "Project".
+            // Names that begin with "theme", in any case, take their type and value from the
+            // "Theme" section. Every other name, including an empty or null one, uses "Project".
             string type = string.IsNullOrEmpty(Name) || !Name.ToLowerInvariant().StartsWith("theme") ? "Project" : "Theme";
             string strType = this.Project.Settings.LoadSettingType(type, Name);
             if (string.IsNullOrEmpty(strType))
             {
                 strType = "String";
             }
-            string text = this.Project.Settings.LoadSettingValue("Project", Name);
+            string text = this.Project.Settings.LoadSettingValue(type, Name);
             // Only a non-empty value is cached into Properties with its type, and after that the
             // Properties lookup answers. An empty value is not cached, so each call for it reads
             // the settings again and returns an empty string.

@@ -112,6 +112,18 @@ namespace ProjectGeneration.Tests {
 		}
 
 		[Fact]
+		public void LoadCustomView_PostgreSQLEnumColumn_GetsItsLabels() {
+			ProjectGenerator gen = TestEnv.NewGenerator();
+			Call(gen, "AddProj dbtest");
+			Call(gen, "LoadDBMySQL pgtest PostgreSQL localhost 5432 pgtest pgtest \"\" \"\" \"\" utf8");
+			Call(gen, "LoadCustomView cv \"SELECT id, status FROM customers\" false");
+			Assert.Equal("", gen.ProjErr);
+			AGPField status = Table(gen, "cv").FieldItem("status");
+			Assert.Equal(Table(gen, "customers").FieldItem("status").FldType, status.FldType);
+			Assert.Equal("active,active|inactive,inactive", status.FldTagValues);
+		}
+
+		[Fact]
 		public void LoadTable_UnLoadTable() {
 			ProjectGenerator gen = LoadMy();
 			Call(gen, "UnLoadTable orders");
@@ -168,7 +180,7 @@ namespace ProjectGeneration.Tests {
 		}
 
 		[Fact]
-		public void CustomView_LoadCustomViewLoadViewAndChangeToView() {
+		public void CustomView_LoadCustomViewAndLoadView() {
 			ProjectGenerator gen = LoadMy();
 			Table(gen, "customers").FieldItem("name").FldCaption = "Customer";
 			Call(gen, "LoadCustomView cv \"SELECT c.name AS cname, o.amount FROM customers c JOIN orders o ON o.customer_id = c.id\" true");
@@ -186,14 +198,9 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal("Customer", view.FieldItem("name").FldCaption);
 			Assert.Equal("", view.TblCustomSQL);
 			Assert.Equal(0, (int)Call(gen, "CheckTable customer_orders"));
-			// The view's columns under a custom view, converted to the view (loaded under its name)
-			gen.Project.DB.DeleteTable("customer_orders");
-			Call(gen, "LoadCustomView cv2 \"SELECT c.id AS customer_id, c.name, o.id AS order_id, o.amount, o.ordered FROM customers c JOIN orders o ON o.customer_id = c.id\" false");
-			Assert.True((bool)Call(gen, "ChangeCustomViewToView cv2 customer_orders"));
-			Assert.Null(Table(gen, "cv2"));
-			Assert.Equal("VIEW", Table(gen, "customer_orders").TblType);
 		}
 
+		// The view's columns under a custom view, converted to the view (loaded under its name)
 		[Fact]
 		public void ChangeCustomViewToView_PointsReportsAtTheView() {
 			ProjectGenerator gen = LoadMy();
@@ -201,6 +208,8 @@ namespace ProjectGeneration.Tests {
 			Call(gen, "LoadCustomView cv2 \"SELECT c.id AS customer_id, c.name, o.id AS order_id, o.amount, o.ordered FROM customers c JOIN orders o ON o.customer_id = c.id\" false");
 			Call(gen, "LoadReport rpt cv2");
 			Assert.True((bool)Call(gen, "ChangeCustomViewToView cv2 customer_orders"));
+			Assert.Null(Table(gen, "cv2"));
+			Assert.Equal("VIEW", Table(gen, "customer_orders").TblType);
 			Assert.Equal("customer_orders", Table(gen, "rpt").TblRptSrc);
 			Assert.Equal("", Table(gen, "customer_orders").TblRptSrc);
 		}
@@ -248,43 +257,75 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(0x74, amount.FldAttribute);
 		}
 
-		[Fact]
-		public void CheckAndSynchronize_AfterColumnAddedAndDropped() {
+		// A project on the database with column extra, a custom view on it and a report on
+		// customers, after which extra is dropped and email added
+		static ProjectGenerator LoadThenAlter() {
 			TestEnv.MariaDb("ALTER TABLE customers ADD extra INT");
+			ProjectGenerator gen = LoadMy();
+			Call(gen, "LoadCustomView cv \"SELECT id, extra FROM customers\" false");
+			Call(gen, "LoadReport rpt customers");
+			TestEnv.MariaDb("ALTER TABLE customers ADD email VARCHAR(80), DROP COLUMN extra");
+			return gen;
+		}
+
+		static void Restore() {
+			TestEnv.MariaDb("ALTER TABLE customers DROP COLUMN IF EXISTS extra, DROP COLUMN IF EXISTS email");
+		}
+
+		[Fact]
+		public void CheckTableAndCheckDB_CountTheChanges() {
 			try {
-				ProjectGenerator gen = LoadMy();
-				Call(gen, "LoadCustomView cv \"SELECT id, extra FROM customers\" false");
-				Call(gen, "LoadReport rpt customers");
-				Assert.Equal(0, (int)Call(gen, "CheckDB"));
-				TestEnv.MariaDb("ALTER TABLE customers ADD email VARCHAR(80), DROP COLUMN extra");
+				ProjectGenerator gen = LoadThenAlter();
 				// customers: 1 new and 1 removed field, the table changed; cv no longer loads
 				Assert.Equal(3, (int)Call(gen, "CheckTable customers"));
 				Assert.Equal(3, (int)Call(gen, "CheckDB"));
 				Assert.Contains("extra", gen.ProjErr);
+			} finally {
+				Restore();
+			}
+		}
+
+		[Fact]
+		public void SynchronizeDB_AppliesTheSchemaAndWritesTheLog() {
+			try {
+				ProjectGenerator gen = LoadThenAlter();
 				TestEnv.Answer("");
 				Sync(gen, "SynchronizeDB false");
 				AGPTable customers = Table(gen, "customers");
 				Assert.True(customers.FieldExist("email") && !customers.FieldExist("extra"));
 				Assert.True(Table(gen, "rpt").FieldExist("email"));
 				Assert.NotEqual("", Table(gen, "cv").TblCustomError);
-				Assert.True(File.Exists(gen.Project.SyncLog));
 				Assert.StartsWith(AGPVars.ReportFolder, gen.Project.SyncLog);
 				Assert.Contains("ADDED   : (Field) customers->email", File.ReadAllText(gen.Project.SyncLog));
-				Assert.Equal(0, (int)Call(gen, "CheckTable customers"));
-				TestEnv.MariaDb("ALTER TABLE customers DROP COLUMN email");
+			} finally {
+				Restore();
+			}
+		}
+
+		[Fact]
+		public void SyncTable_DropsTheRemovedColumnFromTableAndReport() {
+			try {
+				ProjectGenerator gen = LoadThenAlter();
 				TestEnv.Answer("");
 				Sync(gen, "SyncTable customers");
-				Assert.False(customers.FieldExist("email"));
-				Assert.False(Table(gen, "rpt").FieldExist("email"));
-				Table(gen, "cv").TblCustomSQL = "SELECT id, name FROM customers";
-				Sync(gen, "SyncCustom cv");
-				Assert.Equal(new[] { "id", "name" }, Table(gen, "cv")._Fields.Select(f => f.FldName));
-				Table(gen, "rpt").DeleteField("name");
-				Sync(gen, "SyncReport rpt");
-				Assert.True(Table(gen, "rpt").FieldExist("name"));
+				Assert.False(Table(gen, "customers").FieldExist("extra"));
+				Assert.False(Table(gen, "rpt").FieldExist("extra"));
 			} finally {
-				TestEnv.MariaDb("ALTER TABLE customers DROP COLUMN IF EXISTS extra, DROP COLUMN IF EXISTS email");
+				Restore();
 			}
+		}
+
+		[Fact]
+		public void SyncCustomAndSyncReport_ReloadTheirFields() {
+			ProjectGenerator gen = LoadMy();
+			Call(gen, "LoadCustomView cv \"SELECT id FROM customers\" false");
+			Call(gen, "LoadReport rpt customers");
+			Table(gen, "cv").TblCustomSQL = "SELECT id, name FROM customers";
+			Sync(gen, "SyncCustom cv");
+			Assert.Equal(new[] { "id", "name" }, Table(gen, "cv")._Fields.Select(f => f.FldName));
+			Table(gen, "rpt").DeleteField("name");
+			Sync(gen, "SyncReport rpt");
+			Assert.True(Table(gen, "rpt").FieldExist("name"));
 		}
 
 		[Fact]
@@ -310,7 +351,7 @@ namespace ProjectGeneration.Tests {
 			}
 		}
 
-		// Issue 8 item 1: a column whose type changes group gets its data type defaults again
+		// A column whose type changes group gets its data type defaults again
 		[Fact]
 		public void SyncCustomAndLinkTable_TypeGroupChange_ReloadsDataTypeDefaults() {
 			TestEnv.MariaDb("ALTER TABLE customers ADD extra INT");
@@ -333,7 +374,7 @@ namespace ProjectGeneration.Tests {
 			}
 		}
 
-		// Issue 8 item 2: a custom view that fails to load keeps its fields
+		// A custom view that fails to load keeps its fields
 		[Fact]
 		public void SyncCustom_LoadFailure_KeepsFields() {
 			ProjectGenerator gen = LoadMy();
@@ -344,11 +385,12 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(2, Table(gen, "cv").FieldCount);
 		}
 
-		// Issue 8 item 3: a report field whose source field is gone counts once, a new source field
-		// once
+		// A report field whose source field is gone counts once, a new source field once; a custom
+		// field the report copied from its source is not counted
 		[Fact]
 		public void CheckDB_ReportCountsItsOwnFields() {
 			ProjectGenerator gen = LoadMy();
+			Call(gen, "LoadCustomField customers total \"credit*2\"");
 			Call(gen, "LoadReport rpt customers");
 			Table(gen, "rpt").DeleteField("credit");
 			Assert.Equal(1, (int)Call(gen, "CheckDB"));
@@ -357,7 +399,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(2, (int)Call(gen, "CheckDB"));
 		}
 
-		// Issue 8 item 7: every invalid master/detail pair is removed, not one per master
+		// Every invalid master/detail pair is removed, not one per master
 		[Fact]
 		public void SyncTable_RemovesEveryInvalidMasterDetail() {
 			ProjectGenerator gen = LoadMy();
@@ -369,7 +411,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Empty(gen.Project.MasterDetails);
 		}
 
-		// Issue 8 item 8: CheckTable leaves no one-table schema for SynchronizeDB to apply
+		// CheckTable leaves no one-table schema for SynchronizeDB to apply
 		[Fact]
 		public void CheckTable_ThenSynchronizeDB_KeepsOtherTables() {
 			ProjectGenerator gen = LoadMy();

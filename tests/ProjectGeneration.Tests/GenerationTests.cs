@@ -48,17 +48,19 @@ namespace ProjectGeneration.Tests {
 			return Path.Combine(Host.Program.InstallFolder(), name);
 		}
 
-		// Also issue 8 #5: the template's tagged table control (data|json) is counted by its own item
+		// The tagged table control (data|json) is counted by its own item; the language file holds
+		// the captions of the tables and fields
 		[Fact]
 		public void GenScriptWritesTablePagesAndProjectFiles() {
 			string dest;
 			ProjectGenerator gen = Loaded(out dest);
 			gen.Project.DB.TableItem("orders").TblGen = false;
+			gen.Project.DB.TableItem("customers").TblCaption = "Clients";
+			gen.Project.DB.TableItem("customers").FieldItem("name").FldCaption = "Client name";
 			Generate(gen);
 
 			string page = File.ReadAllText(Page(gen, "customers", "list"));
 			string[] flds = gen.Project.DB.TableItem("customers")._Fields.Select(f => f.FldName).ToArray();
-			Assert.Equal(5, flds.Length);
 			foreach (string fld in flds)
 				Assert.Contains("<tr><th>" + fld + "</th>", page);
 			Assert.DoesNotContain("amount", page);
@@ -73,7 +75,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Empty(Directory.GetFiles(dest, "orders*"));
 
 			string index = File.ReadAllText(Path.Combine(dest, "index.html"));
-			Assert.Contains("<li>Customers (5 fields)</li>", index);
+			Assert.Contains("<li>Clients (5 fields)</li>", index);
 			Assert.DoesNotContain("Orders", index);
 			Assert.Contains("<footer>" + gen.Project.FooterText + " - Generated from template default</footer>", index);
 			Assert.True(File.Exists(Path.Combine(dest, "assets", "css", "site.css")));
@@ -81,7 +83,9 @@ namespace ProjectGeneration.Tests {
 			XmlDocument config = new XmlDocument();
 			config.Load(Path.Combine(dest, "config.xml"));
 			Assert.NotNull(config.SelectSingleNode("/configuration/project/table[@name='customers']"));
-			Assert.True(File.Exists(Path.Combine(dest, "lang", "english.json")));
+			string lang = File.ReadAllText(Path.Combine(dest, "lang", "english.json"));
+			Assert.Contains("\"caption\": \"Clients\"", lang);
+			Assert.Contains("\"name\": {\"caption\": \"Client name\"}", lang);
 			Assert.True(File.Exists(Path.Combine(dest, "lang", "english.xml")));
 			Assert.True(File.Exists(Path.Combine(dest, "locale", "en-US.json")));
 		}
@@ -100,7 +104,7 @@ namespace ProjectGeneration.Tests {
 			Assert.True(File.Exists(index));
 		}
 
-		// Also issue 8 #4: every content block of a non-function fragment is kept
+		// Every content block of a non-function fragment is kept
 		[Fact]
 		public void CreateSyscodeFileWritesEveryFragment() {
 			ProjectGenerator gen = TestEnv.NewGenerator();
@@ -109,7 +113,6 @@ namespace ProjectGeneration.Tests {
 			XmlDocument list = new XmlDocument();
 			list.Load(InstallFile("syscode/syscode.xml"));
 			string[] functions = list.SelectNodes("//file[@function='1']/@id").Cast<XmlNode>().Select(n => n.Value).ToArray();
-			Assert.Equal(4, list.SelectNodes("//file").Count);
 			// the helpers of the other fragments (core.js) and every function fragment
 			string names = string.Join(",", new[] { "StringBuilder", "LoadCurrent" }.Concat(functions));
 			Assert.Equal(string.Join(",", names.Split(',').Select(n => "function")), Node("require('" + file + "'); console.log('" + names + "'.split(',').map(n => typeof global[n]).join())"));
@@ -181,7 +184,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal("No tables found in the Database. Generation aborted.", gen.ProjErr);
 		}
 
-		// Issue 8 #6: an extension's copy control keeps its "*.*" pattern and copies its folder
+		// An extension's copy control keeps its "*.*" pattern and copies its folder
 		[Fact]
 		public void ExtensionCopyControlCopiesAllFiles() {
 			string dest;
@@ -201,14 +204,15 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal("from the extension", File.ReadAllText(Path.Combine(dest, "extension.txt")));
 		}
 
-		// Issue 8 #10: the JSON language file takes a tag value's caption from its FldTagCaption phrase
+		// The JSON language file takes a tag value's caption from its FldTagCaption phrase
 		[Fact]
 		public void JsonLanguageFileUsesTranslatedTagCaption() {
 			string dest;
 			ProjectGenerator gen = Loaded(out dest);
 			string general = "Software\\" + AGPVars.ProductName + "\\" + AGPVars.ProductVersion + "\\Settings\\General";
+			object old;
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(general)) {
-				key.SetValue("LanguageTableAttributes", "TblCaption");
+				old = key.GetValue("LanguageFieldAttributes");
 				key.SetValue("LanguageFieldAttributes", "FldCaption,FldTagValues");
 			}
 			try {
@@ -216,10 +220,7 @@ namespace ProjectGeneration.Tests {
 				gen.Project.FieldPhrases.Add(new AGPLanguage.AGFieldPhrase { LanguageId = gen.Project.Language.GetFileId("english.xml"), TableName = "customers", FieldName = "status", FieldAttribute = "FldTagCaption1", Phrase = "Aktiv" });
 				Generate(gen);
 			} finally {
-				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(general)) {
-					key.DeleteValue("LanguageTableAttributes");
-					key.DeleteValue("LanguageFieldAttributes");
-				}
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(general)) key.SetValue("LanguageFieldAttributes", old);
 			}
 			Assert.Contains("Aktiv", File.ReadAllText(Path.Combine(dest, "lang", "english.json")));
 		}

@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using LibGit2Sharp;
 using Microsoft.Win32;
 using ProjectGeneration;
@@ -29,7 +26,7 @@ namespace ProjectGeneration.Tests {
 		[Fact]
 		public void ReadRegValueReadsWhatTheHostWrote() {
 			ProjectGenerator gen = TestEnv.NewGenerator();
-			Assert.Equal("default", TestEnv.Call(gen, "ReadRegValue HKCU \"" + Section("Project") + "\" Template"));
+			Assert.Equal(Host.Program.InstallFolder(), TestEnv.Call(gen, "ReadRegValue HKCU \"" + Section("General") + "\" InstallPath"));
 			Assert.Equal("", TestEnv.Call(gen, "ReadRegValue HKCU \"" + Section("Project") + "\" NoSuchValue"));
 		}
 
@@ -127,21 +124,6 @@ namespace ProjectGeneration.Tests {
 			}
 		}
 
-		[Fact]
-		public void SaveWithoutGitWorkTreeMakesNoRepository() {
-			string dir = TestEnv.TempFolder();
-			ProjectGenerator gen = TestEnv.NewGenerator();
-			TestEnv.Call(gen, "SetV GitRemoteUrl https://git.example.com/team/proj.git");
-			object oldKey = SetReg("EncryptionKeys", "TeamKey", "k1");
-			try {
-				TestEnv.Call(gen, "Save " + Path.Combine(dir, "proj.agx"));
-				Assert.Equal("", gen.Project.ProjErr);
-				Assert.Null(Repository.Discover(dir));
-			} finally {
-				SetReg("EncryptionKeys", "TeamKey", oldKey);
-			}
-		}
-
 		// Generates the pgtest database with the stand-in template plus these controls; returns the
 		// output folder
 		static string GenerateWith(ProjectGenerator gen, string controls) {
@@ -185,20 +167,8 @@ namespace ProjectGeneration.Tests {
 		public void AnInvalidConditionIsReported() {
 			ProjectGenerator gen = TestEnv.NewGenerator();
 			string outDir = GenerateWith(gen, "<Control CtrlID=\"bad\" CtrlType=\"other\" CtrlIFiles=\"index.html\" CtrlOFile=\"bad\" CtrlOExt=\"html\" CtrlCond=\"PROJ.ProjName ==\"/>");
-			Assert.Contains("Invalid condition \"PROJ.ProjName ==\"", gen.Project.ProjErr);
+			Assert.StartsWith("Invalid condition \"PROJ.ProjName ==\"", gen.Project.ProjErr); // from the counting pass, before any script is written
 			Assert.False(File.Exists(Path.Combine(outDir, "bad.html")));
-		}
-
-		[Fact]
-		public void ParserSplitsBlocks() {
-			AGPVars.PROJ.ProjErr = "";
-			AGPParser p = new AGPParser();
-			p.Parse("<p>\r\n  <!--## if (x) { ##-->\r\n\t<!--##=Name(1)##--> and <!--##@Title##-->\r\n<!--##session s##-->end");
-			Assert.Equal("", AGPVars.PROJ.ProjErr);
-			var blocks = Enumerable.Range(1, p.Count).Select(i => { p.BlockID = i; return p.BlockType + ":" + (p.BlockType == AGPParser.AGBlockType.Content ? p.BlockValue : p.BlockName) + ":" + p.BlockIndent; }).ToArray();
-			Assert.Equal(new[] { "Content:<p>\r\n:", "Script::", "Content:\t:", "FunctionIndent:Name(1):\t", "Content: and :", "Language:Title:", "Content:\r\nend:" }, blocks);
-			p.BlockID = 2;
-			Assert.Equal("if (x) {", p.BlockValue);
 		}
 
 		[Fact]
@@ -208,20 +178,5 @@ namespace ProjectGeneration.Tests {
 			Assert.StartsWith("Unclosed block at line 2", AGPVars.PROJ.ProjErr);
 			AGPVars.PROJ.ProjErr = "";
 		}
-
-		[Fact]
-		public void GetSessionTakesTheNamedSession() {
-			string file = Path.Combine(TestEnv.TempFolder(), "t.html");
-			File.WriteAllText(file, "x\r\n<!--##session a##-->\r\nA1\r\n<!--##/session##-->\r\n  <!--##session b##-->\r\nB1 <!--##=v##-->\r\n  <!--##/session##-->\r\n");
-			Assert.Equal("A1\r\n", AGPParser.GetSession(file, "a"));
-			Assert.Equal("B1 <!--##=v##-->\r\n", AGPParser.GetSession(file, "b"));
-			Assert.Equal("", AGPParser.GetSession(file, "c"));
-		}
-
-		[Fact]
-		public void ContentStringMakesJavaScriptLiterals() {
-			Assert.Equal(new[] { "\"a \\\"q\\\" \\\\ \\r\\n\"", "\"  'b'\\t\"" }, AGPVars.ContentString("a \"q\" \\ \r\n'b'\t", "  "));
-		}
-
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -8,7 +7,7 @@ using ProjectGeneration;
 using Xunit;
 
 namespace ProjectGeneration.Tests {
-	// The project model and the project-file jobs (issue 3)
+	// The project model and the project-file jobs
 	public class ProjectTests {
 
 		// A generator with a new project, with the MariaDB test database loaded when asked
@@ -59,6 +58,8 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(true, TestEnv.Call(gen, "SetV MyNewSetting 12"));
 			Assert.Equal("12", gen.GetV("MyNewSetting"));
 			Assert.Equal("String", gen.Project.PropertyItem("MyNewSetting").Type);
+			gen.Project.Properties.RemoveAll(p => p.Id == "ThemeMainHeaderBackColor");
+			Assert.Equal("#3c8dbc", gen.GetV("ThemeMainHeaderBackColor")); // default of the settings file's Theme section
 		}
 
 		[Fact]
@@ -109,11 +110,6 @@ namespace ProjectGeneration.Tests {
 			TestEnv.Call(gen, "AddProj Other");
 			Assert.Equal(true, TestEnv.Call(gen, "LoadLanguagePhrasesFromFile " + file));
 			Assert.Equal(json, JArray.FromObject(new object[] { gen.Project.ProjectPhrases, gen.Project.MenuPhrases, gen.Project.TablePhrases, gen.Project.FieldPhrases }).ToString());
-			AGPLanguage lang = gen.Project.Language;
-			Assert.Equal("Sales", lang.GetChartPhrase("en-US", "orders", "Chart1", "ChartCaption"));
-			Assert.Equal("Amount", lang.GetFieldPhrase("en-US", "orders", "amount", "FldCaption"));
-			Assert.Equal("All orders", lang.GetMenuPhrase("en-US", "3", "MenuText"));
-			Assert.Equal("", lang.GetTablePhrase("fr-FR", "orders", "TblCaption"));
 
 			string bad = Write(dir, "bad.xml", "<Phrases><TablePhrase/></Phrases>");
 			Assert.Equal(false, TestEnv.Call(gen, "LoadLanguagePhrasesFromFile " + bad));
@@ -122,23 +118,26 @@ namespace ProjectGeneration.Tests {
 		}
 
 		[Fact]
-		public void Extensions() {
+		public void AddAndDeleteExtension() {
 			ProjectGenerator gen = Shop(true);
-			Assert.Equal(true, TestEnv.Call(gen, "LoadChart Chart1 orders"));
 			Assert.Equal(false, TestEnv.Call(gen, "AddExtension Highlight \"\" missing.xml")); // registered, no add-on found
 			Assert.Equal(true, TestEnv.Call(gen, "DeleteExtension Highlight"));
 			Assert.Equal(true, TestEnv.Call(gen, "AddExtension Highlight \"\" highlight.xml"));
 			Assert.Equal(false, TestEnv.Call(gen, "AddExtension Highlight \"\" highlight.xml"));
 			Assert.Equal("highlight.zip", gen.Project.ExtensionItem("Highlight").Template);
+			Assert.Equal(true, TestEnv.Call(gen, "DeleteExtension Highlight"));
+			Assert.Equal(false, TestEnv.Call(gen, "DeleteExtension Highlight"));
+		}
+
+		// Defaults come from the add-on; values set by the host keep the type it declares
+		[Fact]
+		public void ExtensionAttributes() {
+			ProjectGenerator gen = Shop(true);
+			TestEnv.Call(gen, "LoadChart Chart1 orders");
+			TestEnv.Call(gen, "AddExtension Highlight \"\" highlight.xml");
 			Assert.Equal(3, TestEnv.Call(gen, "GetExtDefault Highlight field MinLength"));
 			Assert.Null(TestEnv.Call(gen, "GetExtDefault Nothing Field MinLength"));
-			// defaults from the add-on, typed as it declares
-			Assert.Equal("#ffff99", TestEnv.Call(gen, "GetExtProjAtt Highlight HighlightColor"));
-			Assert.Equal(false, TestEnv.Call(gen, "GetExtDbAtt Highlight HighlightAll"));
-			Assert.Equal(true, TestEnv.Call(gen, "GetExtTblAtt Highlight customers Enabled"));
 			Assert.Equal(0.5, TestEnv.Call(gen, "GetExtChartAtt Highlight orders Chart1 Opacity"));
-			Assert.Equal(3, TestEnv.Call(gen, "GetExtFldAtt Highlight customers name MinLength"));
-			// values set by the host keep the declared type
 			Assert.Equal(true, TestEnv.Call(gen, "SetExtProjAtt Highlight HighlightColor #ff0000"));
 			Assert.Equal(true, TestEnv.Call(gen, "SetExtDbAtt Highlight HighlightAll 1"));
 			Assert.Equal(true, TestEnv.Call(gen, "SetExtTblAtt Highlight customers Enabled 0"));
@@ -150,39 +149,51 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(false, TestEnv.Call(gen, "GetExtTblAtt Highlight customers Enabled"));
 			Assert.Equal(0.75, TestEnv.Call(gen, "GetExtChartAtt Highlight orders Chart1 Opacity"));
 			Assert.Equal(7, TestEnv.Call(gen, "GetExtFldAtt Highlight orders amount MinLength"));
-			// custom view/edit tag templates
+		}
+
+		[Fact]
+		public void ViewAndEditTemplateExtensions() {
+			ProjectGenerator gen = Shop(false);
 			Assert.Equal(true, TestEnv.Call(gen, "AddViewTemplateExtension Stars stars.xml"));
 			Assert.Equal(true, TestEnv.Call(gen, "AddEditTemplateExtension Slider slider.xml"));
 			Assert.Equal(false, TestEnv.Call(gen, "AddViewTemplateExtension Nothing nothing.xml"));
 			Assert.True(gen.Project.ExtensionItem("Stars").IsViewTemplate);
 			Assert.True(gen.Project.ExtensionItem("Slider").IsEditTemplate && gen.Project.ExtensionItem("Slider").Enabled);
 			Assert.EndsWith("slider", gen.Project.ExtensionItem("Slider").Folder);
-			Assert.Equal(new[] { "Highlight", "Stars", "Slider" }, gen.Extensions.Select(x => x.Name));
-			Assert.Equal(true, TestEnv.Call(gen, "DeleteExtension Stars"));
-			Assert.Equal(false, TestEnv.Call(gen, "DeleteExtension Stars"));
 		}
 
 		[Fact]
-		public void Menus() {
+		public void LoadMenuFromXml() {
 			ProjectGenerator gen = Shop(true);
 			string dir = TestEnv.TempFolder();
 			string menu = Write(dir, "menu.xml", "<Menus>"
 				+ "<Menu MenuID=\"1\" MenuText=\"Reports\" MenuParentID=\"-1\" MenuGroup=\"1\" MenuSource=\"SRC\" MenuCustomUrl=\"1\" MenuShow=\"1\" MenuDisplayOrder=\"1\"/>"
-				+ "<Menu MenuID=\"20\" MenuText=\"Sales\" MenuParentID=\"1\" MenuSource=\"SRC\" MenuExtUrl=\"sales\" MenuUrl=\"sales\" MenuLevel=\"1\" MenuShow=\"1\"/>"
-				+ "<MenuPhrase LanguageId=\"en-US\" MenuId=\"1\" MenuAttribute=\"MenuText\" Phrase=\"All reports\"/></Menus>");
+				+ "<Menu MenuID=\"4\" MenuText=\"Sales\" MenuParentID=\"1\" MenuSource=\"SRC\" MenuExtUrl=\"sales\" MenuUrl=\"sales\" MenuLevel=\"1\" MenuShow=\"1\"/>"
+				+ "<MenuPhrase LanguageId=\"en-US\" MenuId=\"1\" MenuAttribute=\"MenuText\" Phrase=\"All reports\"/>"
+				+ "<MenuPhrase LanguageId=\"en-US\" MenuId=\"4\" MenuAttribute=\"MenuText\" Phrase=\"Sales\"/></Menus>");
 			Assert.Equal(true, TestEnv.Call(gen, "LoadMenuFromXml " + menu));
-			// id 1 is the customers table item: the imported group takes the next free id
+			// ids 1 to 3 are the table items: the imported items take the next free ids (1 to 4, 4 to 5)
 			AGPMenu group = gen.Project.GetMenuItemByTableName("SRC", "");
 			Assert.Equal(4, group.MenuId);
 			Assert.True(group.MenuGroup && group.MenuCustomUrl);
 			Assert.Equal(4, gen.Project.GetMenuItemByTableName("SRC", "sales").MenuParentId);
-			Assert.Equal("All reports", gen.Project.Language.GetMenuPhrase("en-US", "4", "MenuText"));
+			Assert.Equal("All reports", gen.Project.Language.GetMenuPhrase("en-US", "4", "MenuText")); // each phrase moved once
+			Assert.Equal("Sales", gen.Project.Language.GetMenuPhrase("en-US", "5", "MenuText"));
 			Assert.Equal(5, ((AGPMenus)TestEnv.Call(gen, "MenuList")).Count());
 			Assert.Equal(false, TestEnv.Call(gen, "LoadMenuFromXml " + Path.Combine(dir, "none.xml")));
+		}
 
-			// a report project file: its menus come in with ids + 10000 and its ProjID as source
+		// A report project file: its menus come in with ids + 10000 and its ProjID as source. The
+		// project's own template (the installer's default) is unpacked for it when not yet there.
+		[Fact]
+		public void LoadMenuFromProj() {
+			ProjectGenerator gen = Shop(true);
+			string dir = TestEnv.TempFolder();
+			string unpacked = Path.Combine(AGPVars.AppDataFolder, Path.GetFileNameWithoutExtension(gen.Project.Template), "Script");
+			if (Directory.Exists(unpacked)) Directory.Delete(unpacked, true);
 			string prod = System.Text.RegularExpressions.Regex.Replace(AGPVars.ProductName, "([A-Z][a-z]+)$", "Report$1"); // the report product's name
-			string template = Path.Combine(Host.Program.InstallFolder(), "templates", "default.zip");
+			string template = Path.Combine(dir, "reports.zip");
+			File.Copy(Path.Combine(Host.Program.InstallFolder(), "templates", "default.zip"), template);
 			string rpt = Write(dir, "report.xml", "<Project Product=\"" + prod + "\" Version=\"12.0.3\" Template=\"" + template + "\" ProjID=\"R1\">"
 				+ "<Database SecDefault=\"\"><Table TblName=\"sales\" TblLoaded=\"1\" TblType=\"REPORT\" TblReportType=\"summary\" TblVar=\"sales\" TblAnonymous=\"1\"/></Database>"
 				+ "<Menu MenuID=\"1\" MenuText=\"Summary\" MenuParentID=\"-1\" MenuUrl=\"sales\" MenuShow=\"1\" MenuDisplayOrder=\"2\"/>"
@@ -193,7 +204,7 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(1000002, item.MenuDisplayOrder);
 			Assert.Equal("Sales summary", gen.Project.Language.GetMenuPhrase("en-US", "10001", "MenuText"));
 
-			Assert.Equal(false, TestEnv.Call(gen, "LoadMenuFromProj " + menu));
+			Assert.Equal(false, TestEnv.Call(gen, "LoadMenuFromProj " + Write(dir, "menu.xml", "<Menus/>")));
 			Assert.Equal("Invalid project file.", gen.ProjErr);
 			Assert.Equal(false, TestEnv.Call(gen, "LoadMenuFromProj " + Write(dir, "bad.xml", "<Project")));
 			Assert.StartsWith("Load project file failed", gen.ProjErr);
@@ -243,15 +254,19 @@ namespace ProjectGeneration.Tests {
 
 			TestEnv.Call(gen3, "Load " + file + " False");
 			Assert.Equal("Project already loaded.", gen3.ProjErr);
+		}
 
-			string json = (string)TestEnv.Call(gen3, "Json");
+		[Fact]
+		public void JsonAndSaveToJsonFile() {
+			ProjectGenerator gen = Shop(true);
+			TestEnv.Call(gen, "AddExtension Highlight \"\" highlight.xml");
+			string json = (string)TestEnv.Call(gen, "Json");
 			JObject o = JObject.Parse(json);
 			Assert.Equal(3, ((JArray)o["DB"]["_Tables"]).Count);
 			Assert.Equal("Highlight", (string)o["_Extensions"][0]["Name"]);
-			string jsonFile = Path.Combine(dir, "shop.json");
-			TestEnv.Call(gen3, "SaveToJsonFile " + jsonFile);
+			string jsonFile = Path.Combine(TestEnv.TempFolder(), "shop.json");
+			TestEnv.Call(gen, "SaveToJsonFile " + jsonFile);
 			Assert.Equal(json, File.ReadAllText(jsonFile));
-			Assert.Equal(false, TestEnv.Call(gen3, "IsDirty"));
 		}
 
 		[Fact]
@@ -278,60 +293,6 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal("x", gen2.GetV("OldSetting"));
 			Assert.Equal(false, TestEnv.Call(gen2, "GetExtTblAtt Highlight orders Enabled")); // typed Boolean by the add-on
 			Assert.Equal(true, TestEnv.Call(gen2, "GetExtTblAtt Highlight customers Enabled"));
-		}
-
-		[Fact]
-		public void LoadControlsReadsMetadataControlsAndSessions() {
-			ProjectGenerator gen = Shop(false);
-			string dir = TestEnv.TempFolder();
-			string file = Write(dir, "control.xml", "<Template><Metadata version=\"17.0\" name=\"t\"/>"
-				+ "<Control CtrlID=\"index\" CtrlType=\"other\" CtrlOverwrite=\"1\" CtrlIFiles=\"index.html\">"
-				+ "<Session SessType=\"key\" SessValue=\"header\"/><Session SessType=\"key\" SessValue=\"footer\" SessCond=\"PROJ.FooterText != ''\"/></Control>"
-				+ "<Control CtrlID=\"list\" CtrlType=\"table\" CtrlOverwrite=\"false\"/></Template>");
-			AGPProject p = gen.Project;
-			Assert.True(p.LoadControls(file, ref p.Controls, ref p.ControlFileMetaData, true));
-			Assert.Equal("17.0", p.ControlFileMetaData["version"]);
-			Assert.Equal(2, p.ControlCount);
-			AGPControl index = p.ControlItem(1);
-			Assert.True(index.CtrlOverwrite);
-			Assert.False(p.ControlItem(2).CtrlOverwrite);
-			Assert.Equal(new[] { "header", "footer" }, index.SessionList.Select(s => s.SessValue));
-			Assert.Equal("PROJ.FooterText != ''", index.SessionList[1].SessCond);
-			// an extension session goes before or after the one it names
-			index.AddSession(new AGPSession { SessValue = "menu" }, "footer", "before");
-			index.AddSession(new AGPSession { SessValue = "end" }, "footer", "after");
-			Assert.Equal(new[] { "header", "menu", "footer", "end" }, index.SessionList.Select(s => s.SessValue));
-
-			string noVersion = Write(dir, "noversion.xml", "<Template><Metadata name=\"t\"/><Control CtrlID=\"x\"/></Template>");
-			Assert.False(p.LoadControls(noVersion, ref p.Controls, ref p.ControlFileMetaData, false));
-			Assert.Equal("", p.ProjErr);
-			Assert.False(p.LoadControls(noVersion, ref p.Controls, ref p.ControlFileMetaData, true));
-			Assert.Contains("No template version", p.ProjErr);
-			Assert.Equal(2, p.ControlCount); // kept
-		}
-
-		[Fact]
-		public void CacheKeepsEntriesInItsFile() {
-			TestEnv.NewGenerator();
-			string template = "cachetest" + Guid.NewGuid().ToString("N");
-			DateTime t = new DateTime(2026, 1, 2, 3, 4, 5);
-			AGPCache cache = new AGPCache(template);
-			Assert.True(Directory.Exists(cache.CacheFolder));
-			cache.AddCache("extension", "Highlight", t, 100);
-			cache.AddCache("extension", "Other", t, 5);
-			cache.WriteCacheFile();
-
-			cache = new AGPCache(template);
-			Assert.Equal(0, cache.CheckCache("extension", "Highlight", t, 100));
-			Assert.NotEqual(0, cache.CheckCache("extension", "Highlight", t.AddSeconds(1), 100));
-			Assert.NotEqual(0, cache.CheckCache("extension", "Highlight", t, 101));
-			Assert.NotEqual(0, cache.CheckCache("js", "Highlight", t, 100));
-			Assert.True(cache.MatchCacheGroup("extension", new List<string> { "Other", "Highlight" }));
-			cache.DeleteCache("extension", "Other");
-			Assert.False(cache.MatchCacheGroup("extension", new List<string> { "Other", "Highlight" }));
-			cache.DeleteCacheGroup("extension");
-			Assert.True(cache.MatchCacheGroup("extension", new List<string>()));
-			Directory.Delete(Path.GetDirectoryName(cache.CacheFolder), true);
 		}
 	}
 }

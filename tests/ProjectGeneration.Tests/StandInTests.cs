@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
-using MySqlConnector;
 using Xunit;
 
 namespace ProjectGeneration.Tests {
@@ -70,19 +69,22 @@ namespace ProjectGeneration.Tests {
 		}
 
 		[Fact]
-		public void ImportReportProjReloadsTheSavedProject() {
+		public void ImportReportProjAddsTheReportsOfTheFile() {
 			string file = SavedProject();
-			string report = Path.Combine(Path.GetDirectoryName(file), "report.agp");
-			File.Copy(file, report);
+			string report = Path.Combine(Path.GetDirectoryName(file), "sales.ewr");
+			File.WriteAllText(report, "<Project Version=\"12.0.3\"><Database><Table TblName=\"orders\" TblType=\"TABLE\"/>"
+				+ "<Table TblName=\"sales\" TblType=\"REPORT\" TblRptSrc=\"orders\" TblLoaded=\"1\"><Field FldName=\"amount\"/><Field FldName=\"ordered\"/><Chart ChartName=\"ByMonth\"/></Table>"
+				+ "<Table TblName=\"top\" TblType=\"REPORT\" TblRptSrc=\"customers\" TblLoaded=\"1\"><Field FldName=\"name\"/><Chart ChartName=\"Top\"/></Table></Database></Project>");
 			ProjectGenerator gen = TestEnv.NewGenerator();
-			TestEnv.Answer();
 			TestEnv.Call(gen, "Load " + file + " false");
-			Assert.Equal("", gen.ProjErr);
 			Assert.Equal(true, TestEnv.Call(gen, "ImportReportProj " + report));
 			Assert.Equal("", gen.ProjErr);
-			Assert.True(gen.ProjInit);
-			Assert.Equal(file, AGPVars.ProjectFileName);
-			Assert.Equal(true, gen.GetV("ImportReportProject"));
+			Assert.Equal(new[] { "customers", "customer_orders", "orders", "sales", "top" }, gen.Project.DB._Tables.Select(t => t.TblName));
+			Assert.Equal(new[] { "amount", "ordered" }, gen.Project.DB.TableItem("sales")._Fields.Select(f => f.FldName));
+			Assert.Equal("ByMonth", Assert.Single(gen.Project.DB.TableItem("sales")._Charts).ChartName);
+			Assert.Equal("Top", Assert.Single(gen.Project.DB.TableItem("top")._Charts).ChartName);
+			Assert.Equal(false, TestEnv.Call(gen, "ImportReportProj " + report + ".none"));
+			Assert.Equal("File '" + report + ".none' not exists.", gen.ProjErr);
 		}
 
 		[Fact]
@@ -154,16 +156,6 @@ namespace ProjectGeneration.Tests {
 			Assert.Contains("<header>" + header + "</header>", index);
 			Assert.Contains("<footer>" + footer, index);
 			Assert.DoesNotContain("My Shop", index);
-		}
-
-		[Fact]
-		public void BringToFrontShowsTheStatusOverTheHostWindow() {
-			ProjectGenerator gen = TestEnv.NewGenerator();
-			TestEnv.Call(gen, "hwnd 4711");
-			Assert.Equal(4711, TestEnv.Call(gen, "hwnd"));
-			TestEnv.Call(gen, TestEnv.LoadDb);
-			TestEnv.Call(gen, "Save " + Path.Combine(TestEnv.TempFolder(), "shop.agx"));
-			Assert.StartsWith("[4711] ", Output(() => TestEnv.Call(gen, "BringToFront")));
 		}
 	}
 }

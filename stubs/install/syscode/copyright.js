@@ -1,1 +1,1 @@
-Generated from template <!--##=PROJ.Template##-->
+Generated from template <!--##=PROJ.Template.replace(/^.*[\\/]/, "").replace(/\.zip$/i, "")##-->
