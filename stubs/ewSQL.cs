@@ -148,6 +148,10 @@ namespace ewsqlx2 {
 			} finally {
 				if (!IsPg) Query("SET SESSION sql_select_limit = DEFAULT");
 			}
+			// A MySQL enum or set column takes the values of its base column
+			foreach (DataRow r in t.Rows)
+				if (!IsPg && ((int)r["NativeType"] == 247 || (int)r["NativeType"] == 248))
+					r["Values"] = GetColumns(Convert.ToString(r["BaseTable"])).Rows.Cast<DataRow>().Where(c => (string)c["Name"] == Convert.ToString(r["BaseColumn"])).Select(c => c["Values"]).FirstOrDefault() ?? "";
 			return t;
 		}
 

@@ -675,6 +675,7 @@ namespace ProjectGeneration
                         }
                     }
                 }
+                proj.Close();
             }
             AGPVars.LanguageFolder = common.LoadRegDefault("LanguageFolder");
             
@@ -731,6 +732,8 @@ namespace ProjectGeneration
                     // without an error.
                     CopySectionFromLocalMachine(sSectionKey + "\\" + sSub);
                 }
+                srcKey.Close();
+                destKey.Close();
             }
             catch (Exception) {
             }
@@ -755,6 +758,7 @@ namespace ProjectGeneration
                         if (val != null) common.SaveRegValue("HKCU", sSection, s, akind, val);
                     }
                 }
+                proj.Close();
             }
             // Database defaults are saved only when at least one database connection exists.
             if (DBCnt != 0) {
@@ -771,6 +775,7 @@ namespace ProjectGeneration
                             if (val != null) common.SaveRegValue("HKCU", sSection, s, akind, val);
                         }
                     }
+                    proj.Close();
                 }
             }
             common.SaveRegValue("HKCU", common.reg_Section_Settings_General, "UserCode", Microsoft.Win32.RegistryValueKind.String, sUserfile);

@@ -487,7 +487,8 @@ namespace ProjectGeneration
                     }
                 }
                                 
-                SetDBDataTypeCompat();
+                if (Project.DB != null)
+                    SetDBDataTypeCompat();
 
                 SetupViewEditTemplates();
 

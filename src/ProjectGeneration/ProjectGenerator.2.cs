@@ -336,7 +336,11 @@ namespace ProjectGeneration
 
             // Nothing is added when the report name can't be added.
             if (!Project.DB.AddTable(sTableName))
+            {
+                AGPVars.STATUS.CloseStatus();
+                Project.ProjErr = "Table '" + sTableName + "' cannot be added.";
                 return false;
+            }
 
             AGPTable report = Project.DB.TableItem(sTableName);
             report.TblType = "REPORT";
@@ -701,7 +705,8 @@ namespace ProjectGeneration
 
         private bool ChkSchemaField(AGPField FldSchema, AGPField Fld, bool bCustomView = false, string sFldTagValues = "")
         {
-            // Same checks as ChkField plus the database default value.
+            // Same checks as ChkField plus the database default value, and for a custom view the
+            // given tag values (when there are any) against the field's.
             return FldSchema.FldType == Fld.FldType
                 && FldSchema.FldSize == Fld.FldSize
                 && FldSchema.FldUniqueIdx == Fld.FldUniqueIdx
@@ -709,7 +714,8 @@ namespace ProjectGeneration
                 && FldSchema.FldAutoIncrement == Fld.FldAutoIncrement
                 && FldSchema.FldAttribute == Fld.FldAttribute
                 && FldSchema.FldReq == Fld.FldReq
-                && FldSchema.FldDbDefault == Fld.FldDbDefault;
+                && FldSchema.FldDbDefault == Fld.FldDbDefault
+                && (!bCustomView || string.IsNullOrEmpty(sFldTagValues) || CompareTagValues(sFldTagValues, Fld.FldTagValues));
         }
 
         private bool ChkField(AGPField FldSchema, AGPField Fld)
@@ -864,12 +870,13 @@ namespace ProjectGeneration
                     tablesByLinkDb[table.LinkDBID].Add(new AGPLinkTable { TableName = table.LinkTableName, ProjectTableName = table.TblName });
                 }
             }
+            // A message already left by an earlier check stays in ProjErr, so only a new one, from a
+            // linked database that failed to load, stops the loop.
+            string earlierError = Project.ProjErr;
             foreach (KeyValuePair<string, List<AGPLinkTable>> entry in tablesByLinkDb)
             {
                 differences += ChkLinkTables(entry.Key, entry.Value);
-                // ProjErr isn't cleared here, so a message already left by an earlier check also
-                // stops the loop after the first linked database.
-                if (!string.IsNullOrEmpty(Project.ProjErr))
+                if (Project.ProjErr != earlierError)
                     break;
             }
             AGPVars.STATUS.CloseStatus();

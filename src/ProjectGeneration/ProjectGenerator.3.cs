@@ -545,9 +545,8 @@ namespace ProjectGeneration
 			XmlSerializer mySerializer = new XmlSerializer(typeof(AGPProject));
 			try {
 				string project = Json();
-				TextWriter WriteFileStream = new StreamWriter(jsonFile);
-				WriteFileStream.Write(project);
-				WriteFileStream.Close();
+				using (TextWriter WriteFileStream = new StreamWriter(jsonFile))
+					WriteFileStream.Write(project);
 			} catch (Exception e) {
 				Project.ProjErr = e.Message;
 			}
@@ -607,9 +606,8 @@ namespace ProjectGeneration
 				// An empty prefix and namespace stop the serializer from adding xmlns:xsi and
 				// xmlns:xsd to the root element.
 				ns.Add(string.Empty, string.Empty); // Remove namespaces
-				TextWriter WriteFileStream = new StreamWriter(projFile);
-				mySerializer.Serialize(WriteFileStream, Project, ns);
-				WriteFileStream.Close();
+				using (TextWriter WriteFileStream = new StreamWriter(projFile))
+					mySerializer.Serialize(WriteFileStream, Project, ns);
 				AGPVars.STATUS.CloseStatus();
 				// The commit runs only after the file is closed. It sits inside the try, so a
 				// commit exception also ends up in ProjErr.
@@ -642,9 +640,8 @@ namespace ProjectGeneration
 			try {
 				XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
 				ns.Add(string.Empty, string.Empty); // Remove namespaces
-				TextWriter WriteFileStream = new StreamWriter(FileName);
-				mySerializer.Serialize(WriteFileStream, LanguagePhrases, ns);
-				WriteFileStream.Close();
+				using (TextWriter WriteFileStream = new StreamWriter(FileName))
+					mySerializer.Serialize(WriteFileStream, LanguagePhrases, ns);
 				return true;
 			} catch (Exception e) {
 				Project.ProjErr = e.Message;
@@ -710,7 +707,8 @@ namespace ProjectGeneration
 						writer.Write(sData);
 					}
 				}
-			} catch (System.Exception) {
+			} catch (System.Exception e) {
+				Project.ProjErr = e.Message;
 			}
 		}
 

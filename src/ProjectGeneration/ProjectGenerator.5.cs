@@ -185,7 +185,7 @@ namespace ProjectGeneration
                             if (string.IsNullOrEmpty(attvalue)) { // no phrase define in xml, retrieve from project
                                 System.Reflection.PropertyInfo p = AGPVars.PROJ.GetType().GetProperty(attstr);
                                 if (p != null)
-                                    attvalue = p.GetValue(AGPVars.PROJ, null).ToString();
+                                    attvalue = p.GetValue(AGPVars.PROJ, null)?.ToString() ?? string.Empty;
                             }
 
                             if (!string.IsNullOrEmpty(attvalue)) {
@@ -220,7 +220,7 @@ namespace ProjectGeneration
                                 if (string.IsNullOrEmpty(attvalue)) { // no phrase define in xml, retrieve from menu
                                     System.Reflection.PropertyInfo p = objMenu.GetType().GetProperty(attstr);
                                     if (p != null)
-                                        attvalue = p.GetValue(objMenu, null).ToString();
+                                        attvalue = p.GetValue(objMenu, null)?.ToString() ?? string.Empty;
                                 }
 
                                 if (!string.IsNullOrEmpty(attvalue)) {
@@ -526,7 +526,6 @@ namespace ProjectGeneration
                         int j = 0;
                         foreach (XmlNode f in xsrcF) {
                             var name = common.GetNodeAtt(f, "id");
-                            j++;
                             XmlNodeList phraseList = f.SelectNodes("phrase");
                             string phrases = string.Empty;
                             foreach (XmlNode xsrcPhrase in phraseList) {
@@ -554,8 +553,10 @@ namespace ProjectGeneration
                                 }
                             }
 
+                            // A field without phrases is left out, so the separator comes before
+                            // each written field but the first.
                             if (!(string.IsNullOrEmpty(phrases)))
-                                objStream.Add("\"" + AGPVars.JsEncode2(name) + "\": {" + phrases + "}" + (j < xsrcF.Count ? ", " : string.Empty));
+                                objStream.Add((j++ > 0 ? ", " : string.Empty) + "\"" + AGPVars.JsEncode2(name) + "\": {" + phrases + "}");
                         }
 
                         objStream.Add("}"); // end of fields

@@ -630,7 +630,7 @@ namespace ProjectGeneration {
 					foreach (FileInfo fi in di.GetFiles()) fi.Delete();
 					foreach (DirectoryInfo dirToDel in di.GetDirectories()) {
 						DeleteFolder(dirToDel.FullName); //Recursive call to this very method to loop through all the files in folder
-						dirToDel.Delete(true);
+						if (Directory.Exists(dirToDel.FullName)) dirToDel.Delete(true); // left by a failed recursive call
 					}
 					Directory.Delete(Folder);
 				} catch {

@@ -169,6 +169,8 @@ namespace ProjectGeneration.Tests {
 			Assert.Equal(1, AGPVars.GetFieldType(total.FldType));
 			Assert.True((bool)Call(gen, "ChangeCustomField customers total \"concat(name,'!')\""));
 			Assert.Equal(3, AGPVars.GetFieldType(total.FldType));
+			Assert.False((bool)Call(gen, "ChangeCustomField customers total \"nosuch+1\""));
+			Assert.Equal("concat(name,'!')", total.FldSQL);
 			Assert.False((bool)Call(gen, "LoadCustomField customers bad \"nosuch+1\""));
 			Assert.Contains("nosuch", gen.ProjErr);
 			Assert.Equal(6, customers.FieldCount);
@@ -280,6 +282,18 @@ namespace ProjectGeneration.Tests {
 				Assert.Equal(3, (int)Call(gen, "CheckTable customers"));
 				Assert.Equal(3, (int)Call(gen, "CheckDB"));
 				Assert.Contains("extra", gen.ProjErr);
+				// the view's failure leaves the second linked database checked too
+				Call(gen, "LoadLinkDB " + MyArgs);
+				Call(gen, "LoadLinkDB " + PgArgs);
+				Call(gen, "LoadLinkTable pgtest orders my_orders");
+				Call(gen, "LoadLinkTable pgtest1 orders pg_orders");
+				Table(gen, "pg_orders").DeleteField("amount");
+				Assert.Equal(4, (int)Call(gen, "CheckDB"));
+				// a custom view's enum field counts once its source has other tag values
+				Call(gen, "LoadCustomView cv2 \"SELECT id, status FROM customers\" false");
+				Assert.Equal(0, (int)Call(gen, "CheckTable cv2"));
+				Table(gen, "customers").FieldItem("status").FldTagValues += "|gone,gone";
+				Assert.Equal(1, (int)Call(gen, "CheckTable cv2"));
 			} finally {
 				Restore();
 			}

@@ -57,6 +57,7 @@ namespace ProjectGeneration.Tests {
 			gen.Project.DB.TableItem("orders").TblGen = false;
 			gen.Project.DB.TableItem("customers").TblCaption = "Clients";
 			gen.Project.DB.TableItem("customers").FieldItem("name").FldCaption = "Client name";
+			gen.Project.DB.TableItem("customers").FieldItem("status").FldCaption = ""; // a last field without phrases
 			Generate(gen);
 
 			string page = File.ReadAllText(Page(gen, "customers", "list"));
@@ -86,6 +87,7 @@ namespace ProjectGeneration.Tests {
 			string lang = File.ReadAllText(Path.Combine(dest, "lang", "english.json"));
 			Assert.Contains("\"caption\": \"Clients\"", lang);
 			Assert.Contains("\"name\": {\"caption\": \"Client name\"}", lang);
+			Assert.DoesNotContain(", }", lang);
 			Assert.True(File.Exists(Path.Combine(dest, "lang", "english.xml")));
 			Assert.True(File.Exists(Path.Combine(dest, "locale", "en-US.json")));
 		}
