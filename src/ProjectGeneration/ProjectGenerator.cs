@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -36,16 +35,16 @@ namespace ProjectGeneration
         {
             get
             {
-                int num = 0;
+                int count = 0;
                 if (this.Project != null)
                 {
                     AGPDatabase db = this.Project.DB;
                     if (!string.IsNullOrEmpty(db.DBName) && !string.IsNullOrEmpty(db.DBType))
                     {
-                        num = 1;
+                        count = 1;
                     }
                 }
-                return num;
+                return count;
             }
         }
         /// <summary>
@@ -167,31 +166,31 @@ namespace ProjectGeneration
             {
                 return property.GetValue(this.Project, null);
             }
-            AGPProject.AGProperty aGProperty = this.Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
-            if (aGProperty != null)
+            AGPProject.AGProperty entry = this.Project.Properties.Find(p => p.Id == Name);
+            if (entry != null)
             {
-                return aGProperty.Value;
+                return entry.Value;
             }
             // Names that begin with "theme", in any case, take their type and value from the
             // "Theme" section. Every other name, including an empty or null one, uses "Project".
-            string type = string.IsNullOrEmpty(Name) || !Name.ToLowerInvariant().StartsWith("theme") ? "Project" : "Theme";
-            string strType = this.Project.Settings.LoadSettingType(type, Name);
+            string category = string.IsNullOrEmpty(Name) || !Name.ToLowerInvariant().StartsWith("theme") ? "Project" : "Theme";
+            string strType = this.Project.Settings.LoadSettingType(category, Name);
             if (string.IsNullOrEmpty(strType))
             {
                 strType = "String";
             }
-            string text = this.Project.Settings.LoadSettingValue(type, Name);
+            string settingValue = this.Project.Settings.LoadSettingValue(category, Name);
             // Only a non-empty value is cached into Properties with its type, and after that the
             // Properties lookup answers. An empty value is not cached, so each call for it reads
             // the settings again and returns an empty string.
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(settingValue))
             {
-                aGProperty = new AGPProject.AGProperty();
-                aGProperty.Id = Name;
-                aGProperty.Type = strType;
-                aGProperty.Value = text;
-                this.Project.Properties.Add(aGProperty);
-                return text;
+                entry = new AGPProject.AGProperty();
+                entry.Id = Name;
+                entry.Type = strType;
+                entry.Value = settingValue;
+                this.Project.Properties.Add(entry);
+                return settingValue;
             }
             return string.Empty;
         }
@@ -227,8 +226,7 @@ namespace ProjectGeneration
             {
                 return true;
             }
-            AGPProject.AGProperty aGProperty = this.Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
-            return aGProperty != null;
+            return this.Project.Properties.Find(p => p.Id == Name) != null;
         }
         /// <summary>
         /// Maps a runtime value to the type names used for stored properties. Any type not listed,
@@ -265,21 +263,21 @@ namespace ProjectGeneration
         /// </summary>
         private void SetProperty(string Name, object Value)
         {
-            AGPProject.AGProperty aGProperty = this.Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
-            string type = string.IsNullOrEmpty(Name) || !Name.ToLowerInvariant().StartsWith("theme") ? "Project" : "Theme";
-            string text = this.Project.Settings.LoadSettingType(type, Name);
-            if (string.IsNullOrEmpty(text))
+            AGPProject.AGProperty entry = this.Project.Properties.Find(p => p.Id == Name);
+            string category = string.IsNullOrEmpty(Name) || !Name.ToLowerInvariant().StartsWith("theme") ? "Project" : "Theme";
+            string propType = this.Project.Settings.LoadSettingType(category, Name);
+            if (string.IsNullOrEmpty(propType))
             {
-                text = this.GetValueType(Value);
+                propType = this.GetValueType(Value);
             }
-            if (aGProperty == null)
+            if (entry == null)
             {
-                aGProperty = new AGPProject.AGProperty();
-                aGProperty.Id = Name;
-                aGProperty.Type = text;
-                this.Project.Properties.Add(aGProperty);
+                entry = new AGPProject.AGProperty();
+                entry.Id = Name;
+                entry.Type = propType;
+                this.Project.Properties.Add(entry);
             }
-            aGProperty.Value = common.cData2(Value, text);
+            entry.Value = common.cData2(Value, propType);
         }
         /// <summary>
         /// Follows the same rules as SetProperty, but writes to the shared
@@ -287,21 +285,21 @@ namespace ProjectGeneration
         /// </summary>
         private void SetProperty_Loaded(string Name, object Value)
         {
-            AGPProject.AGProperty aGProperty = AGPVars.Properties_Loaded.Find((AGPProject.AGProperty p) => p.Id == Name);
-            string type = string.IsNullOrEmpty(Name) || !Name.ToLowerInvariant().StartsWith("theme") ? "Project" : "Theme";
-            string text = this.Project.Settings.LoadSettingType(type, Name);
-            if (string.IsNullOrEmpty(text))
+            AGPProject.AGProperty entry = AGPVars.Properties_Loaded.Find(p => p.Id == Name);
+            string category = string.IsNullOrEmpty(Name) || !Name.ToLowerInvariant().StartsWith("theme") ? "Project" : "Theme";
+            string propType = this.Project.Settings.LoadSettingType(category, Name);
+            if (string.IsNullOrEmpty(propType))
             {
-                text = this.GetValueType(Value);
+                propType = this.GetValueType(Value);
             }
-            if (aGProperty == null)
+            if (entry == null)
             {
-                aGProperty = new AGPProject.AGProperty();
-                aGProperty.Id = Name;
-                aGProperty.Type = text;
-                AGPVars.Properties_Loaded.Add(aGProperty);
+                entry = new AGPProject.AGProperty();
+                entry.Id = Name;
+                entry.Type = propType;
+                AGPVars.Properties_Loaded.Add(entry);
             }
-            aGProperty.Value = common.cData2(Value, text);
+            entry.Value = common.cData2(Value, propType);
         }
         public string ReadRegValue(string sClass, string sSection, string sKey)
         {
@@ -369,12 +367,12 @@ namespace ProjectGeneration
             }
             if (this.Extensions.Add(sName))
             {
-                AGPExtension aGPExtension = this.Extensions.Item(sName);
-                aGPExtension.XmlFile = sXmlFile;
-                aGPExtension.Template = this.ExtensionTemplateFile(customViewTagFolder, sXmlFile);
-                aGPExtension.Enabled = true;
-                aGPExtension.IsViewTemplate = true;
-                aGPExtension.Folder = customViewTagFolder;
+                AGPExtension ext = this.Extensions.Item(sName);
+                ext.XmlFile = sXmlFile;
+                ext.Template = this.ExtensionTemplateFile(customViewTagFolder, sXmlFile);
+                ext.Enabled = true;
+                ext.IsViewTemplate = true;
+                ext.Folder = customViewTagFolder;
                 return true;
             }
             return false;
@@ -391,10 +389,10 @@ namespace ProjectGeneration
                         XmlDocument xmlDocument = new XmlDocument();
                         xmlDocument.Load(pathName);
                         XmlElement documentElement = xmlDocument.DocumentElement;
-                        XmlNode xmlNode = documentElement.SelectSingleNode("//file");
-                        if (xmlNode != null && !string.IsNullOrEmpty(xmlNode.InnerText))
+                        XmlNode fileNode = documentElement.SelectSingleNode("//file");
+                        if (fileNode != null && !string.IsNullOrEmpty(fileNode.InnerText))
                         {
-                            return xmlNode.InnerText;
+                            return fileNode.InnerText;
                         }
                     }
                     catch
@@ -413,12 +411,12 @@ namespace ProjectGeneration
             }
             if (this.Extensions.Add(sName))
             {
-                AGPExtension aGPExtension = this.Extensions.Item(sName);
-                aGPExtension.XmlFile = sXmlFile;
-                aGPExtension.Template = this.ExtensionTemplateFile(customEditTagFolder, sXmlFile);
-                aGPExtension.Enabled = true;
-                aGPExtension.IsEditTemplate = true;
-                aGPExtension.Folder = customEditTagFolder;
+                AGPExtension ext = this.Extensions.Item(sName);
+                ext.XmlFile = sXmlFile;
+                ext.Template = this.ExtensionTemplateFile(customEditTagFolder, sXmlFile);
+                ext.Enabled = true;
+                ext.IsEditTemplate = true;
+                ext.Folder = customEditTagFolder;
                 return true;
             }
             return false;
@@ -435,26 +433,26 @@ namespace ProjectGeneration
             {
                 if (this.Project.AddExtension(sName))
                 {
-                    AGPExtension aGPExtension = this.Project.ExtensionItem(sName);
-                    aGPExtension.Template = sTemplate;
-                    aGPExtension.XmlFile = sXmlFile;
-                    aGPExtension.Enabled = true;
+                    AGPExtension ext = this.Project.ExtensionItem(sName);
+                    ext.Template = sTemplate;
+                    ext.XmlFile = sXmlFile;
+                    ext.Enabled = true;
                 }
                 return false;
             }
             if (this.Project.AddExtension(sName))
             {
-                AGPExtension aGPExtension2 = this.Project.ExtensionItem(sName);
-                aGPExtension2.Template = sTemplate;
-                aGPExtension2.Folder = extensionFolder;
-                aGPExtension2.XmlFile = sXmlFile;
-                aGPExtension2.Enabled = true;
+                AGPExtension ext = this.Project.ExtensionItem(sName);
+                ext.Template = sTemplate;
+                ext.Folder = extensionFolder;
+                ext.XmlFile = sXmlFile;
+                ext.Enabled = true;
                 // Any XML or load error below is swallowed. Attributes already loaded stay, the
                 // rest are skipped, and the call still returns true because the extension is
                 // registered.
                 if (!string.IsNullOrEmpty(sXmlFile))
                 {
-                    string pathName = common.CombinePath(aGPExtension2.Folder, sXmlFile);
+                    string pathName = common.CombinePath(ext.Folder, sXmlFile);
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -463,20 +461,20 @@ namespace ProjectGeneration
                         XmlNode xmlNode = documentElement.SelectSingleNode("//file");
                         if (xmlNode != null && !string.IsNullOrEmpty(xmlNode.InnerText))
                         {
-                            aGPExtension2.Template = xmlNode.InnerText;
+                            ext.Template = xmlNode.InnerText;
                         }
-                        AGPExtProj pROJ = aGPExtension2.PROJ;
+                        AGPExtProj extProj = ext.PROJ;
                         xmlNode = documentElement.SelectSingleNode("//Project");
                         string condStr = common.LoadNodeCondition(xmlNode);
                         if (xmlNode != null && this.CheckCond(condStr, null, null))
                         {
-                            pROJ.ExtProperties.Load(documentElement, "//Project/Attribute", ref pROJ.Properties, true);
+                            extProj.ExtProperties.Load(documentElement, "//Project/Attribute", ref extProj.Properties, true);
                         }
                         // Database, table, chart and field defaults are loaded only when a main
                         // database is loaded.
                         if (this.DBCnt != 0)
                         {
-                            AGPExtDb db = pROJ.DB;
+                            AGPExtDb db = extProj.DB;
                             xmlNode = documentElement.SelectSingleNode("//Project/Database");
                             condStr = common.LoadNodeCondition(xmlNode);
                             if (xmlNode != null && this.CheckCond(condStr, null, null))
@@ -486,10 +484,10 @@ namespace ProjectGeneration
                             xmlNode = documentElement.SelectSingleNode("//Project/Database/Table");
                             if (xmlNode != null)
                             {
-                                foreach (AGPTable aGPTable in this.Project.DB._Tables)
+                                foreach (AGPTable tbl in this.Project.DB._Tables)
                                 {
                                     // Tables that are not yet loaded get no extension entry.
-                                    if (!aGPTable.TblLoaded)
+                                    if (!tbl.TblLoaded)
                                     {
                                         continue;
                                     }
@@ -499,26 +497,26 @@ namespace ProjectGeneration
                                     // every loaded table.
                                     if (documentElement.SelectNodes("//Project/Database/Table/Attribute").Count > 0)
                                     {
-                                        if (!this.AddExtendedTable(sName, aGPTable.TblName, documentElement))
+                                        if (!this.AddExtendedTable(sName, tbl.TblName, documentElement))
                                         {
                                             continue;
                                         }
-                                        db.TableItem(aGPTable.TblName);
+                                        db.TableItem(tbl.TblName);
                                     }
                                     xmlNode = documentElement.SelectSingleNode("//Project/Database/Table/Chart");
                                     if (xmlNode != null)
                                     {
-                                        foreach (AGPChart aGPChart in aGPTable._Charts)
+                                        foreach (AGPChart chart in tbl._Charts)
                                         {
-                                            this.AddExtendedChart(sName, aGPTable.TblName, aGPChart.ChartName, documentElement);
+                                            this.AddExtendedChart(sName, tbl.TblName, chart.ChartName, documentElement);
                                         }
                                     }
                                     xmlNode = documentElement.SelectSingleNode("//Project/Database/Table/Field");
                                     if (xmlNode != null)
                                     {
-                                        foreach (AGPField aGPField in aGPTable._Fields)
+                                        foreach (AGPField fld in tbl._Fields)
                                         {
-                                            this.AddExtendedField(sName, aGPTable.TblName, aGPField.FldName, documentElement);
+                                            this.AddExtendedField(sName, tbl.TblName, fld.FldName, documentElement);
                                         }
                                     }
                                 }
@@ -564,47 +562,33 @@ namespace ProjectGeneration
                     break;
             }
             string attName = string.Empty;
-            string text = string.Empty;
+            string attType = string.Empty;
             string value = string.Empty;
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null)
             {
-                string pathName = common.CombinePath(aGPExtension.Folder, aGPExtension.XmlFile);
+                string pathName = common.CombinePath(ext.Folder, ext.XmlFile);
                 try
                 {
                     XmlDocument xmlDocument = new XmlDocument();
                     xmlDocument.Load(pathName);
-                    XmlNodeList xmlNodeList = xmlDocument.DocumentElement.SelectNodes(xPath);
-                    IEnumerator enumerator = xmlNodeList.GetEnumerator();
-                    try
+                    foreach (XmlNode node in xmlDocument.DocumentElement.SelectNodes(xPath))
                     {
-                        while (enumerator.MoveNext())
+                        attName = common.GetNodeAtt(node, "name");
+                        // Names are compared case-sensitively and the first match wins. When
+                        // nothing matches, cData receives an empty value and an empty type.
+                        if (attName == sAttName)
                         {
-                            XmlNode node = (XmlNode)enumerator.Current;
-                            attName = common.GetNodeAtt(node, "name");
-                            // Names are compared case-sensitively and the first match wins. When
-                            // nothing matches, cData receives an empty value and an empty type.
-                            if (attName == sAttName)
+                            attType = common.GetNodeAtt(node, "type");
+                            if (string.IsNullOrEmpty(attType))
                             {
-                                text = common.GetNodeAtt(node, "type");
-                                if (string.IsNullOrEmpty(text))
-                                {
-                                    text = "String";
-                                }
-                                value = common.GetNodeAtt(node, "default");
-                                break;
+                                attType = "String";
                             }
+                            value = common.GetNodeAtt(node, "default");
+                            break;
                         }
                     }
-                    finally
-                    {
-                        IDisposable disposable = enumerator as IDisposable;
-                        if (disposable != null)
-                        {
-                            disposable.Dispose();
-                        }
-                    }
-                    return common.cData(value, text, false);
+                    return common.cData(value, attType, false);
                 }
                 catch
                 {
@@ -617,39 +601,39 @@ namespace ProjectGeneration
         /// </summary>
         public bool SetExtProjAtt(string sExtName, string sAttName, object val)
         {
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ != null && aGPExtension.PROJ.ExtProperties != null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null && ext.PROJ != null && ext.PROJ.ExtProperties != null)
             {
-                aGPExtension.PROJ.ExtProperties.SetProperty(ref aGPExtension.PROJ.Properties, sAttName, val);
+                ext.PROJ.ExtProperties.SetProperty(ref ext.PROJ.Properties, sAttName, val);
                 return true;
             }
             return false;
         }
         public object GetExtProjAtt(string sExtName, string sAttName)
         {
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.ExtProperties.PropertyExists(aGPExtension.PROJ.Properties, sAttName))
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null && ext.PROJ.ExtProperties.PropertyExists(ext.PROJ.Properties, sAttName))
             {
-                return aGPExtension.PROJ.ExtProperties.GetProperty(aGPExtension.PROJ.Properties, sAttName);
+                return ext.PROJ.ExtProperties.GetProperty(ext.PROJ.Properties, sAttName);
             }
             return null;
         }
         public bool SetExtDbAtt(string sExtName, string sAttName, string val)
         {
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ != null && aGPExtension.PROJ.DB != null && aGPExtension.PROJ.DB.ExtProperties != null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null && ext.PROJ != null && ext.PROJ.DB != null && ext.PROJ.DB.ExtProperties != null)
             {
-                aGPExtension.PROJ.DB.ExtProperties.SetProperty(ref aGPExtension.PROJ.DB.Properties, sAttName, val);
+                ext.PROJ.DB.ExtProperties.SetProperty(ref ext.PROJ.DB.Properties, sAttName, val);
                 return true;
             }
             return false;
         }
         public object GetExtDbAtt(string sExtName, string sAttName)
         {
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.ExtProperties.PropertyExists(aGPExtension.PROJ.DB.Properties, sAttName))
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null && ext.PROJ.DB.ExtProperties.PropertyExists(ext.PROJ.DB.Properties, sAttName))
             {
-                return aGPExtension.PROJ.DB.ExtProperties.GetProperty(aGPExtension.PROJ.DB.Properties, sAttName);
+                return ext.PROJ.DB.ExtProperties.GetProperty(ext.PROJ.DB.Properties, sAttName);
             }
             return null;
         }
@@ -661,18 +645,18 @@ namespace ProjectGeneration
         /// </summary>
         public bool SetExtTblAtt(string sExtName, string sTblName, string sAttName, object val)
         {
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return false;
             }
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null)
             {
-                AGPExtDb db = aGPExtension.PROJ.DB;
+                AGPExtDb db = ext.PROJ.DB;
                 if (!db.TableExist(sTblName))
                 {
-                    string pathName = common.CombinePath(aGPExtension.Folder, aGPExtension.XmlFile);
+                    string pathName = common.CombinePath(ext.Folder, ext.XmlFile);
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -684,10 +668,10 @@ namespace ProjectGeneration
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = db.TableItem(sTblName);
-                if (aGPExtTable != null)
+                AGPExtTable extTbl = db.TableItem(sTblName);
+                if (extTbl != null)
                 {
-                    aGPExtTable.ExtProperties.SetProperty(ref aGPExtTable.Properties, sAttName, val);
+                    extTbl.ExtProperties.SetProperty(ref extTbl.Properties, sAttName, val);
                     return true;
                 }
             }
@@ -698,15 +682,15 @@ namespace ProjectGeneration
         /// </summary>
         public object GetExtTblAtt(string sExtName, string sTblName, string sAttName)
         {
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return null;
             }
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.TableExist(sTblName))
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null && ext.PROJ.DB.TableExist(sTblName))
             {
-                return aGPExtension.PROJ.DB.TableItem(sTblName).ExtProperties.GetProperty(aGPExtension.PROJ.DB.TableItem(sTblName).Properties, sAttName);
+                return ext.PROJ.DB.TableItem(sTblName).ExtProperties.GetProperty(ext.PROJ.DB.TableItem(sTblName).Properties, sAttName);
             }
             return null;
         }
@@ -715,23 +699,23 @@ namespace ProjectGeneration
         /// </summary>
         public bool SetExtChartAtt(string sExtName, string sTblName, string sChartName, string sAttName, object val)
         {
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return false;
             }
-            AGPChart aGPChart = aGPTable.ChartItem(sChartName);
-            if (aGPChart == null)
+            AGPChart chart = tbl.ChartItem(sChartName);
+            if (chart == null)
             {
                 return false;
             }
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null)
             {
-                AGPExtDb db = aGPExtension.PROJ.DB;
+                AGPExtDb db = ext.PROJ.DB;
                 if (!db.TableExist(sTblName))
                 {
-                    string pathName = common.CombinePath(aGPExtension.Folder, aGPExtension.XmlFile);
+                    string pathName = common.CombinePath(ext.Folder, ext.XmlFile);
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -743,27 +727,27 @@ namespace ProjectGeneration
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = db.TableItem(sTblName);
-                if (aGPExtTable != null)
+                AGPExtTable extTbl = db.TableItem(sTblName);
+                if (extTbl != null)
                 {
-                    if (!aGPExtTable.ChartExist(sChartName))
+                    if (!extTbl.ChartExist(sChartName))
                     {
-                        string pathName2 = common.CombinePath(aGPExtension.Folder, aGPExtension.XmlFile);
+                        string pathName = common.CombinePath(ext.Folder, ext.XmlFile);
                         try
                         {
-                            XmlDocument xmlDocument2 = new XmlDocument();
-                            xmlDocument2.Load(pathName2);
-                            XmlNode root2 = xmlDocument2.DocumentElement;
-                            this.AddExtendedChart(sExtName, sTblName, sChartName, root2);
+                            XmlDocument xmlDocument = new XmlDocument();
+                            xmlDocument.Load(pathName);
+                            XmlNode root = xmlDocument.DocumentElement;
+                            this.AddExtendedChart(sExtName, sTblName, sChartName, root);
                         }
                         catch
                         {
                         }
                     }
-                    AGPExtChart aGPExtChart = aGPExtTable.ChartItem(sChartName);
-                    if (aGPExtChart != null)
+                    AGPExtChart extChart = extTbl.ChartItem(sChartName);
+                    if (extChart != null)
                     {
-                        aGPExtChart.ExtProperties.SetProperty(ref aGPExtChart.Properties, sAttName, val);
+                        extChart.ExtProperties.SetProperty(ref extChart.Properties, sAttName, val);
                         return true;
                     }
                 }
@@ -772,24 +756,24 @@ namespace ProjectGeneration
         }
         public object GetExtChartAtt(string sExtName, string sTblName, string sChartName, string sAttName)
         {
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return null;
             }
-            AGPChart aGPChart = aGPTable.ChartItem(sChartName);
-            if (aGPChart == null)
+            AGPChart chart = tbl.ChartItem(sChartName);
+            if (chart == null)
             {
                 return null;
             }
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.TableExist(sTblName))
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null && ext.PROJ.DB.TableExist(sTblName))
             {
-                AGPExtTable aGPExtTable = aGPExtension.PROJ.DB.TableItem(sTblName);
-                if (aGPExtTable.ChartExist(sChartName))
+                AGPExtTable extTbl = ext.PROJ.DB.TableItem(sTblName);
+                if (extTbl.ChartExist(sChartName))
                 {
-                    AGPExtChart aGPExtChart = aGPExtTable.ChartItem(sChartName);
-                    return aGPExtChart.ExtProperties.GetProperty(aGPExtChart.Properties, sAttName);
+                    AGPExtChart extChart = extTbl.ChartItem(sChartName);
+                    return extChart.ExtProperties.GetProperty(extChart.Properties, sAttName);
                 }
             }
             return null;
@@ -799,23 +783,23 @@ namespace ProjectGeneration
         /// </summary>
         public bool SetExtFldAtt(string sExtName, string sTblName, string sFldName, string sAttName, object val)
         {
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return false;
             }
-            AGPField aGPField = aGPTable.FieldItem(sFldName);
-            if (aGPField == null)
+            AGPField fld = tbl.FieldItem(sFldName);
+            if (fld == null)
             {
                 return false;
             }
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null)
             {
-                AGPExtDb db = aGPExtension.PROJ.DB;
+                AGPExtDb db = ext.PROJ.DB;
                 if (!db.TableExist(sTblName))
                 {
-                    string pathName = common.CombinePath(aGPExtension.Folder, aGPExtension.XmlFile);
+                    string pathName = common.CombinePath(ext.Folder, ext.XmlFile);
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -827,27 +811,27 @@ namespace ProjectGeneration
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = db.TableItem(sTblName);
-                if (aGPExtTable != null)
+                AGPExtTable extTbl = db.TableItem(sTblName);
+                if (extTbl != null)
                 {
-                    if (!aGPExtTable.FieldExist(sFldName))
+                    if (!extTbl.FieldExist(sFldName))
                     {
-                        string pathName2 = common.CombinePath(aGPExtension.Folder, aGPExtension.XmlFile);
+                        string pathName = common.CombinePath(ext.Folder, ext.XmlFile);
                         try
                         {
-                            XmlDocument xmlDocument2 = new XmlDocument();
-                            xmlDocument2.Load(pathName2);
-                            XmlNode root2 = xmlDocument2.DocumentElement;
-                            this.AddExtendedField(sExtName, sTblName, sFldName, root2);
+                            XmlDocument xmlDocument = new XmlDocument();
+                            xmlDocument.Load(pathName);
+                            XmlNode root = xmlDocument.DocumentElement;
+                            this.AddExtendedField(sExtName, sTblName, sFldName, root);
                         }
                         catch
                         {
                         }
                     }
-                    AGPExtField aGPExtField = aGPExtTable.FieldItem(sFldName);
-                    if (aGPExtField != null)
+                    AGPExtField extFld = extTbl.FieldItem(sFldName);
+                    if (extFld != null)
                     {
-                        aGPExtField.ExtProperties.SetProperty(ref aGPExtField.Properties, sAttName, val);
+                        extFld.ExtProperties.SetProperty(ref extFld.Properties, sAttName, val);
                         return true;
                     }
                 }
@@ -856,20 +840,20 @@ namespace ProjectGeneration
         }
         public object GetExtFldAtt(string sExtName, string sTblName, string sFldName, string sAttName)
         {
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return null;
             }
-            AGPField aGPField = aGPTable.FieldItem(sFldName);
-            if (aGPField == null)
+            AGPField fld = tbl.FieldItem(sFldName);
+            if (fld == null)
             {
                 return null;
             }
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.TableExist(sTblName) && aGPExtension.PROJ.DB.TableItem(sTblName).FieldExist(sFldName))
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext != null && ext.PROJ.DB.TableExist(sTblName) && ext.PROJ.DB.TableItem(sTblName).FieldExist(sFldName))
             {
-                return aGPExtension.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).ExtProperties.GetProperty(aGPExtension.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).Properties, sAttName);
+                return ext.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).ExtProperties.GetProperty(ext.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).Properties, sAttName);
             }
             return null;
         }
@@ -880,32 +864,32 @@ namespace ProjectGeneration
         /// </summary>
         private bool AddExtendedTable(string sExtName, string sTblName, XmlNode root)
         {
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension == null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext == null)
             {
                 return false;
             }
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return false;
             }
-            XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table");
-            string condStr = common.LoadNodeCondition(xmlNode);
+            XmlNode tableNode = root.SelectSingleNode("//Project/Database/Table");
+            string condStr = common.LoadNodeCondition(tableNode);
             // The table is made current before CheckCond, which receives no table argument. The
             // chart and field versions below keep the same order. The selection is not restored
             // afterwards, so callers see this table as current.
-            this.Project.DB.SetTableItem(aGPTable.TblName);
+            this.Project.DB.SetTableItem(tbl.TblName);
             if (!this.CheckCond(condStr, null, null))
             {
                 return false;
             }
-            if (!aGPExtension.PROJ.DB.AddTable(sTblName))
+            if (!ext.PROJ.DB.AddTable(sTblName))
             {
                 return false;
             }
-            AGPExtTable aGPExtTable = aGPExtension.PROJ.DB.TableItem(aGPTable.TblName);
-            aGPExtTable.ExtProperties.Load(root, "//Project/Database/Table/Attribute", ref aGPExtTable.Properties, true);
+            AGPExtTable extTbl = ext.PROJ.DB.TableItem(tbl.TblName);
+            extTbl.ExtProperties.Load(root, "//Project/Database/Table/Attribute", ref extTbl.Properties, true);
             return true;
         }
         /// <summary>
@@ -915,36 +899,36 @@ namespace ProjectGeneration
         /// </summary>
         private bool AddExtendedChart(string sExtName, string sTblName, string sChartName, XmlNode root)
         {
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension == null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext == null)
             {
                 return false;
             }
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return false;
             }
-            AGPChart aGPChart = aGPTable.ChartItem(sChartName);
-            if (aGPChart == null)
+            AGPChart chart = tbl.ChartItem(sChartName);
+            if (chart == null)
             {
                 return false;
             }
-            XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table/Chart");
-            string condStr = common.LoadNodeCondition(xmlNode);
-            this.Project.DB.SetTableItem(aGPTable.TblName);
-            aGPTable.SetChartItem(aGPChart.ChartName);
+            XmlNode chartNode = root.SelectSingleNode("//Project/Database/Table/Chart");
+            string condStr = common.LoadNodeCondition(chartNode);
+            this.Project.DB.SetTableItem(tbl.TblName);
+            tbl.SetChartItem(chart.ChartName);
             if (!this.CheckCond(condStr, null, null))
             {
                 return false;
             }
-            if (aGPExtension.PROJ.DB.AddTable(sTblName))
+            if (ext.PROJ.DB.AddTable(sTblName))
             {
-                AGPExtTable aGPExtTable = aGPExtension.PROJ.DB.TableItem(sTblName);
-                if (aGPExtTable.AddChart(sChartName))
+                AGPExtTable extTbl = ext.PROJ.DB.TableItem(sTblName);
+                if (extTbl.AddChart(sChartName))
                 {
-                    AGPExtChart aGPExtChart = aGPExtTable.ChartItem(sChartName);
-                    aGPExtChart.ExtProperties.Load(root, "//Project/Database/Table/Chart/Attribute", ref aGPExtChart.Properties, true);
+                    AGPExtChart extChart = extTbl.ChartItem(sChartName);
+                    extChart.ExtProperties.Load(root, "//Project/Database/Table/Chart/Attribute", ref extChart.Properties, true);
                     return true;
                 }
             }
@@ -956,36 +940,36 @@ namespace ProjectGeneration
         /// </summary>
         private bool AddExtendedField(string sExtName, string sTblName, string sFldName, XmlNode root)
         {
-            AGPExtension aGPExtension = this.Project.ExtensionItem(sExtName);
-            if (aGPExtension == null)
+            AGPExtension ext = this.Project.ExtensionItem(sExtName);
+            if (ext == null)
             {
                 return false;
             }
-            AGPTable aGPTable = this.Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable tbl = this.Project.DB.TableItem(sTblName);
+            if (tbl == null)
             {
                 return false;
             }
-            AGPField aGPField = aGPTable.FieldItem(sFldName);
-            if (aGPField == null)
+            AGPField fld = tbl.FieldItem(sFldName);
+            if (fld == null)
             {
                 return false;
             }
-            XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table/Field");
-            string condStr = common.LoadNodeCondition(xmlNode);
-            this.Project.DB.SetTableItem(aGPTable.TblName);
-            aGPTable.SetFieldItem(aGPField.FldName);
+            XmlNode fieldNode = root.SelectSingleNode("//Project/Database/Table/Field");
+            string condStr = common.LoadNodeCondition(fieldNode);
+            this.Project.DB.SetTableItem(tbl.TblName);
+            tbl.SetFieldItem(fld.FldName);
             if (!this.CheckCond(condStr, null, null))
             {
                 return false;
             }
-            if (aGPExtension.PROJ.DB.AddTable(sTblName))
+            if (ext.PROJ.DB.AddTable(sTblName))
             {
-                AGPExtTable aGPExtTable = aGPExtension.PROJ.DB.TableItem(sTblName);
-                if (aGPExtTable.AddField(sFldName))
+                AGPExtTable extTbl = ext.PROJ.DB.TableItem(sTblName);
+                if (extTbl.AddField(sFldName))
                 {
-                    AGPExtField aGPExtField = aGPExtTable.FieldItem(sFldName);
-                    aGPExtField.ExtProperties.Load(root, "//Project/Database/Table/Field/Attribute", ref aGPExtField.Properties, true);
+                    AGPExtField extFld = extTbl.FieldItem(sFldName);
+                    extFld.ExtProperties.Load(root, "//Project/Database/Table/Field/Attribute", ref extFld.Properties, true);
                     return true;
                 }
             }
@@ -1049,8 +1033,8 @@ namespace ProjectGeneration
         {
             if (this.Project.AddScript(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key))
             {
-                AGPCustomScript aGPCustomScript = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
-                aGPCustomScript.ScriptCode = sCode;
+                AGPCustomScript script = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
+                script.ScriptCode = sCode;
                 return true;
             }
             return false;
@@ -1059,8 +1043,8 @@ namespace ProjectGeneration
         {
             if (this.Project.ScriptExist(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key))
             {
-                AGPCustomScript aGPCustomScript = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
-                return aGPCustomScript.ScriptCode;
+                AGPCustomScript script = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
+                return script.ScriptCode;
             }
             return string.Empty;
         }
@@ -1071,8 +1055,8 @@ namespace ProjectGeneration
         {
             if (this.Project.ScriptExist(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key))
             {
-                AGPCustomScript aGPCustomScript = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
-                aGPCustomScript.ScriptCode = sCode;
+                AGPCustomScript script = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
+                script.ScriptCode = sCode;
                 return true;
             }
             return false;
@@ -1095,10 +1079,10 @@ namespace ProjectGeneration
         /// </summary>
         public string LoadCustomScriptCode(string sScriptType, string sCodeType, string sName, string sCtrlID, string sL1Key, string sL2Key)
         {
-            AGPCustomScript aGPCustomScript = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
-            if (aGPCustomScript != null)
+            AGPCustomScript script = this.Project.ScriptItem(sScriptType, sCodeType, sName, sCtrlID, sL1Key, sL2Key);
+            if (script != null)
             {
-                return aGPCustomScript.ScriptCode;
+                return script.ScriptCode;
             }
             return string.Empty;
         }
@@ -1116,7 +1100,7 @@ namespace ProjectGeneration
                 this.Project.ProjErr = "Database already loaded.";
                 return;
             }
-            string text = string.Empty;
+            string dbName = string.Empty;
             switch (sDbType.ToUpperInvariant())
             {
                 case "MYSQL":
@@ -1136,7 +1120,7 @@ namespace ProjectGeneration
                         this.Project.ProjErr = "Invalid database path.";
                         return;
                     }
-                    text = common.GetFileNameWithoutExtension(sPhyPath);
+                    dbName = common.GetFileNameWithoutExtension(sPhyPath);
                     break;
                 case "SQLITE":
                     if (string.IsNullOrEmpty(sPhyPath))
@@ -1144,26 +1128,17 @@ namespace ProjectGeneration
                         this.Project.ProjErr = "Invalid database path.";
                         return;
                     }
-                    text = common.GetFileNameWithoutExtension(sPhyPath);
+                    dbName = common.GetFileNameWithoutExtension(sPhyPath);
                     break;
                 // The name defaults to "ODBC" when none is given. A connection string is built
                 // only when the caller passed none, and it uses the DSN exactly as given. For
                 // example, name "Sales", user "u" and password "p" give "dsn=Sales;uid=u;pwd=p".
                 case "ODBC":
                     {
-                        string str = string.IsNullOrEmpty(sDbName) ? "ODBC" : sDbName;
-                        text = str;
+                        dbName = string.IsNullOrEmpty(sDbName) ? "ODBC" : sDbName;
                         if (string.IsNullOrEmpty(sConnStr))
                         {
-                            sConnStr = string.Concat(new string[]
-                            {
-                                "dsn=",
-                                sDbName,
-                                ";uid=",
-                                sUID,
-                                ";pwd=",
-                                sPwd
-                            });
+                            sConnStr = "dsn=" + sDbName + ";uid=" + sUID + ";pwd=" + sPwd;
                         }
                         break;
                     }
@@ -1171,24 +1146,22 @@ namespace ProjectGeneration
                 // LoadDb decides whether it can be loaded.
                 default:
                     {
-                        string str2 = string.IsNullOrEmpty(sDbName) ? "DB" : sDbName;
-                        text = str2;
+                        dbName = string.IsNullOrEmpty(sDbName) ? "DB" : sDbName;
                         break;
                     }
             }
             // Bootstrap settings are loaded before the database, whether or not the load then
             // succeeds.
             this.LoadBootstrapSettings();
-            string dBID = "DB";
-            this.Project.DB.DBID = dBID;
-            this.Project.DB.DBName = text;
+            this.Project.DB.DBID = "DB";
+            this.Project.DB.DBName = dbName;
             this.Project.DB.DBType = sDbType;
             this.Project.XMLEncoding = sEncoding;
-            int num = this.Project.DB.LoadDb(sDbName, sDbType, sPath, sPhyPath, bUseServerMapPath, sConnStr, sSchema, sHost, sPort, sUID, sPwd, sSID, sMethod, sUrl, sEncoding, "", "", sSslCaCert, sSslCert, sSslCipherList, sSslKey, sSslMode);
+            int loadResult = this.Project.DB.LoadDb(sDbName, sDbType, sPath, sPhyPath, bUseServerMapPath, sConnStr, sSchema, sHost, sPort, sUID, sPwd, sSID, sMethod, sUrl, sEncoding, "", "", sSslCaCert, sSslCert, sSslCipherList, sSslKey, sSslMode);
             // LoadDb returns 0 on success. On failure the ID and name are cleared so DBCnt drops
             // back to 0 and a later LoadDB call is not refused; DBType keeps the value passed. A
             // message already set during the load is kept in place of the generic one.
-            if (num != 0)
+            if (loadResult != 0)
             {
                 this.Project.DB.DBID = "";
                 this.Project.DB.DBName = "";
@@ -1217,24 +1190,24 @@ namespace ProjectGeneration
             // The variable name is the database name up to its first dot, then passed through
             // strfieldName and GetDBID. For example, "sales.db" becomes "sales" before those two
             // steps.
-            string text = sDbName;
-            if (text.IndexOf(".") >= 0)
+            string dbVar = sDbName;
+            if (dbVar.IndexOf(".") >= 0)
             {
-                text = text.Substring(0, text.IndexOf("."));
+                dbVar = dbVar.Substring(0, dbVar.IndexOf("."));
             }
-            text = AGPVars.strfieldName(text, string.Empty);
-            text = this.GetDBID(text);
+            dbVar = AGPVars.strfieldName(dbVar, string.Empty);
+            dbVar = this.GetDBID(dbVar);
             // The link entry is registered before its database is loaded, and a failed load below
             // removes it again. A failed call therefore leaves no link behind.
-            this.Project.AddLinkDb(text);
+            this.Project.AddLinkDb(dbVar);
             if (!string.IsNullOrEmpty(this.Project.ProjErr))
             {
-                this.Project.ProjErr = "Add link database " + text + " failed";
+                this.Project.ProjErr = "Add link database " + dbVar + " failed";
                 return string.Empty;
             }
-            AGPLinkDatabase aGPLinkDatabase = this.Project.LinkDBItem(text);
-            aGPLinkDatabase.DBName = sDbName;
-            aGPLinkDatabase.DBVar = text;
+            AGPLinkDatabase linkDb = this.Project.LinkDBItem(dbVar);
+            linkDb.DBName = sDbName;
+            linkDb.DBVar = dbVar;
             // Here the type must match "ODBC" exactly in case. The connection string is rebuilt
             // from DSN, user and password even when the caller passed one, and an empty name
             // becomes "ODBC" and is used as the DSN.
@@ -1248,22 +1221,21 @@ namespace ProjectGeneration
             }
             // The link is read into a separate AGPDatabase, not the project's DB. On success its
             // properties are copied into the link entry and the temporary object is dropped.
-            AGPDatabase aGPDatabase = new AGPDatabase();
-            int num = aGPDatabase.LoadDb(sDbName, sDbType, sPath, sPhyPath, bDBUseServerMapPath, sConnStr, sSchema, sHost, sPort, sUID, sPwd, sSID, sMethod, sUrl, sEncoding, "@", "@", sSslCaCert, sSslCert, sSslCipherList, sSslKey, sSslMode);
-            if (num == 0)
+            AGPDatabase tempDb = new AGPDatabase();
+            int loadResult = tempDb.LoadDb(sDbName, sDbType, sPath, sPhyPath, bDBUseServerMapPath, sConnStr, sSchema, sHost, sPort, sUID, sPwd, sSID, sMethod, sUrl, sEncoding, "@", "@", sSslCaCert, sSslCert, sSslCipherList, sSslKey, sSslMode);
+            if (loadResult == 0)
             {
-                this.CopyLinkDBPrps(aGPDatabase, ref aGPLinkDatabase);
+                this.CopyLinkDBPrps(tempDb, ref linkDb);
             }
             else
             {
                 if (string.IsNullOrEmpty(this.Project.ProjErr))
                 {
-                    this.Project.ProjErr = "Load link database " + text + " failed";
+                    this.Project.ProjErr = "Load link database " + dbVar + " failed";
                 }
-                this.Project.DeleteLinkDb(text);
+                this.Project.DeleteLinkDb(dbVar);
             }
-            aGPDatabase = null;
-            return (num == 0) ? text : string.Empty;
+            return (loadResult == 0) ? dbVar : string.Empty;
         }
     }
 }
