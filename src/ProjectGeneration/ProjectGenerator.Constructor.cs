@@ -114,7 +114,6 @@ namespace ProjectGeneration {
 
 			// Init template path
 			common.reg_ValueKey = "Template";
-			string t = common.LoadRegValue("HKCU", common.reg_Section_Settings_Project, common.reg_ValueKey);
 
 			// Init root folder
 			AGPVars.PersonalFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -179,7 +178,7 @@ namespace ProjectGeneration {
 		// Destructor
 		~ProjectGenerator() {
 			// Clears the shared project reference when this generator is finalized.
-			AGPVars.PROJ = null; // Xoa project
+			AGPVars.PROJ = null;
 		}
 
 		// Merge controls
@@ -214,8 +213,6 @@ namespace ProjectGeneration {
 					AGPSession Sess = Ctrl.SessionList.ElementAt(iSessIdx);
 					string sTemp = string.Empty;
 					string srcfile = string.Empty;
-
-					// {#} Session
 
 					AGPVars.STATUS.Refresh();
 
@@ -258,7 +255,7 @@ namespace ProjectGeneration {
 				} // End Session
 
 				AGPVars.STATUS.Refresh();
-			} // End {#} Session
+			}
 
 			// Output script
 			fnname = ScriptFunctionName(Ctrl);
@@ -468,7 +465,7 @@ namespace ProjectGeneration {
 				AGPVars.CurrentFolder = this.common.GetCurrentTemplateFolder(Ctrl.CtrlExt); // Select current folder
 
 				// Show progress
-				ShowProgress(Convert.ToInt32(Math.Round((double)cnt * 100 / (double)totalcnt)));
+				ShowProgress(Convert.ToInt32(Math.Round((double)cnt * 100 / totalcnt)));
 
 				// Directory separator
 				string infolder = Ctrl.CtrlIFolder.Trim();
@@ -506,10 +503,9 @@ namespace ProjectGeneration {
 								dest = GetFolder(Ctrl.CtrlOFolderID, Ctrl.CtrlOFolder);
 								string ofnam = OutDSN(dest, ofn, testrun);
 								if (Project.ControlList.ItemExist(Ctrl.CtrlID)) Project.ControlList.Item(Ctrl.CtrlID).ItemDest = ofnam;
-								bool fOverwrite = Ctrl.CtrlOverwrite;
 								// An existing target is deleted only when OutputFile allows it,
 								// which means a missing target or overwrite on.
-								if (OutputFile(ofnam, fOverwrite, false, testrun)) {
+								if (OutputFile(ofnam, Ctrl.CtrlOverwrite, false, testrun)) {
 									if (AGPVars.STATUS.StatusIsCancelled()) return 0;
 									try {
 										if (File.Exists(ofnam)) {
@@ -543,8 +539,7 @@ namespace ProjectGeneration {
 						// Check output folder
 						if (infoldername.EndsWith("\\") || infoldername.EndsWith("/")) infoldername = infoldername.Substring(0, infoldername.Length - 1);
 						if (outfoldername.EndsWith("\\") || outfoldername.EndsWith("/")) outfoldername = outfoldername.Substring(0, outfoldername.Length - 1);
-						var overwrite = Ctrl.CtrlOverwrite;
-						if (OutputFolder(outfoldername, overwrite, false, testrun)) {
+						if (OutputFolder(outfoldername, Ctrl.CtrlOverwrite, false, testrun)) {
 							if (AGPVars.STATUS.StatusIsCancelled()) return 0; // Check for cancelled status
 							CopyAllFilesAndFolders(infoldername, outfoldername);
 						}
@@ -672,7 +667,6 @@ namespace ProjectGeneration {
 					}
 				}
 				if (found) {
-					string fn = Ctrl.CtrlOFile;
 					if (testrun) {
 						string ofn = GetFileNameByCtrl(Ctrl, string.Empty, string.Empty);
 						string dest = GetFolder(Ctrl.CtrlOFolderID, Ctrl.CtrlOFolder);
