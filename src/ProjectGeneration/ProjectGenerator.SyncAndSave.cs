@@ -70,8 +70,7 @@ namespace ProjectGeneration
 		// Sync Custom (ALL)
 		void SyncAllCustoms()
 		{
-			string sAction = "Synchronizing Custom Views";
-			AGPVars.STATUS.ShowStatus2(WindowHandle, sAction);
+			AGPVars.STATUS.ShowStatus2(WindowHandle, "Synchronizing Custom Views");
 			AGPVars.STATUS.DispStatus("Please wait...");
 			foreach (var Tbl in Project.DB._Tables) {
 				if (Tbl.TblType == "CUSTOMVIEW")
@@ -204,20 +203,19 @@ namespace ProjectGeneration
 		// Sync Link Tables (All)
 		void SyncAllLinkTables()
 		{
-			string sAction = "Synchronizing Link Tables";
-			AGPVars.STATUS.ShowStatus2(WindowHandle, sAction);
+			AGPVars.STATUS.ShowStatus2(WindowHandle, "Synchronizing Link Tables");
 			AGPVars.STATUS.DispStatus("Please wait...");
 			// Tables are grouped by LinkDBID so each link database is loaded once for all of its
 			// tables.
-			Dictionary<string, List<AGPLinkTable>> dict = new Dictionary<string, List<AGPLinkTable>>();
+			Dictionary<string, List<AGPLinkTable>> tablesByLinkDb = new Dictionary<string, List<AGPLinkTable>>();
 			foreach (AGPTable Tbl in Project.DB._Tables) {
 				if (Tbl.TblType == "LINKTABLE") {
-					if (!dict.ContainsKey(Tbl.LinkDBID))
-						dict.Add(Tbl.LinkDBID, new List<AGPLinkTable>());
-					dict[Tbl.LinkDBID].Add(new AGPLinkTable() { TableName = Tbl.LinkTableName, ProjectTableName = Tbl.TblName });
+					if (!tablesByLinkDb.ContainsKey(Tbl.LinkDBID))
+						tablesByLinkDb.Add(Tbl.LinkDBID, new List<AGPLinkTable>());
+					tablesByLinkDb[Tbl.LinkDBID].Add(new AGPLinkTable() { TableName = Tbl.LinkTableName, ProjectTableName = Tbl.TblName });
 				} // End if
 			}
-			foreach (var kvp in dict) {
+			foreach (var kvp in tablesByLinkDb) {
 				SyncLinkTables(kvp.Key, kvp.Value);
 			}
 			Project.DB.SetTableSeq(1);
@@ -381,8 +379,7 @@ namespace ProjectGeneration
 		// Sync Reports (All)
 		void SyncAllReports()
 		{
-			string sAction = "Synchronizing Reports";
-			AGPVars.STATUS.ShowStatus2(WindowHandle, sAction);
+			AGPVars.STATUS.ShowStatus2(WindowHandle, "Synchronizing Reports");
 			AGPVars.STATUS.DispStatus("Please wait...");
 			foreach (var RptTbl in Project.DB._Tables) {
 				if (RptTbl.TblType == "REPORT")
@@ -458,7 +455,7 @@ namespace ProjectGeneration
 						AddFieldToExtensions(RptTbl.TblName, RptFld.FldName);
 					}
 				}
-			} // End if
+			} // End foreach
 
 			// Remove deleted columns
 			List<string> DelFlds = new List<string>();
@@ -482,7 +479,7 @@ namespace ProjectGeneration
 			// Entries are collected first because DeleteMasterDetail changes
 			// Project.MasterDetails. An entry is invalid if either table is missing or any
 			// relation field is missing.
-			List<KeyValuePair<string,string>> dict = new List<KeyValuePair<string,string>>();
+			List<KeyValuePair<string,string>> invalidRelations = new List<KeyValuePair<string,string>>();
 			foreach (AGPMasterDetail MasterDetail in Project.MasterDetails) {
 				bool valid = Project.DB.TableExist(MasterDetail.MasterTable)
 					&& Project.DB.TableExist(MasterDetail.DetailTable);
@@ -497,9 +494,9 @@ namespace ProjectGeneration
 					}
 				}
 				if (!valid)
-					dict.Add(new KeyValuePair<string,string>(MasterDetail.MasterTable, MasterDetail.DetailTable)); // Table not exist, add to delete list
+					invalidRelations.Add(new KeyValuePair<string,string>(MasterDetail.MasterTable, MasterDetail.DetailTable)); // Table not exist, add to delete list
 			}
-			foreach (var kvp in dict)
+			foreach (var kvp in invalidRelations)
 				Project.DeleteMasterDetail(kvp.Key, kvp.Value);
 		}
 
@@ -525,7 +522,7 @@ namespace ProjectGeneration
 			foreach (var Tbl in Project.DB._Tables) {
 				if (Tbl.TblLoaded) { // Add new menu table items
 					if (!Project.MenuHasTable(string.Empty, Tbl.TblName))
-						Project.AddMenu(-1, Tbl.TblCaption, -1, false, string.Empty, string.Empty, 0, string.Empty, Tbl.TblName, false, 0, (Tbl.TblList && Tbl.TblGen) ? true : false, -1);
+						Project.AddMenu(-1, Tbl.TblCaption, -1, false, string.Empty, string.Empty, 0, string.Empty, Tbl.TblName, false, 0, Tbl.TblList && Tbl.TblGen, -1);
 				}
 			}
 		}
@@ -535,8 +532,7 @@ namespace ProjectGeneration
 		{
 			string formatJson = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "FormatJson");
 			bool bformatJson = common.ConvertToBoolean(formatJson);
-			string sJson = Newtonsoft.Json.JsonConvert.SerializeObject(Project, bformatJson ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
-			return sJson;
+			return Newtonsoft.Json.JsonConvert.SerializeObject(Project, bformatJson ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
 		}
 
 		// Save to Json
@@ -599,8 +595,7 @@ namespace ProjectGeneration
 			// Save project file
 			XmlSerializer mySerializer = new XmlSerializer(typeof(AGPProject));
 			try {
-				string sAction = "Saving project";
-				AGPVars.STATUS.ShowStatus2(WindowHandle, sAction);
+				AGPVars.STATUS.ShowStatus2(WindowHandle, "Saving project");
 				AGPVars.STATUS.DispStatus("Please wait...");
 				XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
 				// An empty prefix and namespace stop the serializer from adding xmlns:xsi and
@@ -646,8 +641,6 @@ namespace ProjectGeneration
 			} catch (Exception e) {
 				Project.ProjErr = e.Message;
 				return false;
-			} finally {
-				LanguagePhrases = null;
 			}
 		}
 
@@ -666,7 +659,6 @@ namespace ProjectGeneration
 				Project.MenuPhrases = LanguagePhrases.MenuPhrases;
 				Project.TablePhrases = LanguagePhrases.TablePhrases;
 				Project.FieldPhrases = LanguagePhrases.FieldPhrases;
-				LanguagePhrases = null;
 			} catch (Exception e) {
 				Project.ProjErr = e.Message;
 				return false;
@@ -802,13 +794,13 @@ namespace ProjectGeneration
 							// A missing or unreadable extension file is skipped, and its
 							// properties keep their current values.
 							doc.Load(extFile);
-							XmlNode nodes = doc.DocumentElement;
-							ext.PROJ.ExtProperties.Load(nodes, "//Project/Attribute", ref ext.PROJ.Properties, false);
-							ext.PROJ.DB.ExtProperties.Load(nodes, "//Project/Database/Attribute", ref ext.PROJ.DB.Properties, false);
+							XmlNode root = doc.DocumentElement;
+							ext.PROJ.ExtProperties.Load(root, "//Project/Attribute", ref ext.PROJ.Properties, false);
+							ext.PROJ.DB.ExtProperties.Load(root, "//Project/Database/Attribute", ref ext.PROJ.DB.Properties, false);
 							foreach (AGPExtTable extTbl in ext.PROJ.DB._Tables) {
-								extTbl.ExtProperties.Load(nodes, "//Project/Database/Table/Attribute", ref extTbl.Properties, false);
+								extTbl.ExtProperties.Load(root, "//Project/Database/Table/Attribute", ref extTbl.Properties, false);
 								foreach (AGPExtField extFld in extTbl._Fields) {
-									extFld.ExtProperties.Load(nodes, "//Project/Database/Table/Field/Attribute", ref extFld.Properties, false);
+									extFld.ExtProperties.Load(root, "//Project/Database/Table/Field/Attribute", ref extFld.Properties, false);
 								}
 							}
 						} catch { }
