@@ -28,7 +28,7 @@ namespace ProjectGeneration
                 // ahead of the configuration element appended below.
                 XmlElement root = doc.DocumentElement;
                 doc.InsertBefore(xmldecl, root);
-                // extension
+                // configuration root element
                 XmlElement e = doc.CreateElement(string.Empty, "configuration", string.Empty);
                 e.SetAttribute("date", common.ZeroPad(System.DateTime.Now.Year, 4) + "/" + common.ZeroPad(System.DateTime.Now.Month, 2) + "/" + common.ZeroPad(System.DateTime.Now.Day, 2));
                 e.SetAttribute("author", "Example Software Inc.");
@@ -50,8 +50,6 @@ namespace ProjectGeneration
                                 relPrjid = common.GetNodeAtt(rootRelated, "ProjID");
                         } catch (Exception) {
                         }
-
-                        ;
                     }
                 }
 
@@ -125,8 +123,7 @@ namespace ProjectGeneration
             if (Project.ControlList.ItemExist(ItemId))
                 success = Project.ControlList.Item(ItemId).ItemGen;
             if (success) {
-                string msg = ItemMsg;
-                AGPVars.STATUS.SendMessage(msg + "\r\n");
+                AGPVars.STATUS.SendMessage(ItemMsg + "\r\n");
                 XmlDocument xmldoc = null;
                 try {
                     #region load the template and remove unnecessary elements/tags
@@ -238,7 +235,7 @@ namespace ProjectGeneration
                     #region generate table section
                     attlist = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "LanguageTableAttributes");
                     string attlistField = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "LanguageFieldAttributes");
-                    string attlistChat = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "LanguageChartAttributes");
+                    string attlistChart = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "LanguageChartAttributes");
                     if (!string.IsNullOrEmpty(attlist)) {
 #pragma warning disable SA1011 // Closing square brackets should be spaced correctly
                         string[] attarr = attlist.Split(new char[] { ',' });
@@ -249,8 +246,7 @@ namespace ProjectGeneration
                             if (!objTbl.TblLoaded) // table not generated
                                 continue;
                             XmlNode xn_tbl = xmldoc.CreateElement("table");
-                            string tblid = objTbl.TblVar;
-                            ((XmlElement)xn_tbl).SetAttribute("id", tblid.ToLowerInvariant());
+                            ((XmlElement)xn_tbl).SetAttribute("id", objTbl.TblVar.ToLowerInvariant());
                             rootProject.AppendChild(xn_tbl);
                             foreach (string attname in attarr) {
                                 string attstr = attname.Trim();
@@ -297,8 +293,8 @@ namespace ProjectGeneration
                                 }
                             }
 
-                            if (!string.IsNullOrEmpty(attlistChat)) { // generate chart phrase
-                                string[] attcharts = attlistChat.Split(new char[] { ',' });
+                            if (!string.IsNullOrEmpty(attlistChart)) { // generate chart phrase
+                                string[] attcharts = attlistChart.Split(new char[] { ',' });
                                 foreach (AGPChart objChart in objTbl._Charts) {
                                     XmlNode xn_chart = xmldoc.CreateElement("chart");
                                     ((XmlElement)xn_chart).SetAttribute("id", objChart.ChartVar.ToLowerInvariant());
@@ -369,29 +365,29 @@ namespace ProjectGeneration
                                                     } else { // use XMl
                                                         string attname2 = "FldTagValue" + Convert.ToString(i + 1);
                                                         attvalue = AGPVars.doublequote(TagValues[0]);
-                                                        XmlNode xn_item3 = xmldoc.CreateElement("phrase"); // phrase
-                                                        xn_field.AppendChild(xn_item3);
-                                                        ((XmlElement)xn_item3).SetAttribute("id", attname2.ToLowerInvariant()); // convert to lower case
-                                                        ((XmlElement)xn_item3).SetAttribute("value", attvalue);
+                                                        XmlNode xn_value = xmldoc.CreateElement("phrase"); // phrase
+                                                        xn_field.AppendChild(xn_value);
+                                                        ((XmlElement)xn_value).SetAttribute("id", attname2.ToLowerInvariant()); // convert to lower case
+                                                        ((XmlElement)xn_value).SetAttribute("value", attvalue);
                                                         attname2 = "FldTagCaption" + Convert.ToString(i + 1);
                                                         attvalue = string.Empty;
                                                         if (IsMultiLanguage)
                                                             attvalue = Project.Language.GetFieldPhrase(isoLCID, objTbl.TblName, objField.FldName, attname2);
                                                         if (string.IsNullOrEmpty(attvalue))
                                                             attvalue = AGPVars.doublequote(TagValues[1]);
-                                                        XmlNode xn_item4 = xmldoc.CreateElement("phrase"); // phrase
-                                                        xn_field.AppendChild(xn_item4);
-                                                        ((XmlElement)xn_item4).SetAttribute("id", attname2.ToLowerInvariant()); // convert to lower case
-                                                        ((XmlElement)xn_item4).SetAttribute("value", attvalue);
+                                                        XmlNode xn_caption = xmldoc.CreateElement("phrase"); // phrase
+                                                        xn_field.AppendChild(xn_caption);
+                                                        ((XmlElement)xn_caption).SetAttribute("id", attname2.ToLowerInvariant()); // convert to lower case
+                                                        ((XmlElement)xn_caption).SetAttribute("value", attvalue);
                                                     }
                                                 } // end for
 
                                                 if (UseJson && !string.IsNullOrEmpty(attvalueTagValues)) {
                                                     attvalueTagValues = "[" + attvalueTagValues + "]";
-                                                    XmlNode xn_item5 = xmldoc.CreateElement("phrase"); // phrase
-                                                    xn_field.AppendChild(xn_item5);
-                                                    ((XmlElement)xn_item5).SetAttribute("id", "FldTagValues");
-                                                    ((XmlElement)xn_item5).SetAttribute("value", attvalueTagValues);
+                                                    XmlNode xn_tagvalues = xmldoc.CreateElement("phrase"); // phrase
+                                                    xn_field.AppendChild(xn_tagvalues);
+                                                    ((XmlElement)xn_tagvalues).SetAttribute("id", "FldTagValues");
+                                                    ((XmlElement)xn_tagvalues).SetAttribute("value", attvalueTagValues);
                                                 }
                                             }
                                         } else {
@@ -421,8 +417,7 @@ namespace ProjectGeneration
                     #region save
 
                     // force create folders before save
-                    string d = Path.GetDirectoryName(dest);
-                    common.ForceFolder(d);
+                    common.ForceFolder(Path.GetDirectoryName(dest));
                     // The XML document is built the same way for both formats; the JSON output is
                     // a conversion of that document.
                     if (UseJson) {
@@ -541,8 +536,6 @@ namespace ProjectGeneration
                                     if (phraseId.Length > 3 && phraseId.ToLowerInvariant().StartsWith("fld")) {
                                         phraseName = phraseId.Substring(3);
                                         phraseName = phraseName.Substring(0, 1).ToLowerInvariant() + phraseName.Substring(1);
-                                    } else {
-                                        phraseName = string.Empty;
                                     }
 
                                     if (!string.IsNullOrEmpty(phraseName)) {
@@ -676,11 +669,9 @@ namespace ProjectGeneration
                         File.Delete(dest);
                     using (var sw = File.CreateText(dest)) {
                         // only convert to JSON format
-                        JsonSerializer serializer = new JsonSerializer();
                         // Parsing and re-serializing turns the loaded text into indented JSON. A
                         // parse failure is recorded in Project.ProjErr and not rethrown.
-                        object o = JsonConvert.DeserializeObject(txtJs);
-                        string txtJson = JsonConvert.SerializeObject(o, Newtonsoft.Json.Formatting.Indented); // stringify output
+                        string txtJson = JsonConvert.SerializeObject(JsonConvert.DeserializeObject(txtJs), Newtonsoft.Json.Formatting.Indented); // stringify output
                         sw.Write(txtJson);
                     }
                 } catch (Exception e) {
@@ -765,7 +756,7 @@ namespace ProjectGeneration
             bool exp_all = false;
             bool isExportGrid = false;
             for (int i = 1; i <= Project.ControlCount; i++) {
-                AGPControl ctrl = (AGPControl)Project.ControlItem(i);
+                AGPControl ctrl = Project.ControlItem(i);
                 bool success = GenTableUnit(Tbl, ctrl.CtrlID, ctrl.CtrlType, ctrl.CtrlCond);
                 if (success) {
                     if (Tbl.ControlList.ItemExist(ctrl.CtrlID)) { // support multi-define control option
@@ -780,7 +771,7 @@ namespace ProjectGeneration
             }
 
             for (int i = 1; i <= Project.ControlCount; i++) {
-                AGPControl ctrl = (AGPControl)Project.ControlItem(i);
+                AGPControl ctrl = Project.ControlItem(i);
                 bool success = GenTableUnit(Tbl, ctrl.CtrlID, ctrl.CtrlType, ctrl.CtrlCond);
                 if (success) {
                     // Control objects are shared by every table, so the flag is reset before this
@@ -803,7 +794,6 @@ namespace ProjectGeneration
                     }
                 } // end of success
                 if (success) {
-                    string ctrl_ofile = ctrl.CtrlOFile;
                     string ctrl_ofolder_id = ctrl.CtrlOFolderID;
                     string ctrl_ofolder = ctrl.CtrlOFolder; // include seq
                     if (testrun) { // run without gen script
@@ -814,11 +804,6 @@ namespace ProjectGeneration
                         if (OutputFile(dest, true, true, testrun))
                             genCount++;
                     } else { // run
-                        string ctrlID = ctrl.CtrlID;
-                        string ctrlExt = string.Empty;
-                        if (!string.IsNullOrEmpty(ctrl.CtrlTagExt))
-                            ctrlExt = "_" + ctrl.CtrlTagExt;
-
                         string destination = GetFileNameByCtrl(ctrl, Tbl.TblVar, string.Empty);
 
                         string srcScript = GetTmpFileName(ctrl);

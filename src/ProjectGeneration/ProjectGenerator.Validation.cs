@@ -11,19 +11,19 @@ namespace ProjectGeneration
         private void ValidateProject()
         {
             // need to make sure project variable do not exist in the control
-            var o = Project.ProjVar;
+            var sProjVar = Project.ProjVar;
             // The first alternative name tried is ProjVar + "2". If "p" clashes with a control's
             // CtrlID+CtrlTagExt, the loop tries "p2", "p3" and so on until no control matches.
             int c = 1;
-            while (Project.Controls.Find(x => x.CtrlID + x.CtrlTagExt == o) != null)
+            while (Project.Controls.Find(x => x.CtrlID + x.CtrlTagExt == sProjVar) != null)
             {
                 c += 1;
-                o = Project.ProjVar + c;
+                sProjVar = Project.ProjVar + c;
             }
 
-            if (Project.ProjVar != o)
+            if (Project.ProjVar != sProjVar)
             {
-                Project.ProjVar = o; // change to the new variable name
+                Project.ProjVar = sProjVar; // change to the new variable name
             }
 
             foreach (AGPProject.AGProperty oProjSetting in Project.Properties)
@@ -150,13 +150,13 @@ namespace ProjectGeneration
 
                 if (Project.DB.UseDynamicUserLevel)
                 {
-                    var oTbl = Project.DB.TableItem(Project.DB.UserLevelTbl);
-                    var oTbl2 = Project.DB.TableItem(Project.DB.UserLevelPrivTbl);
+                    var oLevelTbl = Project.DB.TableItem(Project.DB.UserLevelTbl);
+                    var oLevelPrivTbl = Project.DB.TableItem(Project.DB.UserLevelPrivTbl);
                     // Dynamic user levels need both tables and all five fields. Any gap turns the
                     // feature off and clears all of its settings.
-                    if (oTbl == null || !oTbl.FieldExist(Project.DB.UserLevelIdFld) || !oTbl.FieldExist(Project.DB.UserLevelNameFld) ||
-                        oTbl2 == null || !oTbl2.FieldExist(Project.DB.UserLevelPrivTblNameFld) || !oTbl2.FieldExist(Project.DB.UserLevelPrivUserLevelFld) ||
-                        !oTbl2.FieldExist(Project.DB.UserLevelPrivPrivFld))
+                    if (oLevelTbl == null || !oLevelTbl.FieldExist(Project.DB.UserLevelIdFld) || !oLevelTbl.FieldExist(Project.DB.UserLevelNameFld) ||
+                        oLevelPrivTbl == null || !oLevelPrivTbl.FieldExist(Project.DB.UserLevelPrivTblNameFld) || !oLevelPrivTbl.FieldExist(Project.DB.UserLevelPrivUserLevelFld) ||
+                        !oLevelPrivTbl.FieldExist(Project.DB.UserLevelPrivPrivFld))
                     {
                         Project.DB.UseDynamicUserLevel = false;
                         Project.DB.UserLevelTbl = string.Empty;
@@ -177,7 +177,7 @@ namespace ProjectGeneration
 
             // Pairs to remove are gathered first and deleted after the loop, so MasterDetails is
             // not changed while it is enumerated.
-            var sTablesToDel = new List<Tuple<string, string>>();
+            var oMasterDetailsToDel = new List<Tuple<string, string>>();
             foreach (var oMstDtl in Project.MasterDetails)
             {
                 AGPTable oMTable = Project.DB.TableItem(oMstDtl.MasterTable), oDTable = Project.DB.TableItem(oMstDtl.DetailTable);
@@ -208,11 +208,11 @@ namespace ProjectGeneration
                 }
                 else
                 {
-                    sTablesToDel.Add(Tuple.Create(oMstDtl.MasterTable, oMstDtl.DetailTable));
+                    oMasterDetailsToDel.Add(Tuple.Create(oMstDtl.MasterTable, oMstDtl.DetailTable));
                 }
             }
-            foreach (var oTuple in sTablesToDel)
-                Project.DeleteMasterDetail(oTuple.Item1, oTuple.Item2);
+            foreach (var oPair in oMasterDetailsToDel)
+                Project.DeleteMasterDetail(oPair.Item1, oPair.Item2);
             // remove all non exist table/sql in menu
             var iMenusToDel = new List<int>();
             foreach (var oMenu in Project._Menus)
@@ -339,12 +339,12 @@ namespace ProjectGeneration
 
                                 // An empty parent table name means the parent field lives in this
                                 // field's own table.
-                                var oTbl3 = string.IsNullOrEmpty(sVal3) ? oTbl : Project.DB.TableItem(sVal3);
+                                var oParentTbl = string.IsNullOrEmpty(sVal3) ? oTbl : Project.DB.TableItem(sVal3);
 
                                 // The parent field must exist in the parent table and the filter
                                 // field in the link table. Otherwise both are cleared, and the
                                 // slot's table name is left as it is.
-                                if ((oTbl3 == null || !oTbl3.FieldExist(sVal1)) || oLnkTbl == null || !oLnkTbl.FieldExist(sVal2))
+                                if ((oParentTbl == null || !oParentTbl.FieldExist(sVal1)) || oLnkTbl == null || !oLnkTbl.FieldExist(sVal2))
                                 {
                                     oFld.SetV(sVar1, string.Empty);
                                     oFld.SetV(sVar2, string.Empty);
@@ -450,7 +450,7 @@ namespace ProjectGeneration
                             }
                         }
 
-                        if (oTbl.TblType == "REPORT" && oFld.FldHtmlTag == "FILE" && (oFld.FldType == 128 || oFld.FldType == 204 || oFld.FldType == 205))
+                        if (oTbl.TblType == "REPORT" && oFld.FldHtmlTag == "FILE" && (oFld.FldType == GlobalData.EWFieldType.binary || oFld.FldType == GlobalData.EWFieldType.varbinary || oFld.FldType == GlobalData.EWFieldType.longvarbinary))
                         {
                             AGPTable oSrcTbl = Project.DB.TableItem(oTbl.TblRptSrc);
                             if (oSrcTbl != null && !oSrcTbl.TblGen)
@@ -482,20 +482,20 @@ namespace ProjectGeneration
                     {
                         if (lkFlds.Contains(oFldPhrase.FieldAttribute) && !string.IsNullOrEmpty(oFldPhrase.Phrase))
                         {
-                            var oTbl1 = Project.DB.TableItem(oFldPhrase.TableName);
-                            if (oTbl1 == null)
+                            var oPhraseTbl = Project.DB.TableItem(oFldPhrase.TableName);
+                            if (oPhraseTbl == null)
                                 oFldPhrase.Phrase = string.Empty;
                             else
                             {
-                                var oFld1 = oTbl1.FieldItem(oFldPhrase.FieldName);
-                                if (oFld1 == null)
+                                var oPhraseFld = oPhraseTbl.FieldItem(oFldPhrase.FieldName);
+                                if (oPhraseFld == null)
                                     oFldPhrase.Phrase = string.Empty;
                                 else
                                 {
-                                    var oTbl2 = Project.DB.TableItem(oFld1.FldTagLnkTbl);
-                                    if (oTbl2 == null)
+                                    var oLookupTbl = Project.DB.TableItem(oPhraseFld.FldTagLnkTbl);
+                                    if (oLookupTbl == null)
                                         oFldPhrase.Phrase = string.Empty;
-                                    else if (!oTbl2.FieldExist(oFldPhrase.Phrase))
+                                    else if (!oLookupTbl.FieldExist(oFldPhrase.Phrase))
                                         oFldPhrase.Phrase = string.Empty;
                                 }
                             }
@@ -650,9 +650,7 @@ namespace ProjectGeneration
             if (File.Exists(sFile))
             {
                 var oFileInfo = new FileInfo(sFile);
-                var dLastWrite = oFileInfo.LastWriteTime;
-                var iLength = oFileInfo.Length;
-                return Project.GenCache.CheckCache(sGroup, sKey, dLastWrite, iLength);
+                return Project.GenCache.CheckCache(sGroup, sKey, oFileInfo.LastWriteTime, oFileInfo.Length);
             }
             return -1;
         }
@@ -682,8 +680,7 @@ namespace ProjectGeneration
         {
             string sCtrlID = Ctrl.CtrlID;
             sCtrlID = sCtrlID.Replace(".", "_");
-            var sTmpFile = Project.GenCache.CacheFolder + "\\" + sCtrlID + Ctrl.CtrlTagExt + "." + Project.GenCacheExt;
-            return sTmpFile;
+            return Project.GenCache.CacheFolder + "\\" + sCtrlID + Ctrl.CtrlTagExt + "." + Project.GenCacheExt;
         }
 
 
@@ -726,17 +723,17 @@ namespace ProjectGeneration
 
             // Every "*" placeholder outside copy controls becomes "cs". This must happen before the
             // merge loop, because "change" matches controls on CtrlTagExt.
-            var sOldLng = "cs";
+            var sLang = "cs";
 
             // replace the language placeholder in the file names and tag extension
             foreach (AGPControl oExtCtrl in Project.ExtControls)
             {
                 if (oExtCtrl.CtrlType == "copy") continue;
-                oExtCtrl.CtrlOExt = oExtCtrl.CtrlOExt.Replace("*", sOldLng);
-                oExtCtrl.CtrlIFiles = oExtCtrl.CtrlIFiles.Replace("*", sOldLng);
-                oExtCtrl.CtrlTagExt = oExtCtrl.CtrlTagExt.Replace("*", sOldLng);
+                oExtCtrl.CtrlOExt = oExtCtrl.CtrlOExt.Replace("*", sLang);
+                oExtCtrl.CtrlIFiles = oExtCtrl.CtrlIFiles.Replace("*", sLang);
+                oExtCtrl.CtrlTagExt = oExtCtrl.CtrlTagExt.Replace("*", sLang);
                 foreach (var oSession in oExtCtrl.SessionList)
-                    oSession.SessIFile = oSession.SessIFile.Replace("*", sOldLng);
+                    oSession.SessIFile = oSession.SessIFile.Replace("*", sLang);
             }
 
 
@@ -794,7 +791,7 @@ namespace ProjectGeneration
 
             string sExtFile = string.Empty;
 
-            string sExtFile2 = string.Empty;
+            string sExtPath = string.Empty;
 
             if (File.Exists(sCtrlFile))
             {
@@ -815,13 +812,13 @@ namespace ProjectGeneration
                             sExtFile = NCtrl.CtrlIFiles;
                             if (!string.IsNullOrEmpty(sExtFile))
                             {
-                                sExtFile2 = sDir;
+                                sExtPath = sDir;
                                 if (!string.IsNullOrEmpty(NCtrl.CtrlIFolder))
-                                    sExtFile2 = common.CombinePath(sExtFile2, NCtrl.CtrlIFolder);
-                                sExtFile2 = common.CombinePath(sExtFile2, sExtFile);
-                                if (File.Exists(sExtFile2))
+                                    sExtPath = common.CombinePath(sExtPath, NCtrl.CtrlIFolder);
+                                sExtPath = common.CombinePath(sExtPath, sExtFile);
+                                if (File.Exists(sExtPath))
                                 {
-                                    iChkRet = CheckCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtFile2);
+                                    iChkRet = CheckCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtPath);
                                     if (iChkRet != 0)
                                         return false;
                                 }
@@ -829,14 +826,13 @@ namespace ProjectGeneration
 
                             for (int k = 0; k < NCtrl.SessionList.Count; k++)
                             {
-                                AGPSession OSess = NCtrl.SessionList.ElementAt(k);
-                                sExtFile = OSess.SessIFile;
+                                sExtFile = NCtrl.SessionList.ElementAt(k).SessIFile;
                                 if (!string.IsNullOrEmpty(sExtFile))
                                 {
-                                    sExtFile2 = common.CombinePath(sDir, sExtFile);
-                                    if (File.Exists(sExtFile2))
+                                    sExtPath = common.CombinePath(sDir, sExtFile);
+                                    if (File.Exists(sExtPath))
                                     {
-                                        iChkRet = CheckCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtFile2);
+                                        iChkRet = CheckCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtPath);
                                         if (iChkRet != 0)
                                             return false;
                                     }
@@ -868,7 +864,7 @@ namespace ProjectGeneration
                 return;
 
             string sExtFile = string.Empty;
-            string sExtFile2 = string.Empty;
+            string sExtPath = string.Empty;
 
             if (Project.LoadControls(sCtrlFile, ref Project.ExtControls, ref Project.ExtControlFileMetaData, false))
             {
@@ -884,23 +880,22 @@ namespace ProjectGeneration
 
                         if (!string.IsNullOrEmpty(sExtFile))
                         {
-                            sExtFile2 = sDir;
+                            sExtPath = sDir;
                             if (!string.IsNullOrEmpty(NCtrl.CtrlIFolder))
-                                sExtFile2 = common.CombinePath(sExtFile2, NCtrl.CtrlIFolder);
-                            sExtFile2 = common.CombinePath(sExtFile2, sExtFile);
-                            if (File.Exists(sExtFile2))
-                                WriteCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtFile2);
+                                sExtPath = common.CombinePath(sExtPath, NCtrl.CtrlIFolder);
+                            sExtPath = common.CombinePath(sExtPath, sExtFile);
+                            if (File.Exists(sExtPath))
+                                WriteCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtPath);
                         }
 
                         for (int k = 0; k < NCtrl.SessionList.Count; k++)
                         {
-                            AGPSession OSess = NCtrl.SessionList.ElementAt(k);
-                            sExtFile = OSess.SessIFile;
+                            sExtFile = NCtrl.SessionList.ElementAt(k).SessIFile;
                             if (!string.IsNullOrEmpty(sExtFile))
                             {
-                                sExtFile2 = common.CombinePath(sDir, sExtFile);
-                                if (File.Exists(sExtFile2))
-                                    WriteCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtFile2);
+                                sExtPath = common.CombinePath(sDir, sExtFile);
+                                if (File.Exists(sExtPath))
+                                    WriteCache("extensionfiles", sExtensionName + "\\" + sExtFile, sExtPath);
                             }
                         }
                     }
