@@ -26,8 +26,7 @@ namespace ProjectGeneration {
 		private int GenChartScript(AGPChart Cht, bool testrun) {
 			int cnt = 0;
 			if (!testrun) return cnt; // No need to do anything if generation is successful
-			bool is_show_all = Cht.ShowChart;
-			if (is_show_all) { // Generate all controls
+			if (Cht.ShowChart) { // Generate all controls
 				string tblname = Project.DB.CurrentTableItem.TblName;
 				string tblvar = Project.DB.CurrentTableItem.TblVar;
 				for (int j = 1; j <= Project.ControlCount; j++) {
@@ -277,25 +276,24 @@ namespace ProjectGeneration {
 		/// kept in ProjErr.
 		/// </summary>
 		private string GetTemplateFolder(string TemplateFile, string ItemName, bool IsExtension, bool Unzip = false, bool ForceUnzip = false, bool bUseGitSource = false) {
-			string GetTemplateFolderRet = string.Empty;
+			string templateFolder = string.Empty;
 			if (!string.IsNullOrEmpty(TemplateFile)) {
 				try {
 					string sTempFile = common.GetFileNameWithoutExtension(TemplateFile);
-					GetTemplateFolderRet = AddFolder(sTempFile, ItemName, IsExtension);
+					templateFolder = AddFolder(sTempFile, ItemName, IsExtension);
 
-					if (bUseGitSource) {
-					} else {
+					if (!bUseGitSource) {
 
 						if (Unzip) {
 							bool forceuz = ForceUnzip;
 							// Without a forced unzip, an existing extracted root is reused. An
 							// empty root means the template must be extracted again.
 							if (!forceuz) {
-								string rootpath = common.GetTemplateRoot(GetTemplateFolderRet);
+								string rootpath = common.GetTemplateRoot(templateFolder);
 								if (string.IsNullOrEmpty(rootpath)) // Need to unzip again
 									forceuz = true;
 								else
-									GetTemplateFolderRet = rootpath;
+									templateFolder = rootpath;
 							}
 							if (forceuz) {
 								// If the zip file is missing, the AddFolder path is returned
@@ -304,7 +302,7 @@ namespace ProjectGeneration {
 									// The trailing separator is removed before the existence check
 									// and delete. Deleting first keeps stale files from an older
 									// template out of the folder.
-									string folderPath = GetTemplateFolderRet.Replace("/", "\\");
+									string folderPath = templateFolder.Replace("/", "\\");
 									if (folderPath.EndsWith("\\"))
 										folderPath = folderPath.Substring(0, folderPath.Length - 1);
 									if (Directory.Exists(folderPath))
@@ -313,18 +311,18 @@ namespace ProjectGeneration {
 									unzipper.RetainAttributes = true;
 									unzipper.RecreateDirs = true;
 									unzipper.OverwriteMode = ewUtils.OverwriteMode.overwriteAlways;
-									unzipper.DestDir = GetTemplateFolderRet;
+									unzipper.DestDir = templateFolder;
 									unzipper.Unzip();
 									// The archive may hold a subfolder, so the real template root
 									// is searched again after extracting.
-									string rootpath = common.GetTemplateRoot(GetTemplateFolderRet); // get real root path
+									string rootpath = common.GetTemplateRoot(templateFolder); // get real root path
 									if (!string.IsNullOrEmpty(rootpath))
-										GetTemplateFolderRet = rootpath;
+										templateFolder = rootpath;
 								}
 							}
 						}
 					}
-					return GetTemplateFolderRet;
+					return templateFolder;
 				} catch (Exception ex) {
 					Project.ProjErr = ex.Message;
 					return string.Empty;
@@ -659,8 +657,8 @@ namespace ProjectGeneration {
 		/// so an entry with a leading space does not match. A non-numeric flag is skipped and later
 		/// entries are tried; the first one that parses wins.
 		/// </summary>
-		private void MergeControlItem(ref AGControlItem item, string[] ar) {
-			foreach (string s in ar) {
+		private void MergeControlItem(ref AGControlItem item, string[] entries) {
+			foreach (string s in entries) {
 				string prefix = item.ItemId + "=";
 				if (s.Length > prefix.Length && prefix == s.Substring(0, prefix.Length)) {
 					try {
@@ -829,12 +827,12 @@ namespace ProjectGeneration {
 		/// Returns empty and closes the status window when the path is neither a file nor a folder.
 		/// </summary>
 		private string indsn(string Folder, string infile) {
-			string indsnRet = Path.Combine(Folder, infile);
-			if (!File.Exists(indsnRet) && !Directory.Exists(indsnRet)) {
+			string path = Path.Combine(Folder, infile);
+			if (!File.Exists(path) && !Directory.Exists(path)) {
 				AGPVars.STATUS.CloseStatus();
 				return string.Empty;
 			} else {
-				return indsnRet;
+				return path;
 			}
 		}
 
@@ -844,20 +842,20 @@ namespace ProjectGeneration {
 		/// are created only outside a test run.
 		/// </summary>
 		private string OutDSN(string outfolder, string outfile, bool testrun) {
-			string roothandle = string.Empty;
+			string rootFolder = string.Empty;
 			string frontpath = string.Empty;
 			string outdsn = string.Empty;
 			if (Path.IsPathRooted(outfolder)) { // Absolute path
 				outdsn = outfolder;
 			} else { // Relative path
 				if (outfolder.StartsWith("~\\") || outfolder.StartsWith("~/")) {
-					roothandle = Project.AppRootFolder;
+					rootFolder = Project.AppRootFolder;
 					frontpath = outfolder.Substring(2);
 				} else {
-					roothandle = Project.Destination;
+					rootFolder = Project.Destination;
 					frontpath = outfolder;
 				}
-				outdsn = roothandle;
+				outdsn = rootFolder;
 				if (frontpath != "") {
 					outdsn = common.CombinePath(outdsn, frontpath);
 				}
