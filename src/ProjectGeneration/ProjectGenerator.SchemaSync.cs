@@ -7,11 +7,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace ProjectGeneration {
-	public partial class ProjectGenerator { // Class: AGP
-		//  ----------------------------------------------------------
-		//  Sub: DESCRIPTION
+	public partial class ProjectGenerator {
 		//  Check and synchronize tables, fields, link tables and reports with the database schema
-		//  ----------------------------------------------------------
 
 		private int ChkLinkTables(string Dbid, List<AGPLinkTable> LinkTables) {
 			// No link tables means nothing to check, so the database is not opened.
@@ -60,29 +57,25 @@ namespace ProjectGeneration {
 		/// changed and 1 new: 1 + 1 + (5 - 5) = 2.
 		/// </summary>
 		private int ChkLinkTable(AGPTable Tbl, AGPTable TblSchema) {
-			int cnt0 = 0, cnt1 = 0, cnt3 = 0 , cnt4 = 0;
+			int newCnt = 0, changedCnt = 0, missingCnt = 0 , sameCnt = 0;
 			int fcnt = 0;
 			foreach (var Fld in Tbl._Fields) {
 				if (!Fld.FldIsCustom)
 					fcnt += 1;
 			}
-			bool CustomError = false;
 			foreach (var SchemaFld in TblSchema._Fields) {
-				bool bField = Tbl.FieldExist(SchemaFld.FldName);
-				if (bField) {
+				if (Tbl.FieldExist(SchemaFld.FldName)) {
 					var Fld = Tbl.FieldItem(SchemaFld.FldName);
 					if (!ChkSchemaField(SchemaFld, Fld)) { // field changed
-						cnt1++;
-						CustomError = true;
+						changedCnt++;
 					} else
-						cnt4++;
+						sameCnt++;
 				} else { // new field
-					cnt0 = cnt0 + 1;
-					CustomError = true;
+					newCnt = newCnt + 1;
 				} 
 			}
-			cnt3 = fcnt - (cnt1 + cnt4);
-			return cnt0 + cnt1 + cnt3;
+			missingCnt = fcnt - (changedCnt + sameCnt);
+			return newCnt + changedCnt + missingCnt;
 		}
 
 		private string GetFldTagValues(string sTable, string sField) {
@@ -96,8 +89,7 @@ namespace ProjectGeneration {
 		}
 	
 		private int ChkAllReports() {
-			string Msg1 = "Checking Report";
-			AGPVars.STATUS.ShowStatus2(WindowHandle, Msg1);
+			AGPVars.STATUS.ShowStatus2(WindowHandle, "Checking Report");
 			AGPVars.STATUS.DispStatus("Please wait...");
 			int cnt = 0;
 			foreach (var Tbl in Project.DB._Tables) {
@@ -113,7 +105,7 @@ namespace ProjectGeneration {
 		/// dashboard reports and reports with a missing source return 0.
 		/// </summary>
 		private int ChkReport(string sTable) {
-			int cnt0 = 0, cnt1 = 0, cnt3 = 0 , cnt4 = 0;
+			int newCnt = 0, changedCnt = 0, missingCnt = 0 , sameCnt = 0;
 			AGPTable Tbl = Project.DB.TableItem(sTable);
 			if (Tbl == null)
 				return 0;
@@ -126,8 +118,7 @@ namespace ProjectGeneration {
 				Tbl.TblCustomError = string.Empty;
 				return 0;
 			}
-			bool bTable = Project.DB.TableExist(RptSrc);
-			if (!bTable) { // Report source not exist, cannot check
+			if (!Project.DB.TableExist(RptSrc)) { // Report source not exist, cannot check
 				Tbl.TblCustomError = AGPVars.ProductDispName + ": Source Table not found";
 				return 0;
 			}
@@ -137,24 +128,21 @@ namespace ProjectGeneration {
 				if (!Fld.FldIsCustom)
 					FldCount += 1;
 			}
-			bool CustomError = false;
 			foreach (var Fld in SrcTbl._Fields) {
 				if (Tbl.FieldExist(Fld.FldName)) { // field exist
 					var ReportFld = Tbl.FieldItem(Fld.FldName);
 					if (ReportFld.FldIsCustom) // not counted in FldCount
 						continue;
 					if (!ChkField(Fld, ReportFld)) { // field changed
-						cnt1++;
-						CustomError = true;
+						changedCnt++;
 					} else
-						cnt4++;
+						sameCnt++;
 				} else { // new field
-					cnt0 = cnt0 + 1;
-					CustomError = true;
+					newCnt = newCnt + 1;
 				} 
 			}
-			cnt3 = FldCount - (cnt1 + cnt4);
-			return cnt0 + cnt1 + cnt3;
+			missingCnt = FldCount - (changedCnt + sameCnt);
+			return newCnt + changedCnt + missingCnt;
 		}
 
 		public void SynchronizeDB(bool CheckLinkDb) {
@@ -163,8 +151,8 @@ namespace ProjectGeneration {
 			if (Project.DBSchema == null) {
 				Project.DBSchema = new AGPDatabase();
 				Project.DBSchema.DBLoadSchema = true;
-				int cnt = Project.DBSchema.LoadDb(Project.DB.DBName, Project.DB.DBType, Project.DB.DBPath, Project.DB.DBPhyPath, Project.DB.DBUseServerMapPath, Project.DB.DBConnstr, Project.DB.DBSchema, Project.DB.DBHost, Project.DB.DBPort, Project.DB.DBUID, Project.DB.DBPwd, Project.DB.DBSID, Project.DB.DBConnectionMethod, Project.DB.DBURL, Project.DB.DBEncoding, string.Empty, string.Empty, Project.DB.DBSslCaCert, Project.DB.DBSslCert, Project.DB.DBSslCipherList, Project.DB.DBSslKey, Project.DB.DBSslMode);
-				if (cnt != 0) {
+				int loadResult = Project.DBSchema.LoadDb(Project.DB.DBName, Project.DB.DBType, Project.DB.DBPath, Project.DB.DBPhyPath, Project.DB.DBUseServerMapPath, Project.DB.DBConnstr, Project.DB.DBSchema, Project.DB.DBHost, Project.DB.DBPort, Project.DB.DBUID, Project.DB.DBPwd, Project.DB.DBSID, Project.DB.DBConnectionMethod, Project.DB.DBURL, Project.DB.DBEncoding, string.Empty, string.Empty, Project.DB.DBSslCaCert, Project.DB.DBSslCert, Project.DB.DBSslCipherList, Project.DB.DBSslKey, Project.DB.DBSslMode);
+				if (loadResult != 0) {
 					Project.ProjErrDb = Project.DB.DBID;
 					Project.ProjErr = "Load database " + Project.DB.DBName + "(" + Project.DB.DBType + ") failed. Reason: " + Project.ProjErr;
 					Project.DBSchema = null;
@@ -213,8 +201,8 @@ namespace ProjectGeneration {
 				Project.DBSchema = new AGPDatabase();
 				Project.DBSchema.DBLoadSchema = true;
 				// Only the requested table is loaded from the database.
-				int cnt = Project.DBSchema.LoadDb(Project.DB.DBName, Project.DB.DBType, Project.DB.DBPath, Project.DB.DBPhyPath, Project.DB.DBUseServerMapPath, Project.DB.DBConnstr, Project.DB.DBSchema, Project.DB.DBHost, Project.DB.DBPort, Project.DB.DBUID, Project.DB.DBPwd, Project.DB.DBSID, Project.DB.DBConnectionMethod, Project.DB.DBURL, Project.DB.DBEncoding, TableName, string.Empty, Project.DB.DBSslCaCert, Project.DB.DBSslCert, Project.DB.DBSslCipherList, Project.DB.DBSslKey, Project.DB.DBSslMode);
-				if (cnt != 0) {
+				int loadResult = Project.DBSchema.LoadDb(Project.DB.DBName, Project.DB.DBType, Project.DB.DBPath, Project.DB.DBPhyPath, Project.DB.DBUseServerMapPath, Project.DB.DBConnstr, Project.DB.DBSchema, Project.DB.DBHost, Project.DB.DBPort, Project.DB.DBUID, Project.DB.DBPwd, Project.DB.DBSID, Project.DB.DBConnectionMethod, Project.DB.DBURL, Project.DB.DBEncoding, TableName, string.Empty, Project.DB.DBSslCaCert, Project.DB.DBSslCert, Project.DB.DBSslCipherList, Project.DB.DBSslKey, Project.DB.DBSslMode);
+				if (loadResult != 0) {
 					Project.ProjErrDb = Project.DB.DBID;
 					Project.DBSchema = null;
 					return;
@@ -242,19 +230,19 @@ namespace ProjectGeneration {
 			string TableName2 = TableName;
 			Dictionary<string, string> rtable_list = new Dictionary<string, string>(); // Renamed table list
 			SyncList.Clear();
-			string[] sCheckTable = { "TABLE", "VIEW" };
+			string[] sTblTypes = { "TABLE", "VIEW" };
 			// Tables and views are matched in separate passes so that a new table can only be
 			// mapped to an old table, and a new view only to an old view.
-			for (int T = 0; T < sCheckTable.Length; T++) {
-				string sNewTable = sCheckTable[T];
+			for (int T = 0; T < sTblTypes.Length; T++) {
+				string sTblType = sTblTypes[T];
 				// The lower-case type is used only in the dialog captions.
-				string sOldTable = sNewTable.ToLowerInvariant();
+				string sTypeCaption = sTblType.ToLowerInvariant();
 				List<string> oldf = new List<string>();
 				List<string> newf = new List<string>();
 				// Custom fields start as synced so that the field comparison below never offers
 				// them as old fields to map.
 				foreach (var Tbl in Project.DB._Tables) { // Reset the sync status
-					if (Tbl.TblType == sNewTable) {
+					if (Tbl.TblType == sTblType) {
 						Tbl.TblSync = false;
 						foreach (var Fld in Tbl._Fields) {
 							if (Fld.FldIsCustom)
@@ -265,7 +253,7 @@ namespace ProjectGeneration {
 					}
 				}
 				foreach (var SchemaTbl in Project.DBSchema._Tables) { // Schema table loop
-					if (SchemaTbl.TblType == sNewTable) {
+					if (SchemaTbl.TblType == sTblType) {
 						AGPTable Tbl = Project.DB._Tables.Find(t => (t.TblName == SchemaTbl.TblName) && (t.TblType == SchemaTbl.TblType));
 						if (Tbl == null)
 							newf.Add(SchemaTbl.TblName);
@@ -276,57 +264,57 @@ namespace ProjectGeneration {
 				foreach (var Tbl in Project.DB._Tables) {
 					// When a single table is being synchronized, only that table is offered as an
 					// old name, so the dialog cannot rename unrelated tables.
-					if (!Tbl.TblSync && Tbl.TblType == sNewTable && (string.IsNullOrEmpty(TableName2) || TableName2 == Tbl.TblName)) {
+					if (!Tbl.TblSync && Tbl.TblType == sTblType && (string.IsNullOrEmpty(TableName2) || TableName2 == Tbl.TblName)) {
 						oldf.Add(Tbl.TblName);
 					}
 				}
 				if (newf.Count > 0 && oldf.Count > 0) {
 					// Match new names with old names
-					string Caption = "New " + sOldTable + " found in schema";
-					string Title = "To use old settings, please select the old " + sOldTable + "(s) which you would like to map to the new " + sOldTable + "(s)";
-					string LeftCaption = "New " + sOldTable;
-					string RightCaption = "Old " + sOldTable;
+					string Caption = "New " + sTypeCaption + " found in schema";
+					string Title = "To use old settings, please select the old " + sTypeCaption + "(s) which you would like to map to the new " + sTypeCaption + "(s)";
+					string LeftCaption = "New " + sTypeCaption;
+					string RightCaption = "Old " + sTypeCaption;
 					// The dialog result lines up by index with newf, so position i in both arrays
 					// refers to the same schema table.
-					string[] new_name_list = MatchNewNames(Caption, Title, LeftCaption, RightCaption, newf, oldf).ToArray();
-					string[] old_name_list = newf.ToArray();
-					for (int i = 0; i < old_name_list.Length; i++) {
-						// new_name_list[i] holds the project name chosen in the dialog, or the
+					string[] proj_name_list = MatchNewNames(Caption, Title, LeftCaption, RightCaption, newf, oldf).ToArray();
+					string[] schema_name_list = newf.ToArray();
+					for (int i = 0; i < schema_name_list.Length; i++) {
+						// proj_name_list[i] holds the project name chosen in the dialog, or the
 						// schema name itself when nothing was picked, so equal entries mean no
 						// rename and a cancelled dialog renames nothing.
-						if (new_name_list[i] != old_name_list[i]) { // if name changed, update project
+						if (proj_name_list[i] != schema_name_list[i]) { // if name changed, update project
 							// The project table is renamed to the schema name so that SyncSchema
 							// then finds it by name and type and keeps its settings instead of
 							// adding a new table.
-							Project.DB.ChangeTable(new_name_list[i], old_name_list[i]);
-							if (new_name_list[i] == TableName2)
-								TableName2 = old_name_list[i];
-							if (Project.DB.TableExist(old_name_list[i])) {
-								AddSyncItem("C", Project.DB.TableItem(old_name_list[i]).TblType, new_name_list[i], string.Empty,
-								"Rename " + new_name_list[i] + " to " + old_name_list[i], old_name_list[i]); // Add to sync log
+							Project.DB.ChangeTable(proj_name_list[i], schema_name_list[i]);
+							if (proj_name_list[i] == TableName2)
+								TableName2 = schema_name_list[i];
+							if (Project.DB.TableExist(schema_name_list[i])) {
+								AddSyncItem("C", Project.DB.TableItem(schema_name_list[i]).TblType, proj_name_list[i], string.Empty,
+								"Rename " + proj_name_list[i] + " to " + schema_name_list[i], schema_name_list[i]); // Add to sync log
 								// Keyed by the schema name and holding the earlier project name,
 								// which the field log below uses as the table name.
-								rtable_list.Add(old_name_list[i], new_name_list[i]); // Add item to rename list
+								rtable_list.Add(schema_name_list[i], proj_name_list[i]); // Add item to rename list
 							}
 							// Security and user level settings, master/detail links and report
 							// sources all refer to tables by name and would point at a missing
 							// table if not renamed here.
-							if (new_name_list[i] == Project.SecTbl) {
-								Project.SecTbl = old_name_list[i];
-							} else if (new_name_list[i] == Project.DB.UserLevelTbl) {
-								Project.DB.UserLevelTbl = old_name_list[i];
-							} else if (new_name_list[i] == Project.DB.UserLevelPrivTbl) {
-								Project.DB.UserLevelPrivTbl = old_name_list[i];
+							if (proj_name_list[i] == Project.SecTbl) {
+								Project.SecTbl = schema_name_list[i];
+							} else if (proj_name_list[i] == Project.DB.UserLevelTbl) {
+								Project.DB.UserLevelTbl = schema_name_list[i];
+							} else if (proj_name_list[i] == Project.DB.UserLevelPrivTbl) {
+								Project.DB.UserLevelPrivTbl = schema_name_list[i];
 							}
 							foreach (var Relation in Project.MasterDetails) {
-								if (Relation.MasterTable == new_name_list[i])
-									Relation.MasterTable = old_name_list[i];
-								if (Relation.DetailTable == new_name_list[i])
-									Relation.DetailTable = old_name_list[i];
+								if (Relation.MasterTable == proj_name_list[i])
+									Relation.MasterTable = schema_name_list[i];
+								if (Relation.DetailTable == proj_name_list[i])
+									Relation.DetailTable = schema_name_list[i];
 							}
 							foreach (var Tbl in Project.DB._Tables)
-								if (Tbl.TblRptSrc == new_name_list[i])
-									Tbl.TblRptSrc = old_name_list[i];
+								if (Tbl.TblRptSrc == proj_name_list[i])
+									Tbl.TblRptSrc = schema_name_list[i];
 						}
 					}
 				}
@@ -356,72 +344,72 @@ namespace ProjectGeneration {
 						string Title = "To use old settings, please select the old fields which you would like to map to the new fields";
 						string LeftCaption = "New field";
 						string RightCaption = "Old field";
-						string[] new_name_list = MatchNewNames(Caption, Title, LeftCaption, RightCaption, newf1, oldf1).ToArray();
-						string[] old_name_list = newf1.ToArray();
-						for (int i = 0; i < old_name_list.Length; i++) {
-							if (new_name_list[i] != old_name_list[i]) { // Name changed, rename field in project
-								Tbl.ChangeField(new_name_list[i], old_name_list[i]);
+						string[] proj_name_list = MatchNewNames(Caption, Title, LeftCaption, RightCaption, newf1, oldf1).ToArray();
+						string[] schema_name_list = newf1.ToArray();
+						for (int i = 0; i < schema_name_list.Length; i++) {
+							if (proj_name_list[i] != schema_name_list[i]) { // Name changed, rename field in project
+								Tbl.ChangeField(proj_name_list[i], schema_name_list[i]);
 								string sTbl = Tbl.TblName;
 								// A field in a renamed table is logged under the table's earlier
 								// project name.
 								if (rtable_list.ContainsKey(sTbl)) // New renamed table found, get new table name to save
 								    sTbl = rtable_list[sTbl];
-								if (Tbl.FieldExist(old_name_list[i])) { // Field renamed successful
-									AddSyncItem("C", "Field", sTbl, new_name_list[i], 
-									"Rename " + new_name_list[i] + " to " + old_name_list[i], Tbl.TblName, old_name_list[i]); // Add to sync log
+								if (Tbl.FieldExist(schema_name_list[i])) { // Field renamed successful
+									AddSyncItem("C", "Field", sTbl, proj_name_list[i], 
+									"Rename " + proj_name_list[i] + " to " + schema_name_list[i], Tbl.TblName, schema_name_list[i]); // Add to sync log
 								}
 								// Settings that refer to the renamed field by name are moved to
 								// the schema name; each setting holds a single field, so at most
 								// one match per table is expected.
 								if (Tbl.TblName == Project.SecTbl) {
-									if (Project.SecLoginIDFld == new_name_list[i])
-										Project.SecLoginIDFld = old_name_list[i];
-									else if (Project.SecPasswdFld == new_name_list[i])
-										Project.SecPasswdFld = old_name_list[i];
-									else if (Project.SecEmailFld == new_name_list[i])
-										Project.SecEmailFld = old_name_list[i];
-									else if (Project.SecRegisterActivateFld == new_name_list[i])
-										Project.SecRegisterActivateFld = old_name_list[i];
-									else if (Project.DB.SecUserProfileFld == new_name_list[i])
-										Project.DB.SecUserProfileFld = old_name_list[i];
-									else if (Project.DB.SecuUserIDFld == new_name_list[i])
-										Project.DB.SecuUserIDFld = old_name_list[i];
-									else if (Project.DB.SecuParentUserIDFld == new_name_list[i])
-										Project.DB.SecuParentUserIDFld = old_name_list[i];
-									else if (Project.DB.SecUserLevelFld == new_name_list[i])
-										Project.DB.SecUserLevelFld = old_name_list[i];
+									if (Project.SecLoginIDFld == proj_name_list[i])
+										Project.SecLoginIDFld = schema_name_list[i];
+									else if (Project.SecPasswdFld == proj_name_list[i])
+										Project.SecPasswdFld = schema_name_list[i];
+									else if (Project.SecEmailFld == proj_name_list[i])
+										Project.SecEmailFld = schema_name_list[i];
+									else if (Project.SecRegisterActivateFld == proj_name_list[i])
+										Project.SecRegisterActivateFld = schema_name_list[i];
+									else if (Project.DB.SecUserProfileFld == proj_name_list[i])
+										Project.DB.SecUserProfileFld = schema_name_list[i];
+									else if (Project.DB.SecuUserIDFld == proj_name_list[i])
+										Project.DB.SecuUserIDFld = schema_name_list[i];
+									else if (Project.DB.SecuParentUserIDFld == proj_name_list[i])
+										Project.DB.SecuParentUserIDFld = schema_name_list[i];
+									else if (Project.DB.SecUserLevelFld == proj_name_list[i])
+										Project.DB.SecUserLevelFld = schema_name_list[i];
 								} else if (Tbl.TblName == Project.DB.UserLevelTbl) {
-									if (Project.DB.UserLevelIdFld == new_name_list[i])
-										Project.DB.UserLevelIdFld = old_name_list[i];
-									else if (Project.DB.UserLevelNameFld == new_name_list[i])
-										Project.DB.UserLevelNameFld = old_name_list[i];
+									if (Project.DB.UserLevelIdFld == proj_name_list[i])
+										Project.DB.UserLevelIdFld = schema_name_list[i];
+									else if (Project.DB.UserLevelNameFld == proj_name_list[i])
+										Project.DB.UserLevelNameFld = schema_name_list[i];
 								} else if (Tbl.TblName == Project.DB.UserLevelPrivTbl) {
-									if (Project.DB.UserLevelPrivTblNameFld == new_name_list[i])
-										Project.DB.UserLevelPrivTblNameFld = old_name_list[i];
-									else if (Project.DB.UserLevelPrivUserLevelFld == new_name_list[i])
-										Project.DB.UserLevelPrivUserLevelFld = old_name_list[i];
-									else if (Project.DB.UserLevelPrivPrivFld == new_name_list[i])
-										Project.DB.UserLevelPrivPrivFld = old_name_list[i];
+									if (Project.DB.UserLevelPrivTblNameFld == proj_name_list[i])
+										Project.DB.UserLevelPrivTblNameFld = schema_name_list[i];
+									else if (Project.DB.UserLevelPrivUserLevelFld == proj_name_list[i])
+										Project.DB.UserLevelPrivUserLevelFld = schema_name_list[i];
+									else if (Project.DB.UserLevelPrivPrivFld == proj_name_list[i])
+										Project.DB.UserLevelPrivPrivFld = schema_name_list[i];
 								}
-								if (Tbl.TblUserIDFld == new_name_list[i])
-									Tbl.TblUserIDFld = old_name_list[i];
+								if (Tbl.TblUserIDFld == proj_name_list[i])
+									Tbl.TblUserIDFld = schema_name_list[i];
 								// Both sides of every relation are checked, because a table can be
 								// master in one relation and detail in another.
 								foreach (var Relation in Project.MasterDetails) { // Update relationships with renamed field
 									if (Relation.MasterTable == Tbl.TblName) {
 										foreach (var Rel in Relation.Relations) {
-											if (Rel.MasterField == new_name_list[i])
-												Rel.MasterField = old_name_list[i];
-											if (Rel.DetailField == new_name_list[i])
-												Rel.DetailField = old_name_list[i];
+											if (Rel.MasterField == proj_name_list[i])
+												Rel.MasterField = schema_name_list[i];
+											if (Rel.DetailField == proj_name_list[i])
+												Rel.DetailField = schema_name_list[i];
 										}
 									}
 									if (Relation.DetailTable == Tbl.TblName) {
 										foreach (var Rel in Relation.Relations) { 
-											if (Rel.MasterField == new_name_list[i])
-												Rel.MasterField = old_name_list[i];
-											if (Rel.DetailField == new_name_list[i])
-												Rel.DetailField = old_name_list[i];
+											if (Rel.MasterField == proj_name_list[i])
+												Rel.MasterField = schema_name_list[i];
+											if (Rel.DetailField == proj_name_list[i])
+												Rel.DetailField = schema_name_list[i];
 										}
 									}
 								}
@@ -465,30 +453,30 @@ namespace ProjectGeneration {
 					string Title = "To use old settings, please select the old fields which you would like to map to the new fields";
 					string LeftCaption = "New field";
 					string RightCaption = "Old field";
-					string[] new_name_list = MatchNewNames(Caption, Title, LeftCaption, RightCaption, newf1, oldf1).ToArray();
-					string[] old_name_list = newf1.ToArray();
-					for (int i = 0; i < old_name_list.Length; i++) {
-						if (new_name_list[i] != old_name_list[i]) { // Name changed, rename field in project
-							Tbl.ChangeField(new_name_list[i], old_name_list[i]);
-							if (Tbl.FieldExist(old_name_list[i])) { // Field renamed successful
-								AddSyncItem("C", "Field", Tbl.TblName, new_name_list[i], 
-								"Rename " + new_name_list[i] + " to " + old_name_list[i], Tbl.TblName, old_name_list[i]); // Add to sync log
+					string[] proj_name_list = MatchNewNames(Caption, Title, LeftCaption, RightCaption, newf1, oldf1).ToArray();
+					string[] schema_name_list = newf1.ToArray();
+					for (int i = 0; i < schema_name_list.Length; i++) {
+						if (proj_name_list[i] != schema_name_list[i]) { // Name changed, rename field in project
+							Tbl.ChangeField(proj_name_list[i], schema_name_list[i]);
+							if (Tbl.FieldExist(schema_name_list[i])) { // Field renamed successful
+								AddSyncItem("C", "Field", Tbl.TblName, proj_name_list[i], 
+								"Rename " + proj_name_list[i] + " to " + schema_name_list[i], Tbl.TblName, schema_name_list[i]); // Add to sync log
 							}
 							foreach (var Relation in Project.MasterDetails) { // Update relationships with renamed field
 								if (Relation.MasterTable == Tbl.TblName) {
 									foreach (var Rel in Relation.Relations) {
-										if (Rel.MasterField == new_name_list[i])
-											Rel.MasterField = old_name_list[i];
-										if (Rel.DetailField == new_name_list[i])
-											Rel.DetailField = old_name_list[i];
+										if (Rel.MasterField == proj_name_list[i])
+											Rel.MasterField = schema_name_list[i];
+										if (Rel.DetailField == proj_name_list[i])
+											Rel.DetailField = schema_name_list[i];
 									}
 								}
 								if (Relation.DetailTable == Tbl.TblName) {
 									foreach (var Rel in Relation.Relations) { 
-										if (Rel.MasterField == new_name_list[i])
-											Rel.MasterField = old_name_list[i];
-										if (Rel.DetailField == new_name_list[i])
-											Rel.DetailField = old_name_list[i];
+										if (Rel.MasterField == proj_name_list[i])
+											Rel.MasterField = schema_name_list[i];
+										if (Rel.DetailField == proj_name_list[i])
+											Rel.DetailField = schema_name_list[i];
 									}
 								}
 							}
@@ -518,10 +506,8 @@ namespace ProjectGeneration {
 					else
 						l.Add(newNameList.ElementAt(i));
 				}
-				f = null;
 				return l;
 			} else {
-				f = null;
 				return newNameList;
 			}
 		}
@@ -539,8 +525,7 @@ namespace ProjectGeneration {
 				Project.DB.DBHost = Project.DBSchema.DBHost; // Set host name
 				Project.DB.DBDBMSVer = Project.DBSchema.DBDBMSVer;
 				Project.DB.DBProviderName = Project.DBSchema.DBProviderName;
-				string Msg2 = "Synchronizing Tables and Views";
-				AGPVars.STATUS.ShowStatus2(WindowHandle, Msg2);
+				AGPVars.STATUS.ShowStatus2(WindowHandle, "Synchronizing Tables and Views");
 				AGPVars.STATUS.DispStatus("Please wait...");
 			}
 			foreach (var Tbl in Project.DB._Tables)
@@ -578,12 +563,12 @@ namespace ProjectGeneration {
 											Fld.FldSyncMessage = "Changed type from " + Fld.FldType.ToString() + " to " + SchemaFld.FldType.ToString();
 											AddSyncItem("C", "Field", Tbl.TblName, Fld.FldName, Fld.FldSyncMessage);									
 											Fld.FldSync = true;
-											int oldFiedType = Fld.FldType;
+											int oldFldType = Fld.FldType;
 											CopyFieldSchema(SchemaFld, ref Fld, false);
 											// Data type defaults are reloaded only when the type
 											// falls into another type group, so settings survive a
 											// change within the same group.
-											if (AGPVars.GetFieldType(SchemaFld.FldType) != AGPVars.GetFieldType(oldFiedType))
+											if (AGPVars.GetFieldType(SchemaFld.FldType) != AGPVars.GetFieldType(oldFldType))
 												Fld.LoadFldDataTypeDefault();
 										}
 									} else { // New field
@@ -605,10 +590,10 @@ namespace ProjectGeneration {
 								// Keys are sorted before comparing, so the same key fields in
 								// another order are not treated as a change.
 								if (common.SortKey(Tbl.TblKey) != common.SortKey(SchemaTbl.TblKey)) {
-									int cnt = AGPVars.STATUS.ShowStatus3("Primary key for '" + Tbl.TblName + "' has been modified", "Do you want to keep or update the primary key?", "Keep,Update");
+									int answer = AGPVars.STATUS.ShowStatus3("Primary key for '" + Tbl.TblName + "' has been modified", "Do you want to keep or update the primary key?", "Keep,Update");
 									// The answer 1 is treated as Update; any other answer keeps
 									// the project key.
-									if (cnt == 1) { // Update table key
+									if (answer == 1) { // Update table key
 										Tbl.TblSyncMessage = "Changed key from " + Tbl.TblKey + " to " + SchemaTbl.TblKey;
 										AddSyncItem("C", Tbl.TblType, Tbl.TblName, string.Empty, Tbl.TblSyncMessage);									
 										Tbl.TblKey = SchemaTbl.TblKey;
