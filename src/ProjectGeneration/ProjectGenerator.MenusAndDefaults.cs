@@ -98,8 +98,8 @@ namespace ProjectGeneration
                 sFolder = common.GetExtensionFolder(sXmlFile, true);                    
                 if (!string.IsNullOrEmpty(sTmpl)) {
                     sTmpl = common.CombinePath(sFolder, sTmpl);
-                    string sFolder2 = GetTemplateFolder(sTmpl, sName, true, true, true, false);
-                    if (string.IsNullOrEmpty(sFolder2)) {
+                    string sExtTemplateFolder = GetTemplateFolder(sTmpl, sName, true, true, true, false);
+                    if (string.IsNullOrEmpty(sExtTemplateFolder)) {
                         Project.ProjErr = "Load extension " + sName + " failed. " + Project.ProjErr;
                         return false;
                     }
@@ -108,8 +108,8 @@ namespace ProjectGeneration
 
             // Create tmpMenu
             XmlDocument doc = new XmlDocument();
-            XmlNode Root = doc.CreateElement("Menus");
-            doc.AppendChild(Root);
+            XmlNode menusNode = doc.CreateElement("Menus");
+            doc.AppendChild(menusNode);
             string tblExtUrl = string.Empty;
 
             foreach(XmlNode node in xMenu) {                    
@@ -133,7 +133,7 @@ namespace ProjectGeneration
                 string tblAnonymous = GetTableAtt(root, MenuUrl, "TblAnonymous");
                 string tblSecurity = GetTableAtt(root, MenuUrl, "TblSecurity");
                 XmlNode newNode = doc.CreateElement("Menu");
-                Root.AppendChild(newNode);
+                menusNode.AppendChild(newNode);
                 // Imported menu IDs are shifted by 10000 so they cannot collide with the current
                 // project's own menu IDs. For example, MenuID 5 becomes 10005. Parent IDs and
                 // MenuPhrase MenuId values are shifted the same way, so the links between them
@@ -168,7 +168,7 @@ namespace ProjectGeneration
             XmlNodeList xMenuPhrase = root.SelectNodes("MenuPhrase");
             foreach (XmlNode node in xMenuPhrase) {
                 XmlNode newNode = doc.CreateElement("MenuPhrase");
-                Root.AppendChild(newNode);
+                menusNode.AppendChild(newNode);
                 string MenuLanguageId = common.GetNodeAtt(node, "LanguageId");
                 int MenuId = 0;
                 int.TryParse(common.GetNodeAtt(node, "MenuId"), out MenuId);
@@ -221,8 +221,6 @@ namespace ProjectGeneration
                             // AppHeader, so whichever comes later in Controls wins.
                             if ((ctrl.CtrlID == "masterpage" || ctrl.CtrlID == "layout" || ctrl.CtrlID == "login" || ctrl.CtrlID == "logout" || ctrl.CtrlID == "index" ||  ctrl.CtrlID == "default") && string.IsNullOrEmpty(ctrl.CtrlTagExt)) {
                                 // Check if personal custom page name
-                                string sCtrlOFile = ctrl.CtrlOFile;
-                                string ctrlOExt = ctrl.CtrlOExt;                                
                                 string sDefCtrlFile = GetFileNameByCtrl(ctrl, String.Empty, String.Empty);
                                 // The extension is removed so the generated app can choose a
                                 // render mode itself.
@@ -307,12 +305,12 @@ namespace ProjectGeneration
         /// their first two parts. Shorter entries always count as matching.
         /// </summary>
         private bool MatchSecDefault(string s1, string s2) {
-            string[] sd1 = (Convert.ToString(s1)).Split(new char[] { ';' });
-            string[] sd2 = (Convert.ToString(s2)).Split(new char[] { ';' });
+            string[] sd1 = s1.Split(new char[] { ';' });
+            string[] sd2 = s2.Split(new char[] { ';' });
             if (sd1.Length != sd2.Length) return false;
             for (int i = 0, j = sd1.Length; i < j; i++) {
-                string[] sd = (Convert.ToString(sd1[i])).Split(new char[] { ',' });
-                string[] sd2d = (Convert.ToString(sd2[i])).Split(new char[] { ',' });
+                string[] sd = sd1[i].Split(new char[] { ',' });
+                string[] sd2d = sd2[i].Split(new char[] { ',' });
                 if (sd.Length > 2 && sd2d.Length > 2) {
                     if (sd[0] != sd2d[0] || sd[1] != sd2d[1]) return false;
                 }
@@ -327,7 +325,7 @@ namespace ProjectGeneration
         /// </summary>
         private string GetMajorVer(string v) {
             if (!string.IsNullOrEmpty(v)) {
-                string[] d = Convert.ToString(v).Split(new char[] { '.' });
+                string[] d = v.Split(new char[] { '.' });
                 if (d.Length >= 2) return d[0] + "." + d[1];
             }
             return string.Empty;
@@ -354,7 +352,7 @@ namespace ProjectGeneration
         /// </summary>
         private string GenTableFileName(XmlNode projNode, List<AGPControl> ctrls, string TblName, string ProductVer) {
             string tblFileName = string.Empty;
-            string tblName = string.Empty;
+            string tblBaseName = string.Empty;
             string tblChartName = string.Empty;
             int iMajVer = 0;
             // If ProductVer is empty, the major version parses as 0. The file name then takes the
@@ -362,10 +360,10 @@ namespace ProjectGeneration
             int.TryParse(ProductVer.Split(new char[] { '.' })[0], out iMajVer);
 
             if (TblName.IndexOf("|") >= 0) { // SingleChart
-                tblName = TblName.Split(new char[] { '|' })[0];
+                tblBaseName = TblName.Split(new char[] { '|' })[0];
                 tblChartName = TblName.Split(new char[] { '|' })[1];
             } else { // Normal table
-                tblName = TblName;
+                tblBaseName = TblName;
             }
             string sOutputNameExt = common.GetNodeAtt(projNode, "OutputNameExt");
             string sOutputNameType = common.GetNodeAtt(projNode, "OutputNameType");
@@ -374,14 +372,12 @@ namespace ProjectGeneration
             XmlNodeList xTable = projNode.SelectNodes("Database/Table");
             foreach (XmlNode table in xTable) {
                 string xTblLoaded = common.GetNodeAtt(table, "TblLoaded");
-                string xTblGen = common.GetNodeAtt(table, "TblGen");
                 string xTblType = common.GetNodeAtt(table, "TblType");
                 string xTblName = common.GetNodeAtt(table, "TblName");
-                string xTblCaption = common.GetNodeAtt(table, "TblCaption");
                 string xTblVar = common.GetNodeAtt(table, "TblVar");
                 string xTblReportType = common.GetNodeAtt(table, "TblReportType");
                 if (string.IsNullOrEmpty(xTblVar)) xTblVar = AGPVars.strfieldName(xTblName, string.Empty);
-                if (xTblLoaded == "1" && xTblName == tblName) {
+                if (xTblLoaded == "1" && xTblName == tblBaseName) {
                     // Custom reports return the raw table name in place of a file name.
                     if (xTblReportType == "custom") return xTblName; // Not support custom report
 
@@ -392,10 +388,6 @@ namespace ProjectGeneration
                         bool ctrlSelected = false;
                         if (xTblType.ToLowerInvariant() != "report") {
                             ctrlSelected = ctrl.CtrlID.ToLowerInvariant() == xTblReportType.ToLowerInvariant();
-                        } else {
-                            string ctrlType = ctrl.CtrlType;
-                            string ctrlCond = ctrl.CtrlCond;
-                            ctrlSelected = false;
                         }
                         if (ctrlSelected) {
                             tblOutputFile = ctrl.CtrlOFile;
@@ -653,13 +645,12 @@ namespace ProjectGeneration
         /// </summary>
         public void LoadDefault() {
             common.GetInfo();
-            Microsoft.Win32.RegistryKey hklm = Registry.CurrentUser;
+            Microsoft.Win32.RegistryKey hkcu = Registry.CurrentUser;
             string sSection = common.reg_Section_Settings + "\\Project";
-            Microsoft.Win32.RegistryKey proj = hklm.OpenSubKey(sSection);
+            Microsoft.Win32.RegistryKey proj = hkcu.OpenSubKey(sSection);
             if (proj != null) {
                 foreach (string s in proj.GetValueNames()) {
                     object av = proj.GetValue(s);
-                    Microsoft.Win32.RegistryValueKind akind = proj.GetValueKind(s);
                     PropertyInfo Info = Project.GetType().GetProperty(s);
                     if (Info != null) {
                         try {
@@ -745,12 +736,11 @@ namespace ProjectGeneration
         /// way.
         /// </summary>
         public void SaveDefault() {
-            Microsoft.Win32.RegistryKey hklm = Registry.CurrentUser;
+            Microsoft.Win32.RegistryKey hkcu = Registry.CurrentUser;
             string sSection = common.reg_Section_Settings + "\\Project";
-            Microsoft.Win32.RegistryKey proj = hklm.OpenSubKey(sSection);
+            Microsoft.Win32.RegistryKey proj = hkcu.OpenSubKey(sSection);
             if (proj != null) {
                 foreach (string s in proj.GetValueNames()) {
-                    object av = proj.GetValue(s);
                     Microsoft.Win32.RegistryValueKind akind = proj.GetValueKind(s);
                     PropertyInfo Info = Project.GetType().GetProperty(s);
                     if (Info != null) {
@@ -763,11 +753,10 @@ namespace ProjectGeneration
             // Database defaults are saved only when at least one database connection exists.
             if (DBCnt != 0) {
                 sSection = common.reg_Section_Settings + "\\Database";
-                proj = hklm.OpenSubKey(sSection);
+                proj = hkcu.OpenSubKey(sSection);
                 if (proj != null) {
                     foreach (string s in proj.GetValueNames())
                     {
-                        object av = proj.GetValue(s);
                         Microsoft.Win32.RegistryValueKind akind = proj.GetValueKind(s);
                         PropertyInfo Info = Project.DB.GetType().GetProperty(s);
                         if (Info != null) {
