@@ -27,7 +27,7 @@ namespace ProjectGeneration
             AGPVars.ProjectFileName = sProjFile;
             try
             {
-                string sv0 = string.Empty;
+                string sFileVersion = string.Empty;
                 Project.ProjErr = string.Empty;
 
                 // read default properties
@@ -80,9 +80,9 @@ namespace ProjectGeneration
                 AGPVars.STATUS.CloseStatus();
                 if (!pload)
                     return;
-                // sv0 holds the file's version as read, before any conversion. CheckVersion below
-                // compares against it.
-                sv0 = Project.Version;
+                // sFileVersion holds the file's version as read, before any conversion.
+                // CheckVersion below compares against it.
+                sFileVersion = Project.Version;
 
                 bool isdirty = false;
                 // This is worked out before any conversion runs. It reflects the version stored in
@@ -113,16 +113,16 @@ namespace ProjectGeneration
                     // The first child of Properties must be a CDATA section, otherwise this cast
                     // throws and the outer catch reports the message.
                     string json = ((System.Xml.XmlCDataSection)xnAGPProp.FirstChild).Data;
-                    List<AGPProject.AGProperty> agpropertys = Newtonsoft.Json.JsonConvert.DeserializeObject<List<AGPProject.AGProperty>>(json);
+                    List<AGPProject.AGProperty> fileProps = Newtonsoft.Json.JsonConvert.DeserializeObject<List<AGPProject.AGProperty>>(json);
                     foreach (AGPProject.AGProperty p in cvprps)
                     {
                         // Remove then re-add keeps one entry per id. Saved settings replace
                         // whatever the old file held for the same id.
-                        cvprp = agpropertys.Find(x => x.Id == p.Id);
+                        cvprp = fileProps.Find(x => x.Id == p.Id);
                         if (cvprp != null)
                         {
                             // remove existing value
-                            agpropertys.Remove(cvprp);
+                            fileProps.Remove(cvprp);
                         }
                         cvprp = new AGPProject.AGProperty();
                         cvprp.Id = p.Id;
@@ -130,9 +130,9 @@ namespace ProjectGeneration
                         // The value is stored through cData2 together with its declared type. The
                         // converter then sees the same form that a normal save would write.
                         cvprp.Value = common.cData2(p.Value, p.Type);
-                        agpropertys.Add(cvprp);
+                        fileProps.Add(cvprp);
                     }
-                    ((System.Xml.XmlCDataSection)xnAGPProp.FirstChild).Data = Newtonsoft.Json.JsonConvert.SerializeObject(agpropertys);
+                    ((System.Xml.XmlCDataSection)xnAGPProp.FirstChild).Data = Newtonsoft.Json.JsonConvert.SerializeObject(fileProps);
                     // The original file is overwritten in place before conversion, because the
                     // converter reads from disk.
                     xdAGP.Save(sProjFile);
@@ -150,22 +150,20 @@ namespace ProjectGeneration
                     // no fallback to the original for format conversion.
                     if (!pload)
                     {
-                        cvt = null;
                         Project.ProjErr = "Unable to convert project file from '" + sExt + "' to '" + AGPVars.ProjectExt + "'.";
                         return;
                     }
                     // From here on the converted file is the project file. It is marked dirty so
                     // the user is prompted to save it.
                     sProjFile = nf;
-                    sv0 = Project.Version;
+                    sFileVersion = Project.Version;
                     isdirty = true;
-                    cvt = null;
                 }
 
                 // check (instead update version) here because convert library for old version
                 // also update the version property, so check will not work for exact version
                 // and the logic must be separate.
-                int res = CheckVersion(sv0, AGPVars.ProjectFileVersion);
+                int res = CheckVersion(sFileVersion, AGPVars.ProjectFileVersion);
                 if (res < -1)
                 {
                     // Update AGP/EWP file to current model version
@@ -182,22 +180,22 @@ namespace ProjectGeneration
                         xdAGP.DocumentElement.AppendChild(xnAGPProp);
                     }
                     string json = ((System.Xml.XmlCDataSection)xnAGPProp.FirstChild).Data;
-                    List<AGPProject.AGProperty> agpropertys = Newtonsoft.Json.JsonConvert.DeserializeObject<List<AGPProject.AGProperty>>(json);
+                    List<AGPProject.AGProperty> fileProps = Newtonsoft.Json.JsonConvert.DeserializeObject<List<AGPProject.AGProperty>>(json);
                     foreach (AGPProject.AGProperty p in cvprps)
                     {
-                        cvprp = agpropertys.Find(x => x.Id == p.Id);
+                        cvprp = fileProps.Find(x => x.Id == p.Id);
                         if (cvprp != null)
                         {
                             // remove existing value
-                            agpropertys.Remove(cvprp);
+                            fileProps.Remove(cvprp);
                         }
                         cvprp = new AGPProject.AGProperty();
                         cvprp.Id = p.Id;
                         cvprp.Type = p.Type;
                         cvprp.Value = common.cData2(p.Value, p.Type);
-                        agpropertys.Add(cvprp);
+                        fileProps.Add(cvprp);
                     }
-                    ((System.Xml.XmlCDataSection)xnAGPProp.FirstChild).Data = Newtonsoft.Json.JsonConvert.SerializeObject(agpropertys);
+                    ((System.Xml.XmlCDataSection)xnAGPProp.FirstChild).Data = Newtonsoft.Json.JsonConvert.SerializeObject(fileProps);
                     xdAGP.Save(sProjFile);
 
                     // 2. Convert AGP/EWP to current model version
@@ -220,11 +218,10 @@ namespace ProjectGeneration
                         sProjFile = nf;
                         isdirty = true;
                     }
-                    cvt = null;
                 }
                 else if (res == 2)
                 {
-                    Project.ProjErr = "Project version (" + sv0 + ") newer than software (" + AGPVars.ProductFullVersion + "). Please check.";
+                    Project.ProjErr = "Project version (" + sFileVersion + ") newer than software (" + AGPVars.ProductFullVersion + "). Please check.";
                     return;
                 }
 
@@ -238,7 +235,6 @@ namespace ProjectGeneration
                     pload = LoadProject(sProjFile);
                     if (!pload)
                         return;
-                    sv0 = Project.Version;
                 }
                 else if (res == -1)
                 {
@@ -254,16 +250,16 @@ namespace ProjectGeneration
                     Project.SmtpServer = "localhost";
                     Project.SmtpServerPort = 25L;
                 }
-                string s1 = System.Convert.ToString(GetV("ThemeBrandPrimary"));
-                if (!string.IsNullOrEmpty(s1))
+                string sBrandPrimary = System.Convert.ToString(GetV("ThemeBrandPrimary"));
+                if (!string.IsNullOrEmpty(sBrandPrimary))
                 {
                     // Only a plain "#rrggbb" value (7 characters) is wrapped. For example,
                     // "#3C8DBC" becomes "darken(#3c8dbc, 6.5%)". A wrapped value no longer starts
                     // with '#', so repeated loads leave it alone.
-                    if (s1.StartsWith("#") && s1.Length == 7)
+                    if (sBrandPrimary.StartsWith("#") && sBrandPrimary.Length == 7)
                     {
                         // update 17-1-10
-                        SetV("ThemeBrandPrimary", "darken(" + s1.ToLowerInvariant() + ", 6.5%)");
+                        SetV("ThemeBrandPrimary", "darken(" + sBrandPrimary.ToLowerInvariant() + ", 6.5%)");
                     }
                 }
                 // These two theme properties are dropped from every project on load.
@@ -273,8 +269,8 @@ namespace ProjectGeneration
                 if (prp != null) Project.Properties.Remove(prp);
 
                 // An empty or missing margin gets 15. A value the user has set is kept.
-                string s2 = System.Convert.ToString(GetV("ThemeFormGroupMarginBottom"));
-                if (string.IsNullOrEmpty(s2))
+                string sMarginBottom = System.Convert.ToString(GetV("ThemeFormGroupMarginBottom"));
+                if (string.IsNullOrEmpty(sMarginBottom))
                 {
                     SetV("ThemeFormGroupMarginBottom", "15");  // update 17-03-14
                 }
@@ -310,23 +306,21 @@ namespace ProjectGeneration
                                 if (nVer0 > 0)
                                     Project.AppCompatVersion = nVer0;
                             }
-                            int nVer18 = 0;
-                            int.TryParse(AGPVars.ProductMajorVersion, out nVer18);
+                            int nProductMajor = 0;
+                            int.TryParse(AGPVars.ProductMajorVersion, out nProductMajor);
                             string sAppCompat = common.GetNodeAtt(r, "AppCompatVersion");
                             // A missing or non-numeric attribute parses to 0. That always differs
                             // from a non-zero product major, so the attribute gets written.
                             int.TryParse(sAppCompat, out nVer0);
-                            if (nVer18 != nVer0)
+                            if (nProductMajor != nVer0)
                             {
-                                ((System.Xml.XmlElement)r).SetAttribute("AppCompatVersion", nVer18.ToString());
+                                ((System.Xml.XmlElement)r).SetAttribute("AppCompatVersion", nProductMajor.ToString());
 
                                 // The related project is backed up under the personal folder, per
                                 // product, before the file is rewritten.
                                 string bp = AGPVars.PersonalFolder + @"\" + sProd + "\\Backup";
                                 common.ForceFolder(bp);
-                                if (BackupProject(sRel, bp, 10))
-                                {
-                                }
+                                BackupProject(sRel, bp, 10);
                                 // The save runs whether or not the backup succeeded. Any error in
                                 // this block is swallowed so a bad related file cannot stop the
                                 // main load.
@@ -514,8 +508,8 @@ namespace ProjectGeneration
             // check if existing ms access project
             if (AGPVars.DBMSType(Project.DB.DBType) == 1) // ms access
             {
-                int x1 = AGPVars.STATUS.ShowStatus3("MS Access not supported", "MS Access is not supported any more, it is recommended that you upsize your Access database to SQL Server. Do you want to open the project anyway?", "Yes,No");
-                if (x1 == 0)  // yes, continue
+                int answer = AGPVars.STATUS.ShowStatus3("MS Access not supported", "MS Access is not supported any more, it is recommended that you upsize your Access database to SQL Server. Do you want to open the project anyway?", "Yes,No");
+                if (answer == 0)  // yes, continue
                 {
                     // change to the default database type
                     Project.DB.DBType = "Microsoft SQL Server 2005/2008/2012";
@@ -536,18 +530,18 @@ namespace ProjectGeneration
             {
                 if (AGPVars.DBMSType(ldb.DBType) == 1) // ms access
                 {
-                    int x1 = AGPVars.STATUS.ShowStatus3("MS Access not supported", "MS Access is not supported any more, Do you want to remove the linked tables for link database '" + ldb.DBName + "'?", "Yes,No");
+                    int answer = AGPVars.STATUS.ShowStatus3("MS Access not supported", "MS Access is not supported any more, Do you want to remove the linked tables for link database '" + ldb.DBName + "'?", "Yes,No");
                     // Yes (index 0) marks the link database for removal. No then asks whether to
                     // keep it and convert it to SQL Server instead.
-                    if (x1 == 0)  // yes, remove link db
+                    if (answer == 0)  // yes, remove link db
                     {
                         rdbs.Add(ldb.DBID);
                     }
                     else
                     {
                         // question to continue
-                        x1 = AGPVars.STATUS.ShowStatus3("MS Access not supported", "MS Access is not supported any more, it is recommended that you upsize your Access database '" + ldb.DBName + "' to SQL Server. Do you want to open the project anyway?", "Yes,No");
-                        if (x1 == 0)  // yes, continue
+                        answer = AGPVars.STATUS.ShowStatus3("MS Access not supported", "MS Access is not supported any more, it is recommended that you upsize your Access database '" + ldb.DBName + "' to SQL Server. Do you want to open the project anyway?", "Yes,No");
+                        if (answer == 0)  // yes, continue
                         {
                             // change to the default database type
                             ldb.DBType = "Microsoft SQL Server 2005/2008/2012";
@@ -597,15 +591,15 @@ namespace ProjectGeneration
                 ewUtils.Progress p = AGPVars.EWPROG;
                 // check key
                 Uri uriResult;
-                string b = common.GetTeamEncryptionKey();
+                string sKey = common.GetTeamEncryptionKey();
                 // Without a key check, a missing key is simply asked for and stored, with no
                 // validation.
-                if (!checkKey && string.IsNullOrEmpty(b))
+                if (!checkKey && string.IsNullOrEmpty(sKey))
                 {
-                    b = p.Prompt("Team Encryption Key", "Please set Team Encryption Key for project", "");
-                    common.SetTeamEncryptionKey(b);
+                    sKey = p.Prompt("Team Encryption Key", "Please set Team Encryption Key for project", "");
+                    common.SetTeamEncryptionKey(sKey);
                 }
-                string bsave = b;
+                string sSavedKey = sKey;
                 string url = Project.GitRemoteUrl;
                 bool bvalid = Uri.TryCreate(url, UriKind.Absolute, out uriResult) && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
                 // A stored URL that is not an absolute http or https address is taken to be
@@ -613,8 +607,8 @@ namespace ProjectGeneration
                 if (!bvalid && checkKey)
                 {
                     // try again
-                    b = p.Prompt("Team Encryption Key", "Please enter valid Team Encryption Key", "");
-                    common.SetTeamEncryptionKey(b);
+                    sKey = p.Prompt("Team Encryption Key", "Please enter valid Team Encryption Key", "");
+                    common.SetTeamEncryptionKey(sKey);
                     url = common.DecryptField(url);
                     if (!string.IsNullOrEmpty(url))
                         bvalid = Uri.TryCreate(url, UriKind.Absolute, out uriResult) && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
@@ -622,7 +616,7 @@ namespace ProjectGeneration
                     {
                         // The original key is restored so a wrong entry does not replace a working
                         // key.
-                        common.SetTeamEncryptionKey(bsave);
+                        common.SetTeamEncryptionKey(sSavedKey);
                         ret = -1; // invalid
                     }
                     else
@@ -693,7 +687,6 @@ namespace ProjectGeneration
             bool pload = LoadProject(nf); // no problem if fail
             AGPVars.STATUS.CloseStatus();
             
-            cvt = null;
             if (!pload)
             {
                 // reload with current version
@@ -779,13 +772,13 @@ namespace ProjectGeneration
             // Attributes the serializer does not recognise are routed into property lists rather
             // than being lost.
             x.UnknownAttribute += new System.Xml.Serialization.XmlAttributeEventHandler(LoadUnknownAttribute);
-            System.Xml.XmlTextReader xmlReader1 = new System.Xml.XmlTextReader(sProjFile);
+            System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader(sProjFile);
             // With no resolver, external entities and DTDs referenced by the file are not fetched.
-            xmlReader1.XmlResolver = null;
+            xmlReader.XmlResolver = null;
             try
             {
                 AGPVars.LoadExtensionException = false;
-                AGPVars.PROJ = (AGPProject)x.Deserialize(xmlReader1);
+                AGPVars.PROJ = (AGPProject)x.Deserialize(xmlReader);
                 UpdateProjectSettings();
                 SetTableKey();
                 AGPVars.PROJ.DB.SetTableItem(1);
@@ -799,7 +792,7 @@ namespace ProjectGeneration
             {
                 // The reader is closed even on failure, so the file is not left locked for the
                 // rewrite that follows.
-                xmlReader1.Close();
+                xmlReader.Close();
             }
             return true;
         }
@@ -890,25 +883,24 @@ namespace ProjectGeneration
             if (string.IsNullOrEmpty(VBCode)) return string.Empty;
 
             string TmpVBCode;
-            string TmpCodeBaseScript;
-            string TmpCommentedChar;
-            string TmpEndFunctionChar;
+            string sCommentPrefix;
+            string sEndFunctionToken;
             if (Language == "VB")
             {
-                TmpCommentedChar = "'*** ";
-                TmpEndFunctionChar = "End ";
+                sCommentPrefix = "'*** ";
+                sEndFunctionToken = "End ";
             }
             else
             {
-                TmpCommentedChar = "//*** ";
-                TmpEndFunctionChar = "}";
+                sCommentPrefix = "//*** ";
+                sEndFunctionToken = "}";
             }
 
             // Line endings are normalised to a single \r first so every source line gets exactly
             // one comment prefix.
             TmpVBCode = VBCode.Replace("\r\n", "\r");
             TmpVBCode = TmpVBCode.Replace("\n", "\r");
-            TmpVBCode = TmpCommentedChar + "TO DO ***\r\n" + TmpCommentedChar + "- Convert the codes below to .NET Codes\r\n" + TmpCommentedChar + "\r\n" + TmpCommentedChar + TmpVBCode.Replace("\r", "\r\n" + TmpCommentedChar);
+            TmpVBCode = sCommentPrefix + "TO DO ***\r\n" + sCommentPrefix + "- Convert the codes below to .NET Codes\r\n" + sCommentPrefix + "\r\n" + sCommentPrefix + TmpVBCode.Replace("\r", "\r\n" + sCommentPrefix);
 
             if (!string.IsNullOrEmpty(CodeBaseScript))
             {
@@ -920,7 +912,7 @@ namespace ProjectGeneration
                 {
                     // If the end token is not found, the commented code is appended after the
                     // whole script.
-                    int pos = CodeBaseScript.LastIndexOf(TmpEndFunctionChar);
+                    int pos = CodeBaseScript.LastIndexOf(sEndFunctionToken);
                     if (pos != -1)
                         TmpVBCode = CodeBaseScript.Substring(0, pos) + "\r\n" + TmpVBCode + "\r\n" + CodeBaseScript.Substring(pos);
                     else

@@ -67,7 +67,7 @@ namespace ProjectGeneration
 
             bool update_cache = false;
 
-            int iGroupCacheCount;
+            int iCacheCheck;
             var lstDelCacheExt = new List<string>();
 
             if (AGPVars.STATUS.StatusIsCancelled()) return string.Empty;
@@ -76,7 +76,7 @@ namespace ProjectGeneration
             AGPVars.STATUS.SendMessage("Checking extension files...\r\n");
             foreach (AGPExtension ext in Project._Extensions)
             {
-                iGroupCacheCount = 0;
+                iCacheCheck = 0;
                 if (ext.Enabled == true)
                 {
                     if (ext.IsViewTemplate)
@@ -94,17 +94,17 @@ namespace ProjectGeneration
                     var sName = ext.Name;
                     if (!string.IsNullOrEmpty(ext.Template))
                     {
-                        string sCacheFile = common.CombinePath(ext.Folder, ext.Template);
+                        string sExtTemplateFile = common.CombinePath(ext.Folder, ext.Template);
                         if(isGitSource)
                         {
-                            iGroupCacheCount = 0;
+                            iCacheCheck = 0;
                         }
-                        else { iGroupCacheCount = CheckCache("extension", sName, sCacheFile); }
-                        // A negative count from CheckCache means the extension's source was not
+                        else { iCacheCheck = CheckCache("extension", sName, sExtTemplateFile); }
+                        // A negative result from CheckCache means the extension's source was not
                         // found. The answer is the zero-based index of the chosen button in
                         // "Delete,Ignore,Cancel", so 0 is Delete and 2 is Cancel. Both Delete and
                         // Ignore disable the extension and force a cache rebuild.
-                        if (iGroupCacheCount < 0) // extension not found
+                        if (iCacheCheck < 0) // extension not found
                         {
                             AGPVars.ExtensionName = sName;
                             check = AGPVars.STATUS.ShowStatus3("Extension " + sName + " not found", "Do you want to delete/ignore the extension or cancel generation?", "Delete,Ignore,Cancel");
@@ -124,7 +124,7 @@ namespace ProjectGeneration
                             }
                         }
 
-                        if (iGroupCacheCount >= 0)
+                        if (iCacheCheck >= 0)
                         {
                             if (!CheckExtensionCache(sName)) update_cache = true;
                         }
@@ -258,10 +258,9 @@ namespace ProjectGeneration
             string strLang = "cs";
 
             // replace "*" with cs
-            var tmpCtrl = Project.Controls;
             // A "*" in a control's file patterns stands for the language, so "*.xml" becomes
             // "cs.xml". Controls of type "copy" keep their patterns unchanged.
-            foreach (AGPControl oCtrl in tmpCtrl)
+            foreach (AGPControl oCtrl in Project.Controls)
             {
                 if (oCtrl.CtrlType != "copy")
                 {
@@ -292,19 +291,17 @@ namespace ProjectGeneration
             {
                 if (ext.Enabled == true)
                 {
-                    var sTemplate = ext.Template;
-                    if (!string.IsNullOrEmpty(sTemplate))
+                    if (!string.IsNullOrEmpty(ext.Template))
                     {
-                        var NCacheGroup = ext.Name;
-                        var sFolder = ext.Folder;
-                        var sSourceFile = common.CombinePath(sFolder, ext.XmlFile);
+                        var sName = ext.Name;
+                        var sSourceFile = common.CombinePath(ext.Folder, ext.XmlFile);
                         // An extension that fails to merge is disabled and removed from the cache.
                         // This means the next run treats it as not cached and copies it again.
-                        if (!MergeExtension(sSourceFile, NCacheGroup))
+                        if (!MergeExtension(sSourceFile, sName))
                         {
                             ext.Enabled = false;
-                            Project.GenCache.DeleteCache("extension", NCacheGroup);
-                            extList.Add(NCacheGroup);
+                            Project.GenCache.DeleteCache("extension", sName);
+                            extList.Add(sName);
                             NoErrors = false;
                         }
                     }
@@ -326,11 +323,11 @@ namespace ProjectGeneration
                 }
             }
 
-            var sSysFolder = Project.GenCache.CacheFolder;
+            var sCacheFolder = Project.GenCache.CacheFolder;
             // create all files
             var sNewFile = ScriptFileName(string.Empty, "json");
             AGPVars.STATUS.DispStatus("Generating " + sNewFile + "...");
-            var sFile = common.CombinePath(sSysFolder, sNewFile);
+            var sFile = common.CombinePath(sCacheFolder, sNewFile);
             // The project JSON is saved into the cache folder because the generated Node.js script
             // loads it by a relative './' path from that same folder.
             SaveToJsonFile(sFile);
@@ -340,7 +337,7 @@ namespace ProjectGeneration
             Project.GenCache.WriteCacheFile();
 
             CreateOutputFolders();
-            check = GenerateScript(false);
+            GenerateScript(false);
             // GenCache is built fresh for each run and released here, so GenScript's return value
             // of the JSON path or empty is the only output that outlives the run.
             Project.GenCache = null;
@@ -523,12 +520,11 @@ namespace ProjectGeneration
             var prefixFile = string.Empty;
             var suffixFile = string.Empty;
 
-            var sSyscodeFile = SysFileFolder;
-            if (!string.IsNullOrEmpty(sSyscodeFile))
+            if (!string.IsNullOrEmpty(SysFileFolder))
             {
-                controlFile = common.CombinePath(sSyscodeFile, "syscode.xml");
-                prefixFile = common.CombinePath(sSyscodeFile, "syscodeprefix.js");
-                suffixFile = common.CombinePath(sSyscodeFile, "syscodesuffix.js");
+                controlFile = common.CombinePath(SysFileFolder, "syscode.xml");
+                prefixFile = common.CombinePath(SysFileFolder, "syscodeprefix.js");
+                suffixFile = common.CombinePath(SysFileFolder, "syscodesuffix.js");
                 // A folder is used only if all three files exist. Otherwise the paths stored in
                 // the registry are used, and with no control file the method returns false.
                 if (!File.Exists(controlFile) || !File.Exists(prefixFile) || !File.Exists(suffixFile))
@@ -544,7 +540,6 @@ namespace ProjectGeneration
 
             if (string.IsNullOrEmpty(controlFile)) return false;
 
-            string res = SyscodeFile;
             try
             {
                 if (!IsBatch) AGPVars.STATUS.DispStatus("Checking " + Module + ".js...");
@@ -555,16 +550,15 @@ namespace ProjectGeneration
                 string sScriptSuffix = string.IsNullOrEmpty(suffixFile) ? string.Empty : common.LoadFile(suffixFile);
                 string sSysFolder = common.GetFilePath(controlFile);
                 string sNewSrc = string.Empty;
-                string sNewSrcFunc = string.Empty;
                 string script_insert = string.Empty;
-                XmlNode xnList = xdSyslist.DocumentElement;
+                XmlNode xnRoot = xdSyslist.DocumentElement;
 
                 // bNewFile starts true only when the output file is missing. The loop sets it when
                 // any fragment's cache check fails, but every fragment is still parsed because the
                 // output is rebuilt from all of them.
-                bool bNewFile = !File.Exists(res);
+                bool bNewFile = !File.Exists(SyscodeFile);
 
-                XmlNodeList xnFiles = xnList.SelectNodes("file");
+                XmlNodeList xnFiles = xnRoot.SelectNodes("file");
                 foreach (XmlNode xnFile in xnFiles)
                 {
                     string scr_file = common.GetNodeAtt(xnFile, "value");
@@ -577,7 +571,7 @@ namespace ProjectGeneration
                         else if (!CheckSyscodeFileCache(scr_file, sSysFolder, Module))
                             bNewFile = true;
 
-                        var scr_src1 = common.LoadFile(scr_path);
+                        var scr_raw = common.LoadFile(scr_path);
                         bool bIsFunction = common.GetNodeAtt(xnFile, "function") == "1";
                         if (bIsFunction)
                         {
@@ -588,7 +582,7 @@ namespace ProjectGeneration
                         bool bIsMultiline = common.GetNodeAtt(xnFile, "multiline") == "1";
                         bool bIsIndent = common.GetNodeAtt(xnFile, "indent") == "1";
 
-                        var scr_src = CreateSyscodeScript(scr_src1, bIsMultiline, bIsIndent, sFunc);
+                        var scr_src = CreateSyscodeScript(scr_raw, bIsMultiline, bIsIndent, sFunc);
 
                         var sScriptFunctionPrefix = string.Empty;
                         var sScriptFunctionSuffix = string.Empty;
@@ -621,7 +615,7 @@ namespace ProjectGeneration
                         {
                             Project.ProjErr = scr_file + ": " + Project.ProjErr;
                             scr_src = scr_src + "\r\n" + Project.ProjErr;
-                            File.WriteAllText(common.CombinePath(common.GetFilePath(res), scr_file), scr_src);
+                            File.WriteAllText(common.CombinePath(common.GetFilePath(SyscodeFile), scr_file), scr_src);
                             return false;
                         }
 
@@ -645,8 +639,7 @@ namespace ProjectGeneration
                 if (!string.IsNullOrEmpty(prefixFile) && !string.IsNullOrEmpty(suffixFile))
                 {
                     if (!IsBatch) AGPVars.STATUS.DispStatus("Creating " + Module + ".js...");
-                    var sNewFile = sNewSrc + "\r\n" + script_insert + "\r\n";
-                    File.WriteAllText(res, sNewFile);
+                    File.WriteAllText(SyscodeFile, sNewSrc + "\r\n" + script_insert + "\r\n");
 
                     // Fragment cache entries are saved only in interactive runs. This makes a
                     // batch run always rebuild on its next interactive check.
@@ -704,14 +697,12 @@ namespace ProjectGeneration
                         sLine = parser.BlockValue;
                         // Single-line blocks have their CRLFs removed before being emitted.
                         if (!bMultiLine) sLine = sLine.Replace("\r\n", string.Empty);
-                        var sIndent = string.Empty;
                         if (!string.IsNullOrEmpty(sLine))
                         {
                             if (!string.IsNullOrEmpty(sFunc))
                             {
 
-                                List<string> retVal = AGPVars.ContentString(sLine, sIndent);
-                                foreach (var ss in retVal)
+                                foreach (var ss in AGPVars.ContentString(sLine, string.Empty))
                                     sNewSrcFunc += ewOut + " += " + ss + ";\r\n";
                             }
                             else
@@ -724,8 +715,7 @@ namespace ProjectGeneration
                         break;
                     case AGPParser.AGBlockType.Function:
                     case AGPParser.AGBlockType.FunctionIndent:
-                        var sFunction = parser.BlockName;
-                        sNewSrcFunc = sNewSrcFunc + ewOut + " += " + sFunction + ";\r\n";
+                        sNewSrcFunc = sNewSrcFunc + ewOut + " += " + parser.BlockName + ";\r\n";
                         break;
                 }
             }
