@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 namespace ProjectGeneration {
 
 	// Process-wide state of the generator (the project, the status window, product names and
-	// versions, folders, flags) and small string helpers used by both halves of ProjectGenerator
+	// versions, folders, flags) and small string helpers used throughout ProjectGenerator
 	public static class AGPVars {
 		public static AGPProject PROJ { get; set; }
 		public static ewUtils.AGPStatus STATUS { get; } = new ewUtils.AGPStatus();
